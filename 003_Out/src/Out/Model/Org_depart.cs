@@ -1,0 +1,81 @@
+using System;
+using Dornelor;
+
+namespace Model
+{
+    public class Org_depart
+    {
+        /// <summary>
+        /// ID
+        /// </summary>
+        [DbKey]
+        public long ID { get; set; }
+        
+        /// <summary>
+        /// 父ID
+        /// </summary>
+        public int? PID { get; set; }
+        
+        /// <summary>
+        /// 名称
+        /// </summary>
+        public string NAME { get; set; }
+        
+        /// <summary>
+        /// 全称
+        /// </summary>
+        public string FULLNAME { get; set; }
+        
+        /// <summary>
+        /// 编码
+        /// </summary>
+        public string CODE { get; set; }
+        
+        /// <summary>
+        /// GUID
+        /// </summary>
+        public string GUID { get; set; }
+        
+        /// <summary>
+        /// 父GUID
+        /// </summary>
+        public string PGUID { get; set; }
+        
+        /// <summary>
+        /// 排序码
+        /// </summary>
+        public int? SORT { get; set; }
+        
+        /// <summary>
+        /// 简介
+        /// </summary>
+        public string NOTE { get; set; }
+        
+        /// <summary>
+        /// 状态
+        /// </summary>
+        public int? STATUS { get; set; }
+        
+        /// <summary>
+        /// 版本号
+        /// </summary>
+        public int? VER { get; set; }
+        
+        /// <summary>
+        /// 添加时间
+        /// </summary>
+        public DateTime? ADDTIME { get; set; }
+        
+        /// <summary>
+        /// 编辑时间
+        /// </summary>
+        public DateTime? EDITTIME { get; set; }
+        
+        /// <summary>
+        /// 修改人ID
+        /// </summary>
+        public int? USERID { get; set; }
+        
+    }
+    
+}

@@ -1,0 +1,8 @@
+using Dornelor;
+
+namespace Model
+{
+    public class SyncGetDataResponseData
+    {
+    }
+}

@@ -1,0 +1,11 @@
+namespace sysavio.biz.app
+{
+    public partial class list
+    {
+        protected global::System.Web.UI.HtmlControls.HtmlForm form1;
+        protected global::sysavio.uc.DELBOX delbox1;
+        protected global::sysavio.uc.ASKBOX askbox1;
+        protected global::sysavio.uc.APP_QUERY query1;
+        protected global::sysavio.uc.SELBOX selbox1;
+    }
+}

@@ -1,0 +1,10 @@
+namespace sysavio.biz.app
+{
+    public partial class viewforapp
+    {
+        protected global::System.Web.UI.HtmlControls.HtmlForm form1;
+        protected global::sysavio.uc.SELBOX selbox1;
+        protected global::sysavio.uc.DELBOX delbox1;
+        protected global::sysavio.uc.APP_QUERY query1;
+    }
+}

@@ -1,0 +1,8 @@
+namespace sysavio.biz.depart
+{
+    public partial class departtree
+    {
+        protected global::System.Web.UI.HtmlControls.HtmlForm form1;
+        protected global::sysavio.uc.DELBOX delbox1;
+    }
+}

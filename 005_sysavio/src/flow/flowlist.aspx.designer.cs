@@ -1,0 +1,8 @@
+namespace sysavio.biz.flow
+{
+    public partial class flowlist
+    {
+        protected global::System.Web.UI.HtmlControls.HtmlForm form1;
+        protected global::sysavio.uc.DELBOX delbox1;
+    }
+}

@@ -1,0 +1,9 @@
+namespace sysavio.biz
+{
+    public partial class manage
+    {
+        protected global::System.Web.UI.HtmlControls.HtmlForm form1;
+        protected global::sysavio.uc.TOP topnav;
+        protected global::sysavio.uc.NAV leftnav;
+    }
+}

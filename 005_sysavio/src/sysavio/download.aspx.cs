@@ -1,0 +1,65 @@
+using System;
+using System.Linq;
+using System.Web;
+using System.Web.UI;
+using System.Web.UI.WebControls;
+using Dornelor;
+using Business;
+using System.IO;
+
+namespace sysavio
+{
+    public partial class download : System.Web.UI.Page
+    {
+        protected void Page_Load(object sender, EventArgs e)
+        {
+            string path = Request["path"];
+            if (path == null)
+            {
+                string vertype = Request["vertype"];
+                if (string.IsNullOrEmpty(vertype))
+                    return;
+                if (vertype.ToLower().Contains("valrotec"))
+                {
+                    path = "/version/"+vertype;
+                }
+                else
+                {
+                    if (!vertype.Equals("win") && !vertype.Equals("and") && !vertype.Equals("desk"))
+                        return;
+                    if (vertype.Equals("win"))
+                    {
+                        path = "/version/FYY柠檬Setup"+SettingBIZ.WINVER+".exe";
+                    }
+                }
+                if (path == null)
+                    return;
+            }
+            AffixBIZ affixBIZ = new AffixBIZ();
+            if (!string.IsNullOrEmpty(Request["filename"]))
+            {
+                if (!affixBIZ.CanReadAffix(Request["filename"]))
+                {
+                    Response.Write("不存在！");
+                    return;
+                }
+            }
+            string filename = "";
+            var arr = path.Split('/');
+            filename = arr[arr.Length - 1];
+            string transferedPath = Server.MapPath(path);
+            FileInfo fileInfo = new FileInfo(transferedPath);
+            if (fileInfo.Exists)
+            {
+                Result aresult = HttpHelper.DownLoadFile(Server.UrlEncode(filename), transferedPath);
+                if (!aresult.Success)
+                    Response.Write(aresult.ErrorString);
+            }
+            else
+            {
+                Response.Write("文件不存在！");
+            }
+        }
+    }
+
+}

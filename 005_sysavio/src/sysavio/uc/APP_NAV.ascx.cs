@@ -1,0 +1,76 @@
+using System;
+using System.Web;
+using System.Web.UI;
+using System.Web.UI.WebControls;
+
+namespace sysavio.uc
+{
+    public partial class APP_NAV : System.Web.UI.UserControl
+    {
+        public int _RPTID = 0;
+        private int _MenuID = 0;
+        private int _SubMenuID = 0;
+
+        public int MenuID
+        {
+            get
+            {
+                return _MenuID;
+            }
+            set
+            {
+                _MenuID = value;
+            }
+        }
+        public int SubMenuID
+        {
+            get
+            {
+                return _SubMenuID;
+            }
+            set
+            {
+                _SubMenuID = value;
+            }
+        }
+
+        protected void Page_Load(object sender, EventArgs e)
+        {
+            string rptID = Request["rptid"];
+            if (!string.IsNullOrEmpty(rptID))
+            {
+                _RPTID = Convert.ToInt32(rptID);
+            }
+        }
+
+
+        public string IS_SelectMenu(int menuID)
+        {
+            if (_MenuID == menuID)
+            {
+                return "cur";
+            }
+            return string.Empty;
+        }
+
+
+        public string IS_SubMenuDisplay(int menuID)
+        {
+            if (_MenuID == menuID)
+            {
+                return "style=\"display:block\"";
+            }
+            return string.Empty;
+        }
+
+
+        public string IS_SubMenuCur(int subMenuID)
+        {
+            if (SubMenuID == subMenuID)
+            {
+                return "curNav";
+            }
+            return string.Empty;
+        }
+    }
+}

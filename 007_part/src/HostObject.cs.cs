@@ -1,0 +1,184 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
+using System.Web;
+using System.Web.Hosting;
+using System.IO;
+
+namespace webhosting
+{
+
+    [Serializable]
+    public class KeyValue
+    {
+        public string Key { get; set; }
+
+        public string Value { get; set; }
+    }
+
+    public class LogHelper
+    {
+        private static string _logPath = string.Empty;
+        public static string LogPath
+        {
+            get
+            {
+                if (_logPath == string.Empty)
+                {
+                    string s = AppDomain.CurrentDomain.BaseDirectory;
+                    _logPath = s + "\\logs"; ;
+                }
+                return _logPath;
+            }
+            set { _logPath = value; }
+        }
+
+        public static string WriteLog(string msg)
+        {
+            try
+            {
+                if (!System.IO.Directory.Exists(LogPath))
+                {
+                    try
+                    {
+                        System.IO.Directory.CreateDirectory(LogPath);
+                    }
+                    catch { }
+                }
+                    string strLogName = DateTime.Now.ToString("yyyyMMdd") + "-error.Log";
+                    FileInfo fl = new FileInfo(LogPath + "\\" + strLogName);
+                    StreamWriter sw = null;
+                    if (!fl.Exists)
+                    {
+                        sw = fl.CreateText();
+                    }
+                    else
+                    {
+                        sw = fl.AppendText();
+                    }
+                    sw.WriteLine(msg);
+                    sw.Close();
+                    return fl.FullName;
+            }
+            catch
+            {
+                return string.Empty;
+            }
+        }
+
+    }
+
+    public class MyWorkerRequest : SimpleWorkerRequest
+    {
+        private readonly string _cookie;
+        private string _contentType; 
+        private readonly byte[] _requestData;
+        private string _statusCode;
+        private IEnumerable<byte> _responseBytes = new byte[0];
+        private List<KeyValue> _responseHeaders = new List<KeyValue>();
+        public MyWorkerRequest(string page, string query, string cookie, string contentType, byte[] requestData)
+            : base(page, query, TextWriter.Null)
+        {
+            _cookie = cookie;
+            _contentType = contentType;
+            _requestData = requestData;
+        }
+        public override string GetFilePath()
+        {
+            return base.GetFilePath();
+        }
+        public override void SendStatus(int statusCode, string statusDescription)
+        {
+            _statusCode = statusCode + " " + statusDescription;
+            base.SendStatus(statusCode, statusDescription);
+        }
+
+        //index为27且值中含有ContentDisposition时，把头名改为Content-Disposition，并取出"="之后、";"之前的部分作为值。
+        public override void SendKnownResponseHeader(int index, string value)
+        {
+            string knownResponseHeaderName = HttpWorkerRequest.GetKnownResponseHeaderName(index);
+            if ((index == 27) && (value != null) && (value.Contains("ContentDisposition")))
+            {
+                knownResponseHeaderName = "Content-Disposition";
+                string [] splitstr= value.Split('=');
+                if (splitstr.Length > 1)
+                    value = splitstr[1].Split(';')[0];
+            }
+            _responseHeaders.Add(new KeyValue { Key = knownResponseHeaderName, Value = value });
+            base.SendKnownResponseHeader(index, value);
+        }
+
+        public override void SendResponseFromMemory(byte[] data, int length)
+        {
+            _responseBytes = _responseBytes.Concat(data.Take(length).ToArray());
+            
+            
+            base.SendResponseFromMemory(data, length);
+        }
+
+        public override string GetKnownRequestHeader(int index)
+        {
+            if (index == HttpWorkerRequest.HeaderCookie) return _cookie;
+            if (index == HttpWorkerRequest.HeaderContentType) return _contentType;
+            return base.GetKnownRequestHeader(index);
+        }
+        public string GetResponseBody()
+        {
+            var result = _responseBytes.ToArray();
+            return Encoding.UTF8.GetString(result);
+        }
+
+        public byte[] GetResponseBytes()
+        {
+            var result = _responseBytes.ToArray();
+            return result;
+        }
+
+        public override bool IsEntireEntityBodyIsPreloaded()
+        {
+            return true;
+        }
+
+        public override byte[] GetPreloadedEntityBody()
+        {
+
+            var str = Encoding.UTF8.GetString(_requestData);
+            return _requestData;
+        }
+
+        public List<KeyValue> GetResponseHeaders()
+        {
+            return _responseHeaders;
+        }
+
+
+        public string GetStatusCode()
+        {
+            return _statusCode;
+        }
+    }
+
+
+    [Serializable]
+    public class HostObject : MarshalByRefObject
+    {
+        public override object InitializeLifetimeService()
+        {
+            return null;
+        }
+        public void ProcessRequest(string fileName, string query, string cookie, string contentType, byte[] requestData, ref string statusCode, ref string output, ref List<KeyValue> responseHeaderList, ref byte[] responseBytes)
+        {
+            var worker = new MyWorkerRequest(fileName, query, cookie, contentType, requestData);
+            var context = new HttpContext(worker);
+            HttpContext.Current = context;
+
+
+            HttpRuntime.ProcessRequest(worker);
+            statusCode = worker.GetStatusCode();
+            responseHeaderList = worker.GetResponseHeaders();
+            output = worker.GetResponseBody();
+            responseBytes = worker.GetResponseBytes();
+        }
+    }
+}
