@@ -27,7 +27,7 @@ namespace webhosting
                 if (_logPath == string.Empty)
                 {
                     string s = AppDomain.CurrentDomain.BaseDirectory;
-                    _logPath = s + "\\logs"; ;
+                    _logPath = Path.Combine(s, "logs"); ;
                 }
                 return _logPath;
             }
@@ -47,7 +47,7 @@ namespace webhosting
                     catch { }
                 }
                     string strLogName = DateTime.Now.ToString("yyyyMMdd") + "-error.Log";
-                    FileInfo fl = new FileInfo(LogPath + "\\" + strLogName);
+                    FileInfo fl = new FileInfo(Path.Combine(LogPath, strLogName));
                     StreamWriter sw = null;
                     if (!fl.Exists)
                     {
@@ -71,6 +71,7 @@ namespace webhosting
 
     public class MyWorkerRequest : SimpleWorkerRequest
     {
+        private readonly string _page;
         private readonly string _cookie;
         private string _contentType; 
         private readonly byte[] _requestData;
@@ -80,13 +81,18 @@ namespace webhosting
         public MyWorkerRequest(string page, string query, string cookie, string contentType, byte[] requestData)
             : base(page, query, TextWriter.Null)
         {
+            _page = page;
             _cookie = cookie;
             _contentType = contentType;
             _requestData = requestData;
         }
         public override string GetFilePath()
         {
-            return base.GetFilePath();
+            return "/" + _page.Replace('\\', '/');
+        }
+        public override string GetPathInfo()
+        {
+            return "";
         }
         public override void SendStatus(int statusCode, string statusDescription)
         {

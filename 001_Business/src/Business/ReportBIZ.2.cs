@@ -11,8 +11,6 @@ namespace Business
 {
     public partial class ReportBIZ
     {
-        public Model.Elvirix_Dbcontext _Qy_Dbcontext;
-        public OrgBIZ _OrgBIZ;
 
         /// <summary>
         /// 获取自定义报表项

@@ -143,7 +143,7 @@ namespace cyrenex
                 _hostObject = (HostObject)System.Web.Hosting.ApplicationHost.CreateApplicationHost(typeof(HostObject), _virtualDir, _physicalDir);
 
                 //初始化缓存图片,缓存静态资源需要一次，避免频繁读取时才缓存导致个别资源无法加载的情况
-                DirectoryInfo dir = new DirectoryInfo(_physicalDir + @"\images");
+                DirectoryInfo dir = new DirectoryInfo(Path.Combine(_physicalDir, "images"));
                 FileInfo[] image_arry = dir.GetFiles();
                 foreach (FileInfo fi in image_arry)
                 {
@@ -156,14 +156,14 @@ namespace cyrenex
 
                 ClearCurrentLine();
 
-                string driver = Path.GetPathRoot(AppDomain.CurrentDomain.BaseDirectory).TrimEnd('\\');
-                string dataDir = driver + @"\" + _appCode + "_data";
-                string bakDir = driver + @"\" + _appCode + "_bak";
+                string driver = Path.GetPathRoot(AppDomain.CurrentDomain.BaseDirectory).TrimEnd(Path.DirectorySeparatorChar);
+                string dataDir = driver + Path.DirectorySeparatorChar + _appCode + "_data";
+                string bakDir = driver + Path.DirectorySeparatorChar + _appCode + "_bak";
                 string dbFileName = _appCode + ".db";
-                string dirAffix = _physicalDir + @"\Affix\files";
+                string dirAffix = Path.Combine(_physicalDir, "Affix", "files");
 
-                Console.WriteLine("数据存储路径 " + dataDir + @"\" + dbFileName);
-                Console.WriteLine("数据备份路径 " + bakDir + @"\" + dbFileName);
+                Console.WriteLine("数据存储路径 " + Path.Combine(dataDir, dbFileName));
+                Console.WriteLine("数据备份路径 " + Path.Combine(bakDir, dbFileName));
 
                 if (!Directory.Exists(bakDir)) Directory.CreateDirectory(bakDir);
                 if (!Directory.Exists(dataDir)) Directory.CreateDirectory(dataDir);
@@ -175,7 +175,7 @@ namespace cyrenex
                     string dbfile = Path.Combine(dataDir, dbFileName);
                     if (!File.Exists(dbfile))
                     {
-                        File.Copy(_physicalDir + @"\bin\template.db", dbfile, false);
+                        File.Copy(Path.Combine(_physicalDir, "bin", "template.db"), dbfile, false);
                         Console.WriteLine("新建初始数据文件成功");
                     }
                 }
@@ -188,7 +188,7 @@ namespace cyrenex
                 //备份数据 备份数据库
                 try
                 {
-                    File.Copy(dataDir + @"\" + dbFileName, Path.Combine(bakDir, dbFileName), true);
+                    File.Copy(Path.Combine(dataDir, dbFileName), Path.Combine(bakDir, dbFileName), true);
                     Console.WriteLine("数据备份成功");
                 }
                 catch (Exception ex)
@@ -203,7 +203,8 @@ namespace cyrenex
                 Console.WriteLine("本机访问地址 " + _LocalUrl);
 
                 string strHostName = Dns.GetHostName();
-                IPHostEntry ipEntry = Dns.GetHostEntry(strHostName);
+                IPHostEntry ipEntry;
+                try { ipEntry = Dns.GetHostEntry(strHostName); } catch { ipEntry = new IPHostEntry { AddressList = new IPAddress[0] }; }
                 for (int i = 0; i < ipEntry.AddressList.Length; i++)
                 {
                     if (ipEntry.AddressList[i].AddressFamily == AddressFamily.InterNetwork)
@@ -368,9 +369,9 @@ namespace cyrenex
                 var requestVirtPath = requestProtocol.Split('?')[0];
 
                 //解码为支持中文,开发者工具中文是URLEncode过的
-                var url = requestVirtPath.TrimStart('/').Replace("/", @"\");
+                var url = requestVirtPath.TrimStart('/').Replace('/', Path.DirectorySeparatorChar);
                 //物理路径
-                var realPath = _physicalDir.TrimEnd('\\') + @"\" + HttpUtility.UrlDecode(url);
+                var realPath = _physicalDir.TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar + HttpUtility.UrlDecode(url);
 
                 //查询字符串
                 var queryString = requestProtocol.Contains('?') ? requestProtocol.Split('?')[1] : string.Empty;
@@ -465,7 +466,7 @@ namespace cyrenex
                             url = url.Replace(".html", ".aspx");
                             extName = "aspx";
                             //重新赋值物理路径
-                            realPath = _physicalDir.TrimEnd('\\') + @"\" + HttpUtility.UrlDecode(url);
+                            realPath = _physicalDir.TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar + HttpUtility.UrlDecode(url);
                         }
                     }
                 }
@@ -597,7 +598,7 @@ namespace cyrenex
             }
             else
             {
-                resStr = resStr + ver + statucode + "\r\n";
+                resStr = resStr + ver + " " + statucode + "\r\n";
                 resStr += "Server:MyServer\r\n";
 
                 resStr = resStr + "Content-Type:" + mime + "\r\n";

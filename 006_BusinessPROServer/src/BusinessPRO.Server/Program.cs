@@ -37,7 +37,7 @@ namespace cyrenex
                     {
                         Console.Title = appCode.ToUpper();
 
-                        MyServer myServer = new MyServer(appCode, @"/", Environment.CurrentDirectory + @"\business");
+                        MyServer myServer = new MyServer(appCode, @"/", System.IO.Path.Combine(Environment.CurrentDirectory, "business"));
 
                         while (true)
                         {
@@ -45,7 +45,7 @@ namespace cyrenex
                             {
                                 case "login":
                                     localUrl = myServer._LocalUrl;
-                                    Process.Start(localUrl);
+                                    try { Process.Start(localUrl); } catch { Console.WriteLine("自动打开系统失败！请复制链接到浏览器手动打开~~ " + localUrl); }
                                     break;
                                 case "clear":
                                     Console.Clear();
