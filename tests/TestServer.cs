@@ -12,13 +12,13 @@ namespace Tests
 {
     /// <summary>
     /// Starts the real server (run/BusinessPRO.Server.exe under mono) from a copy of the run folder whose appcode is
-    /// "bptest", so that it works on a fresh /bptest_data/bptest.db, and ends it by its process id.
+    /// BPTEST_APPCODE (default "bptest"), so that it works on a fresh /bptest_data/bptest.db, and ends it by its process id.
     /// One server is shared by all tests of the "server" collection, which run one after another (the server keeps one
     /// login for all its clients).
     /// </summary>
     public class TestServer : IDisposable
     {
-        public const string AppCode = "bptest";
+        public static readonly string AppCode = Environment.GetEnvironmentVariable("BPTEST_APPCODE") ?? "bptest";
         public static readonly string RunDir = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../run"));
         public readonly string Dir = Path.Combine(Path.GetTempPath(), AppCode + "-run");
         public readonly Process Process;

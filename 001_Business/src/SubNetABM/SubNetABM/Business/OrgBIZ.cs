@@ -443,8 +443,8 @@ namespace Business
             string subject = "密码找回";
 
             string body = "";
-            string SMTPAddress = "smtp.126.com";
-            Int32 port = 25;
+            string SMTPAddress = System.Configuration.ConfigurationManager.AppSettings["smtphost"] ?? "smtp.126.com";
+            Int32 port = Convert.ToInt32(System.Configuration.ConfigurationManager.AppSettings["smtpport"] ?? "25");
             string mailusername = "noreply@mailhost.example";
             string mailuserpwd = "MAIL_PASSWORD_PLACEHOLDER";
 
