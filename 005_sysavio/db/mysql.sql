@@ -1,0 +1,406 @@
+-- MariaDB / MySQL schema of the platform (tables = 003_Out model classes, columns = their properties), the seed rows,
+-- and the stored functions that the hand-written SQL calls (SQLite: 001_Business/src/Business/BIZ/FuncForSqlite).
+-- Load with the mariadb/mysql client into an empty utf8mb4 database; the server needs lower_case_table_names=1
+-- (the code writes org_depart and Org_depart alike).
+SET NAMES utf8mb4;
+
+CREATE TABLE Org_user (
+    ID BIGINT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+    LOGINNAME VARCHAR(255),
+    CNNAME VARCHAR(255),
+    PASSWORD VARCHAR(255),
+    EMAILTESTCODE VARCHAR(255),
+    EMAILTESTTIME DATETIME,
+    DEPARTID INT,
+    DEPARTGUID VARCHAR(255),
+    EMAIL VARCHAR(255),
+    PHONE VARCHAR(255),
+    ROLEIDS TEXT,
+    NOTE TEXT,
+    STATUS INT,
+    VER INT,
+    ISADMIN INT,
+    LASTLOGINTIME DATETIME,
+    BEFORELOGINTIME DATETIME,
+    TOKEN VARCHAR(255),
+    GUID VARCHAR(255),
+    SORT INT,
+    ADDTIME DATETIME,
+    EDITTIME DATETIME,
+    USERID INT
+);
+
+CREATE TABLE Org_depart (
+    ID BIGINT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+    PID INT,
+    NAME VARCHAR(255),
+    FULLNAME VARCHAR(255),
+    CODE VARCHAR(255),
+    GUID VARCHAR(255),
+    PGUID VARCHAR(255),
+    SORT INT,
+    NOTE TEXT,
+    STATUS INT,
+    VER INT,
+    ADDTIME DATETIME,
+    EDITTIME DATETIME,
+    USERID INT
+);
+
+CREATE TABLE Org_resource (
+    ID BIGINT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+    NAME VARCHAR(255),
+    CODE VARCHAR(255),
+    NOTE TEXT,
+    ICON VARCHAR(255),
+    SORT INT,
+    REPORTID INT,
+    ACTIONTYPE INT,
+    PID INT,
+    RESOURCETYPE INT,
+    TEMPLATENAME VARCHAR(255),
+    FUNNAME VARCHAR(255),
+    GUID VARCHAR(255),
+    ADDTIME DATETIME,
+    EDITTIME DATETIME,
+    USERID INT
+);
+
+CREATE TABLE Org_role (
+    ID BIGINT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+    NAME VARCHAR(255),
+    NOTE TEXT,
+    DATASCOPETYPE INT,
+    GUID VARCHAR(255),
+    ADDTIME DATETIME,
+    EDITTIME DATETIME,
+    USERID INT
+);
+
+CREATE TABLE Org_role_resource (
+    ID BIGINT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+    ROLEID INT,
+    RESOURCEID INT,
+    ADDTIME DATETIME,
+    USERID INT
+);
+
+CREATE TABLE Suggestion (
+    ID BIGINT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+    USERNAME VARCHAR(255),
+    EMAIL VARCHAR(255),
+    CONTENT TEXT,
+    ADDTIME DATETIME
+);
+
+CREATE TABLE Tbl_table (
+    ID BIGINT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+    NAME VARCHAR(255),
+    CODE VARCHAR(255),
+    PID INT,
+    SORT INT,
+    NOTE TEXT,
+    ADDTIME DATETIME,
+    EDITTIME DATETIME,
+    USERID INT,
+    GUID VARCHAR(255)
+);
+
+CREATE TABLE Tbl_field (
+    ID BIGINT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+    TABLEID INT,
+    NAME VARCHAR(255),
+    CODE VARCHAR(255),
+    TYPE INT,
+    LENGTH INT,
+    DECIMALS INT,
+    REQUIRED INT,
+    FTABLEID INT,
+    ORGKEY INT,
+    DICTYPEID INT,
+    ISDATANAME INT,
+    ISDATACODE INT,
+    SORT INT,
+    ADDTIME DATETIME,
+    EDITTIME DATETIME,
+    USERID INT,
+    GUID VARCHAR(255)
+);
+
+CREATE TABLE Rpt_report (
+    ID BIGINT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+    NAME VARCHAR(255),
+    CODE VARCHAR(255),
+    TYPE INT,
+    SORT INT,
+    NOTE TEXT,
+    MGROUPLAYOUT INT,
+    GROUPWHEREFIELDID INT,
+    TABLEID INT,
+    DSFIELDIDS TEXT,
+    FGROUPWHEREFIELDID INT,
+    ADDTIME DATETIME,
+    EDITTIME DATETIME,
+    USERID INT,
+    GUID VARCHAR(255)
+);
+
+CREATE TABLE Rpt_reportstructure (
+    ID BIGINT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+    REPORTID INT,
+    TYPE INT,
+    PID INT,
+    ADDTIME DATETIME,
+    EDITTIME DATETIME,
+    USERID INT
+);
+
+CREATE TABLE Rpt_reportelement (
+    ID BIGINT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+    STRUCTUREID INT,
+    ELEMENTNAME VARCHAR(255),
+    ELEMENTVALUE TEXT,
+    ADDTIME DATETIME,
+    EDITTIME DATETIME,
+    USERID INT
+);
+
+CREATE TABLE Fw_flow (
+    ID BIGINT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+    NAME VARCHAR(255),
+    CODE VARCHAR(255),
+    REPORTID INT,
+    SORT INT,
+    NOTE TEXT,
+    ADDTIME DATETIME,
+    EDITTIME DATETIME,
+    USERID INT,
+    GUID VARCHAR(255)
+);
+
+CREATE TABLE Fw_flownode (
+    ID BIGINT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+    FLOWID INT,
+    NAME VARCHAR(255),
+    SN INT,
+    ROLEIDS TEXT,
+    NOTE TEXT,
+    OK_TEXT VARCHAR(255),
+    RE_TEXT VARCHAR(255),
+    ADDTIME DATETIME,
+    EDITTIME DATETIME,
+    USERID INT,
+    GUID VARCHAR(255)
+);
+
+CREATE TABLE Fw_flowcurrent (
+    ID BIGINT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+    GUID VARCHAR(255),
+    FLOWID INT,
+    FLOWNODEID INT,
+    BIZID INT,
+    BIZGUID VARCHAR(255),
+    BIZSTATUS INT,
+    NEXTSN INT,
+    LATESTNODEMSG VARCHAR(255),
+    ADDUSERID INT,
+    ADDTIME DATETIME,
+    EDITUSERID INT,
+    EDITTIME DATETIME
+);
+
+CREATE TABLE Fw_flowhistory (
+    ID BIGINT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+    GUID VARCHAR(255),
+    FLOWID INT,
+    FLOWNODEID INT,
+    BIZID INT,
+    BIZGUID VARCHAR(255),
+    BIZSTATUS INT,
+    OPINION TEXT,
+    AFFIXGUID VARCHAR(255),
+    ADDUSERID INT,
+    ADDTIME DATETIME
+);
+
+CREATE TABLE Sz_dictype (
+    ID BIGINT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+    PID INT,
+    NAME VARCHAR(255),
+    CODE VARCHAR(255),
+    NOTE TEXT,
+    SORT INT,
+    GUID VARCHAR(255),
+    ADDTIME DATETIME,
+    EDITTIME DATETIME,
+    USERID INT
+);
+
+CREATE TABLE Sz_dic (
+    ID BIGINT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+    PID INT,
+    GUID VARCHAR(255),
+    PGUID VARCHAR(255),
+    NAME VARCHAR(255),
+    CODE VARCHAR(255),
+    TYPEID INT,
+    TYPEGUID VARCHAR(255),
+    ISSYS INT,
+    SORT INT,
+    NOTE TEXT,
+    STATUS INT,
+    ISSTAR INT,
+    ADDTIME DATETIME,
+    EDITTIME DATETIME,
+    USERID INT
+);
+
+CREATE TABLE Sz_syncapp (
+    ID BIGINT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+    THIRDNAME VARCHAR(255),
+    APPNAME VARCHAR(255),
+    APPID VARCHAR(255),
+    APPSECRET VARCHAR(255),
+    USERID INT,
+    STATUS INT,
+    ADDTIME DATETIME,
+    EDITTIME DATETIME
+);
+
+CREATE TABLE Sz_accesslog (
+    ID BIGINT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+    URL TEXT,
+    MODULE INT,
+    IP VARCHAR(255),
+    REFER_URL TEXT,
+    THREE_NAVID INT,
+    FROMSS INT,
+    ADDTIME DATETIME,
+    USERID INT
+);
+
+CREATE TABLE Ot_Affix (
+    ID BIGINT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+    AFFIXGUID VARCHAR(255),
+    CURNAME VARCHAR(255),
+    ORINAME VARCHAR(255),
+    THUNAME VARCHAR(255),
+    USERID INT,
+    ADDTIME DATETIME,
+    EDITTIME DATETIME
+);
+
+CREATE TABLE Person (
+    ID BIGINT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+    ADDUSERID BIGINT,
+    ADDTIME DATETIME,
+    EDITUSERID BIGINT,
+    EDITTIME DATETIME,
+    GUID VARCHAR(255),
+    name VARCHAR(255),
+    age INT,
+    edu INT,
+    entertime DATETIME,
+    departid INT,
+    bak1 VARCHAR(255),
+    bak2 TEXT,
+    bak3 VARCHAR(255),
+    edu2 INT,
+    affixguid VARCHAR(255)
+);
+
+-- Seeds: the root department (PID 0), the super user admin (password 123456, stored as FormsAuthentication's
+-- upper-hex MD5), and the dictionary edu_code whose item codes are the values of Person.edu / Person.edu2.
+INSERT INTO Org_depart (ID, PID, NAME, FULLNAME, CODE, GUID, PGUID, SORT, STATUS, VER, ADDTIME, EDITTIME, USERID)
+VALUES (1, 0, '本单位', '本单位', '001', 'a3f1c2d4-5b6e-4f70-8a91-b2c3d4e5f601', '', 1, 1, 1, NOW(), NOW(), 1);
+
+INSERT INTO Org_user (ID, LOGINNAME, CNNAME, PASSWORD, DEPARTID, DEPARTGUID, STATUS, VER, ISADMIN, GUID, SORT, ADDTIME, EDITTIME, USERID)
+VALUES (1, 'admin', '管理员', 'E10ADC3949BA59ABBE56E057F20F883E', 1, 'a3f1c2d4-5b6e-4f70-8a91-b2c3d4e5f601', 1, 1, 1,
+        'b4e2d3c5-6c7f-4081-9ba2-c3d4e5f60712', 1, NOW(), NOW(), 1);
+
+INSERT INTO Sz_dictype (ID, PID, NAME, CODE, SORT, GUID, ADDTIME, EDITTIME, USERID)
+VALUES (1, 0, '学历', 'edu_code', 1, 'c5f3e4d6-7d80-4192-acb3-d4e5f6071823', NOW(), NOW(), 1);
+
+INSERT INTO Sz_dic (PID, GUID, NAME, CODE, TYPEID, TYPEGUID, ISSYS, SORT, STATUS, ADDTIME, EDITTIME, USERID) VALUES
+(0, 'd6a4f5e7-8e91-42a3-bdc4-e5f607182901', '小学', '1', 1, 'c5f3e4d6-7d80-4192-acb3-d4e5f6071823', 1, 1, 1, NOW(), NOW(), 1),
+(0, 'd6a4f5e7-8e91-42a3-bdc4-e5f607182902', '初中', '2', 1, 'c5f3e4d6-7d80-4192-acb3-d4e5f6071823', 1, 2, 1, NOW(), NOW(), 1),
+(0, 'd6a4f5e7-8e91-42a3-bdc4-e5f607182903', '高中', '3', 1, 'c5f3e4d6-7d80-4192-acb3-d4e5f6071823', 1, 3, 1, NOW(), NOW(), 1),
+(0, 'd6a4f5e7-8e91-42a3-bdc4-e5f607182904', '大专', '4', 1, 'c5f3e4d6-7d80-4192-acb3-d4e5f6071823', 1, 4, 1, NOW(), NOW(), 1),
+(0, 'd6a4f5e7-8e91-42a3-bdc4-e5f607182905', '本科', '5', 1, 'c5f3e4d6-7d80-4192-acb3-d4e5f6071823', 1, 5, 1, NOW(), NOW(), 1),
+(0, 'd6a4f5e7-8e91-42a3-bdc4-e5f607182906', '硕士', '6', 1, 'c5f3e4d6-7d80-4192-acb3-d4e5f6071823', 1, 6, 1, NOW(), NOW(), 1),
+(0, 'd6a4f5e7-8e91-42a3-bdc4-e5f607182907', '博士', '7', 1, 'c5f3e4d6-7d80-4192-acb3-d4e5f6071823', 1, 7, 1, NOW(), NOW(), 1);
+
+DELIMITER $$
+
+-- 部门及其所有下级部门的ID，逗号分隔（数据范围“本部门及子部门”、按部门统计）
+CREATE FUNCTION FETCH_CHILD_DEPIDS(p_departid INT) RETURNS TEXT
+READS SQL DATA
+BEGIN
+    DECLARE v_ids TEXT DEFAULT p_departid;
+    DECLARE v_level TEXT DEFAULT p_departid;
+    WHILE v_level IS NOT NULL DO
+        SET v_level = (SELECT GROUP_CONCAT(ID) FROM Org_depart WHERE FIND_IN_SET(PID, v_level));
+        IF v_level IS NOT NULL THEN
+            SET v_ids = CONCAT(v_ids, ',', v_level);
+        END IF;
+    END WHILE;
+    RETURN v_ids;
+END$$
+
+-- 给指定当前环节计算操作码：0 创建人可编辑，-2 创建人可撤回，1 用户的角色在下一环节（可审批），-1 无操作
+CREATE FUNCTION FETCH_OPCODE(p_uid INT, p_roleids TEXT, p_adduserid INT, p_bizstatus INT, p_flowid INT, p_currsn INT, p_nextsn INT) RETURNS INT
+READS SQL DATA
+BEGIN
+    DECLARE v_maxsn INT;
+    DECLARE v_noderoles TEXT;
+    DECLARE v_roleid TEXT;
+    IF p_bizstatus = 1 OR p_bizstatus = 0 THEN
+        RETURN IF(p_uid = p_adduserid, 0, -1);
+    END IF;
+    IF p_bizstatus > 0 AND p_currsn = 1 AND p_uid = p_adduserid THEN
+        RETURN -2;
+    END IF;
+    SET v_maxsn = (SELECT MAX(SN) FROM Fw_flownode WHERE FLOWID = p_flowid);
+    SET v_noderoles = (SELECT ROLEIDS FROM Fw_flownode WHERE FLOWID = p_flowid AND SN =
+        CASE WHEN p_currsn = v_maxsn THEN v_maxsn WHEN p_nextsn <> p_currsn THEN p_nextsn ELSE p_currsn + 1 END LIMIT 1);
+    WHILE p_roleids <> '' DO
+        SET v_roleid = SUBSTRING_INDEX(p_roleids, ',', 1);
+        SET p_roleids = SUBSTRING(p_roleids, CHAR_LENGTH(v_roleid) + 2);
+        IF v_roleid <> '' AND FIND_IN_SET(v_roleid, v_noderoles) THEN
+            RETURN 1;
+        END IF;
+    END WHILE;
+    RETURN -1;
+END$$
+
+-- 给指定当前环节计算是否可以查看：创建人 1-4（按状态），角色在已到达的环节 5-8，-1 不可见
+CREATE FUNCTION IS_VIEWABLE(p_uid INT, p_roleids TEXT, p_adduserid INT, p_flowid INT, p_nextsn INT, p_bizstatus INT) RETURNS INT
+READS SQL DATA
+BEGIN
+    DECLARE v_roleid TEXT;
+    DECLARE v_sn INT;
+    IF p_uid = p_adduserid THEN
+        RETURN CASE WHEN p_bizstatus IN (2, 3) THEN 2 WHEN p_bizstatus = 4 THEN 3 WHEN p_bizstatus = 0 THEN 4 ELSE 1 END;
+    END IF;
+    WHILE p_roleids <> '' DO
+        SET v_roleid = SUBSTRING_INDEX(p_roleids, ',', 1);
+        SET p_roleids = SUBSTRING(p_roleids, CHAR_LENGTH(v_roleid) + 2);
+        IF v_roleid <> '' THEN
+            SET v_sn = (SELECT MAX(SN) FROM Fw_flownode
+                WHERE FLOWID = p_flowid AND SN <= p_nextsn AND SN > 1 AND FIND_IN_SET(v_roleid, ROLEIDS));
+            IF v_sn = p_nextsn THEN
+                RETURN 5;
+            ELSEIF v_sn IS NOT NULL AND p_bizstatus IN (0, 2, 3, 4) THEN
+                RETURN CASE p_bizstatus WHEN 4 THEN 7 WHEN 0 THEN 8 ELSE 6 END;
+            END IF;
+        END IF;
+    END WHILE;
+    RETURN -1;
+END$$
+
+-- 是否等待当前用户审批：已提交或审批中，且用户的某个角色在下一环节
+CREATE FUNCTION IS_WAIT_FOR_AUDIT(p_roleids TEXT, p_flowid INT, p_currsn INT, p_nextsn INT, p_bizstatus INT) RETURNS INT
+READS SQL DATA
+RETURN p_bizstatus IN (2, 3) AND FETCH_OPCODE(0, p_roleids, -1, p_bizstatus, p_flowid, p_currsn, p_nextsn) = 1$$
+
+DELIMITER ;

@@ -1,0 +1,329 @@
+-- SQLite schema of the platform (tables = 003_Out model classes, columns = their properties) and the seed rows.
+-- The build makes business/bin/template.db from this file with the sqlite3 tool.
+-- Table names are case-insensitive in SQLite, as the hand-written SQL (org_depart / Org_depart) needs.
+
+CREATE TABLE Org_user (
+    ID INTEGER PRIMARY KEY AUTOINCREMENT,
+    LOGINNAME TEXT,
+    CNNAME TEXT,
+    PASSWORD TEXT,
+    EMAILTESTCODE TEXT,
+    EMAILTESTTIME DATETIME,
+    DEPARTID INT,
+    DEPARTGUID TEXT,
+    EMAIL TEXT,
+    PHONE TEXT,
+    ROLEIDS TEXT,
+    NOTE TEXT,
+    STATUS INT,
+    VER INT,
+    ISADMIN INT,
+    LASTLOGINTIME DATETIME,
+    BEFORELOGINTIME DATETIME,
+    TOKEN TEXT,
+    GUID TEXT,
+    SORT INT,
+    ADDTIME DATETIME,
+    EDITTIME DATETIME,
+    USERID INT
+);
+
+CREATE TABLE Org_depart (
+    ID INTEGER PRIMARY KEY AUTOINCREMENT,
+    PID INT,
+    NAME TEXT,
+    FULLNAME TEXT,
+    CODE TEXT,
+    GUID TEXT,
+    PGUID TEXT,
+    SORT INT,
+    NOTE TEXT,
+    STATUS INT,
+    VER INT,
+    ADDTIME DATETIME,
+    EDITTIME DATETIME,
+    USERID INT
+);
+
+CREATE TABLE Org_resource (
+    ID INTEGER PRIMARY KEY AUTOINCREMENT,
+    NAME TEXT,
+    CODE TEXT,
+    NOTE TEXT,
+    ICON TEXT,
+    SORT INT,
+    REPORTID INT,
+    ACTIONTYPE INT,
+    PID INT,
+    RESOURCETYPE INT,
+    TEMPLATENAME TEXT,
+    FUNNAME TEXT,
+    GUID TEXT,
+    ADDTIME DATETIME,
+    EDITTIME DATETIME,
+    USERID INT
+);
+
+CREATE TABLE Org_role (
+    ID INTEGER PRIMARY KEY AUTOINCREMENT,
+    NAME TEXT,
+    NOTE TEXT,
+    DATASCOPETYPE INT,
+    GUID TEXT,
+    ADDTIME DATETIME,
+    EDITTIME DATETIME,
+    USERID INT
+);
+
+CREATE TABLE Org_role_resource (
+    ID INTEGER PRIMARY KEY AUTOINCREMENT,
+    ROLEID INT,
+    RESOURCEID INT,
+    ADDTIME DATETIME,
+    USERID INT
+);
+
+CREATE TABLE Suggestion (
+    ID INTEGER PRIMARY KEY AUTOINCREMENT,
+    USERNAME TEXT,
+    EMAIL TEXT,
+    CONTENT TEXT,
+    ADDTIME DATETIME
+);
+
+CREATE TABLE Tbl_table (
+    ID INTEGER PRIMARY KEY AUTOINCREMENT,
+    NAME TEXT,
+    CODE TEXT,
+    PID INT,
+    SORT INT,
+    NOTE TEXT,
+    ADDTIME DATETIME,
+    EDITTIME DATETIME,
+    USERID INT,
+    GUID TEXT
+);
+
+CREATE TABLE Tbl_field (
+    ID INTEGER PRIMARY KEY AUTOINCREMENT,
+    TABLEID INT,
+    NAME TEXT,
+    CODE TEXT,
+    TYPE INT,
+    LENGTH INT,
+    DECIMALS INT,
+    REQUIRED INT,
+    FTABLEID INT,
+    ORGKEY INT,
+    DICTYPEID INT,
+    ISDATANAME INT,
+    ISDATACODE INT,
+    SORT INT,
+    ADDTIME DATETIME,
+    EDITTIME DATETIME,
+    USERID INT,
+    GUID TEXT
+);
+
+CREATE TABLE Rpt_report (
+    ID INTEGER PRIMARY KEY AUTOINCREMENT,
+    NAME TEXT,
+    CODE TEXT,
+    TYPE INT,
+    SORT INT,
+    NOTE TEXT,
+    MGROUPLAYOUT INT,
+    GROUPWHEREFIELDID INT,
+    TABLEID INT,
+    DSFIELDIDS TEXT,
+    FGROUPWHEREFIELDID INT,
+    ADDTIME DATETIME,
+    EDITTIME DATETIME,
+    USERID INT,
+    GUID TEXT
+);
+
+CREATE TABLE Rpt_reportstructure (
+    ID INTEGER PRIMARY KEY AUTOINCREMENT,
+    REPORTID INT,
+    TYPE INT,
+    PID INT,
+    ADDTIME DATETIME,
+    EDITTIME DATETIME,
+    USERID INT
+);
+
+CREATE TABLE Rpt_reportelement (
+    ID INTEGER PRIMARY KEY AUTOINCREMENT,
+    STRUCTUREID INT,
+    ELEMENTNAME TEXT,
+    ELEMENTVALUE TEXT,
+    ADDTIME DATETIME,
+    EDITTIME DATETIME,
+    USERID INT
+);
+
+CREATE TABLE Fw_flow (
+    ID INTEGER PRIMARY KEY AUTOINCREMENT,
+    NAME TEXT,
+    CODE TEXT,
+    REPORTID INT,
+    SORT INT,
+    NOTE TEXT,
+    ADDTIME DATETIME,
+    EDITTIME DATETIME,
+    USERID INT,
+    GUID TEXT
+);
+
+CREATE TABLE Fw_flownode (
+    ID INTEGER PRIMARY KEY AUTOINCREMENT,
+    FLOWID INT,
+    NAME TEXT,
+    SN INT,
+    ROLEIDS TEXT,
+    NOTE TEXT,
+    OK_TEXT TEXT,
+    RE_TEXT TEXT,
+    ADDTIME DATETIME,
+    EDITTIME DATETIME,
+    USERID INT,
+    GUID TEXT
+);
+
+CREATE TABLE Fw_flowcurrent (
+    ID INTEGER PRIMARY KEY AUTOINCREMENT,
+    GUID TEXT,
+    FLOWID INT,
+    FLOWNODEID INT,
+    BIZID INT,
+    BIZGUID TEXT,
+    BIZSTATUS INT,
+    NEXTSN INT,
+    LATESTNODEMSG TEXT,
+    ADDUSERID INT,
+    ADDTIME DATETIME,
+    EDITUSERID INT,
+    EDITTIME DATETIME
+);
+
+CREATE TABLE Fw_flowhistory (
+    ID INTEGER PRIMARY KEY AUTOINCREMENT,
+    GUID TEXT,
+    FLOWID INT,
+    FLOWNODEID INT,
+    BIZID INT,
+    BIZGUID TEXT,
+    BIZSTATUS INT,
+    OPINION TEXT,
+    AFFIXGUID TEXT,
+    ADDUSERID INT,
+    ADDTIME DATETIME
+);
+
+CREATE TABLE Sz_dictype (
+    ID INTEGER PRIMARY KEY AUTOINCREMENT,
+    PID INT,
+    NAME TEXT,
+    CODE TEXT,
+    NOTE TEXT,
+    SORT INT,
+    GUID TEXT,
+    ADDTIME DATETIME,
+    EDITTIME DATETIME,
+    USERID INT
+);
+
+CREATE TABLE Sz_dic (
+    ID INTEGER PRIMARY KEY AUTOINCREMENT,
+    PID INT,
+    GUID TEXT,
+    PGUID TEXT,
+    NAME TEXT,
+    CODE TEXT,
+    TYPEID INT,
+    TYPEGUID TEXT,
+    ISSYS INT,
+    SORT INT,
+    NOTE TEXT,
+    STATUS INT,
+    ISSTAR INT,
+    ADDTIME DATETIME,
+    EDITTIME DATETIME,
+    USERID INT
+);
+
+CREATE TABLE Sz_syncapp (
+    ID INTEGER PRIMARY KEY AUTOINCREMENT,
+    THIRDNAME TEXT,
+    APPNAME TEXT,
+    APPID TEXT,
+    APPSECRET TEXT,
+    USERID INT,
+    STATUS INT,
+    ADDTIME DATETIME,
+    EDITTIME DATETIME
+);
+
+CREATE TABLE Sz_accesslog (
+    ID INTEGER PRIMARY KEY AUTOINCREMENT,
+    URL TEXT,
+    MODULE INT,
+    IP TEXT,
+    REFER_URL TEXT,
+    THREE_NAVID INT,
+    FROMSS INT,
+    ADDTIME DATETIME,
+    USERID INT
+);
+
+CREATE TABLE Ot_Affix (
+    ID INTEGER PRIMARY KEY AUTOINCREMENT,
+    AFFIXGUID TEXT,
+    CURNAME TEXT,
+    ORINAME TEXT,
+    THUNAME TEXT,
+    USERID INT,
+    ADDTIME DATETIME,
+    EDITTIME DATETIME
+);
+
+CREATE TABLE Person (
+    ID INTEGER PRIMARY KEY AUTOINCREMENT,
+    ADDUSERID BIGINT,
+    ADDTIME DATETIME,
+    EDITUSERID BIGINT,
+    EDITTIME DATETIME,
+    GUID TEXT,
+    name TEXT,
+    age INT,
+    edu INT,
+    entertime DATETIME,
+    departid INT,
+    bak1 TEXT,
+    bak2 TEXT,
+    bak3 TEXT,
+    edu2 INT,
+    affixguid TEXT
+);
+
+-- Seeds: the root department (PID 0), the super user admin (password 123456, stored as FormsAuthentication's
+-- upper-hex MD5), and the dictionary edu_code whose item codes are the values of Person.edu / Person.edu2.
+INSERT INTO Org_depart (ID, PID, NAME, FULLNAME, CODE, GUID, PGUID, SORT, STATUS, VER, ADDTIME, EDITTIME, USERID)
+VALUES (1, 0, '本单位', '本单位', '001', 'a3f1c2d4-5b6e-4f70-8a91-b2c3d4e5f601', '', 1, 1, 1, datetime('now', 'localtime'), datetime('now', 'localtime'), 1);
+
+INSERT INTO Org_user (ID, LOGINNAME, CNNAME, PASSWORD, DEPARTID, DEPARTGUID, STATUS, VER, ISADMIN, GUID, SORT, ADDTIME, EDITTIME, USERID)
+VALUES (1, 'admin', '管理员', 'E10ADC3949BA59ABBE56E057F20F883E', 1, 'a3f1c2d4-5b6e-4f70-8a91-b2c3d4e5f601', 1, 1, 1,
+        'b4e2d3c5-6c7f-4081-9ba2-c3d4e5f60712', 1, datetime('now', 'localtime'), datetime('now', 'localtime'), 1);
+
+INSERT INTO Sz_dictype (ID, PID, NAME, CODE, SORT, GUID, ADDTIME, EDITTIME, USERID)
+VALUES (1, 0, '学历', 'edu_code', 1, 'c5f3e4d6-7d80-4192-acb3-d4e5f6071823', datetime('now', 'localtime'), datetime('now', 'localtime'), 1);
+
+INSERT INTO Sz_dic (PID, GUID, NAME, CODE, TYPEID, TYPEGUID, ISSYS, SORT, STATUS, ADDTIME, EDITTIME, USERID) VALUES
+(0, 'd6a4f5e7-8e91-42a3-bdc4-e5f607182901', '小学', '1', 1, 'c5f3e4d6-7d80-4192-acb3-d4e5f6071823', 1, 1, 1, datetime('now', 'localtime'), datetime('now', 'localtime'), 1),
+(0, 'd6a4f5e7-8e91-42a3-bdc4-e5f607182902', '初中', '2', 1, 'c5f3e4d6-7d80-4192-acb3-d4e5f6071823', 1, 2, 1, datetime('now', 'localtime'), datetime('now', 'localtime'), 1),
+(0, 'd6a4f5e7-8e91-42a3-bdc4-e5f607182903', '高中', '3', 1, 'c5f3e4d6-7d80-4192-acb3-d4e5f6071823', 1, 3, 1, datetime('now', 'localtime'), datetime('now', 'localtime'), 1),
+(0, 'd6a4f5e7-8e91-42a3-bdc4-e5f607182904', '大专', '4', 1, 'c5f3e4d6-7d80-4192-acb3-d4e5f6071823', 1, 4, 1, datetime('now', 'localtime'), datetime('now', 'localtime'), 1),
+(0, 'd6a4f5e7-8e91-42a3-bdc4-e5f607182905', '本科', '5', 1, 'c5f3e4d6-7d80-4192-acb3-d4e5f6071823', 1, 5, 1, datetime('now', 'localtime'), datetime('now', 'localtime'), 1),
+(0, 'd6a4f5e7-8e91-42a3-bdc4-e5f607182906', '硕士', '6', 1, 'c5f3e4d6-7d80-4192-acb3-d4e5f6071823', 1, 6, 1, datetime('now', 'localtime'), datetime('now', 'localtime'), 1),
+(0, 'd6a4f5e7-8e91-42a3-bdc4-e5f607182907', '博士', '7', 1, 'c5f3e4d6-7d80-4192-acb3-d4e5f6071823', 1, 7, 1, datetime('now', 'localtime'), datetime('now', 'localtime'), 1);

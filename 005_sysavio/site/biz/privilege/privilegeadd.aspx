@@ -1,0 +1,5 @@
+<%@ Page Language="C#" AutoEventWireup="true" Inherits="sysavio.biz.privilege.privilegeadd" %>
+<%@ Register Src="~/uc/SELBOX.ascx" TagPrefix="uc" TagName="SELBOX" %>
+<form id="form1" runat="server">
+    <uc:SELBOX ID="selbox1" runat="server" />
+</form>
