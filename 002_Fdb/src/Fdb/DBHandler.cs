@@ -789,7 +789,7 @@ namespace Fdb
                     object objDb = p.GetValue(tDb, null);
                     object objt = p.GetValue(t, null);
                     string objType = p.PropertyType.ToString().ToLower();
-                    p.SetValue(tDb, objDb, null);
+                    p.SetValue(tDb, objt != null ? objt : objDb, null);
                 }
                 return Update(tDb);
             }
