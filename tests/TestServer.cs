@@ -45,6 +45,7 @@ namespace Tests
                 if (m.Success) { Url = m.Groups[1].Value; break; }
             }
             if (Url == null) throw new Exception("server did not start:\n" + output);
+            Http.DefaultRequestHeaders.ConnectionClose = true; // the server closes each connection after its answer
             Process.StandardOutput.BaseStream.CopyToAsync(Stream.Null);
         }
 
@@ -60,6 +61,20 @@ namespace Tests
                 .Select(i => form[2 * i] + "=" + HttpUtility.UrlEncode(form[2 * i + 1])));
             var content = new StringContent(body, System.Text.Encoding.UTF8, "application/x-www-form-urlencoded");
             return Http.PostAsync(Url + "handler.ashx?optype=" + optype, content).Result.Content.ReadAsStringAsync().Result;
+        }
+
+        /// <summary>Signs in through the login job, after logout: the server keeps one login for all its clients.</summary>
+        public JObject Login(string user = "admin", string password = "123456")
+        {
+            Send("logout");
+            return Call("login", "YHM", user, "PWD", password);
+        }
+
+        /// <summary>POSTs a raw body to a path of the server (/api, /plugins/...) and returns the body.</summary>
+        public string Post(string path, string body, string contentType)
+        {
+            var content = new StringContent(body, System.Text.Encoding.UTF8, contentType);
+            return Http.PostAsync(Url + path, content).Result.Content.ReadAsStringAsync().Result;
         }
 
         /// <summary>Like Send, for the jobs that answer JSON.</summary>

@@ -111,7 +111,8 @@ namespace webhosting
                 if (splitstr.Length > 1)
                     value = splitstr[1].Split(';')[0];
             }
-            _responseHeaders.Add(new KeyValue { Key = knownResponseHeaderName, Value = value });
+            if (index != HttpWorkerRequest.HeaderContentLength) //MyServer.Send writes the length of what it sends (gzip)
+                _responseHeaders.Add(new KeyValue { Key = knownResponseHeaderName, Value = value });
             base.SendKnownResponseHeader(index, value);
         }
 
