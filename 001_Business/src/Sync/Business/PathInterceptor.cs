@@ -67,7 +67,7 @@ namespace Business
             }
             else
             {
-                string c = ctx.Request.Url.Segments[ctx.Request.Url.Segments.Length - 1];
+                string c = ctx.Request.QueryString["appcode"] ?? ctx.Request.Url.Segments[ctx.Request.Url.Segments.Length - 1];
                 Org_resource o = _ApiBIZ._Qy_Dbcontext.Org_resource.Fetch(new Org_resource() { RESOURCETYPE = 1, CODE = c });
                 if (o != null)
                 {

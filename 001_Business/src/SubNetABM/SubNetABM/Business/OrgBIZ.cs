@@ -2592,7 +2592,7 @@ namespace Business
         {
             string rptid = context.Request["rptid"];
             string appid = context.Request["appid"];
-            string three_navid = context.Request["threenavid"];
+            string three_navid = context.Request["three_navid"];
             string frpetid = context.Request["frptid"];
             Result<Org_resource> result = new Result<Org_resource>();
             try

@@ -653,7 +653,7 @@ namespace Business
 
                     List<Org_resource> resList = this._OrgBIZ.FetchAllResource();
 
-                    List<Org_resource> tmplist1 = resList.Where(p => p.PID.ToInt().ToString() == appid).ToList();
+                    List<Org_resource> tmplist1 = resList.Where(p => p.PID.ToInt() == -appid1).ToList();
 
                     foreach (Org_resource two_res in tmplist1)
                     {
@@ -861,7 +861,7 @@ namespace Business
 
             List<Org_resource> resList = this._OrgBIZ.FetchAllResource();
 
-            List<Org_resource> tmplist1 = resList.Where(p => p.PID.ToInt() == appid).ToList();
+            List<Org_resource> tmplist1 = resList.Where(p => p.PID.ToInt() == -appid).ToList();
 
 
             foreach (Org_resource two_res in tmplist1)
