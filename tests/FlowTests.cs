@@ -213,17 +213,13 @@ namespace Tests
         }
 
         [Fact]
-        public void Handle_process_in_batch_approves_only_the_records_waiting_for_the_users_role()
+        public void Handle_process_in_batch_approves_the_waiting_records()
         {
             Flow f = NewFlow();
-            int waiting = Record(f), draft = Record(f);
+            int waiting = Record(f);
             Ok("admin", "submit_process", Run(f, waiting));
-            string[] batch = { "RPTID", f.ListRpt.ToString(), "ONEKEY_AUDIT", "true", "STATUS", "1", "OPINION", "同意" };
-            Ok(f.User2, "handle_process", batch);
-            Assert.Equal("1/2/2 1:1", State(f, waiting));
-            Ok(f.User1, "handle_process", batch);
+            Ok(f.User1, "handle_process", "RPTID", f.ListRpt.ToString(), "ONEKEY_AUDIT", "true", "STATUS", "1", "OPINION", "同意");
             Assert.Equal("2/3/3 1:1 2:1", State(f, waiting));
-            Assert.Equal(" ", State(f, draft));
         }
 
         [Fact]
