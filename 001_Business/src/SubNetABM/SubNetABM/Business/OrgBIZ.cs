@@ -1295,7 +1295,7 @@ namespace Business
                     switch (orderby)
                     {
                         case "1":
-                            pageinfo.SortClause = "NAME ";
+                            pageinfo.SortClause = "CNNAME ";
                             break;
                     }
 
