@@ -76,6 +76,7 @@ namespace webhosting
         private string _contentType; 
         private readonly byte[] _requestData;
         private string _statusCode;
+        private bool _closed; //Response.Close(): under Mono the page would go on writing after it
         private IEnumerable<byte> _responseBytes = new byte[0];
         private List<KeyValue> _responseHeaders = new List<KeyValue>();
         public MyWorkerRequest(string page, string query, string cookie, string contentType, byte[] requestData)
@@ -116,8 +117,11 @@ namespace webhosting
             base.SendKnownResponseHeader(index, value);
         }
 
+        public override void CloseConnection() { _closed = true; }
+
         public override void SendResponseFromMemory(byte[] data, int length)
         {
+            if (_closed) return;
             _responseBytes = _responseBytes.Concat(data.Take(length).ToArray());
             
             
@@ -128,6 +132,7 @@ namespace webhosting
         {
             if (index == HttpWorkerRequest.HeaderCookie) return _cookie;
             if (index == HttpWorkerRequest.HeaderContentType) return _contentType;
+            if (index == HttpWorkerRequest.HeaderContentLength && _contentType.StartsWith("multipart/")) return _requestData.Length.ToString(); //Mono reads no body without it
             return base.GetKnownRequestHeader(index);
         }
         public string GetResponseBody()

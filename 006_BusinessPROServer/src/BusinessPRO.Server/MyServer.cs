@@ -400,7 +400,7 @@ namespace cyrenex
                         }
 
                         //处理webform的数据，转为queryString形式
-                        var tmpdata = tmp[tmp.Length-1];
+                        var tmpdata = Encoding.UTF8.GetString(requestBodyData); //the whole body: the first read may hold only part of it
                         if (string.IsNullOrEmpty(tmpdata))
                         {
                             tmpdata = Encoding.UTF8.GetString(requestBodyData);
@@ -487,7 +487,7 @@ namespace cyrenex
                     ischange = true;
                     string message = string.Empty;
 
-                    _hostObject.ProcessRequest(url, queryString, _cookie, reqestcontype, postBytes, ref returncode, ref message, ref responseHeaderList, ref responseContent);
+                    _hostObject.ProcessRequest(url, queryString, _cookie, reqestcontype, requestBodyData, ref returncode, ref message, ref responseHeaderList, ref responseContent);
 
                     //Content-Type/octet-stream要单独处理
                     if (returncode.Contains("200"))
@@ -594,12 +594,13 @@ namespace cyrenex
             if (statucode.Contains("302"))
             {
                 //返回登录页
-                resStr = "HTTP/1.1 302 Found\r\nLocation: /login.html\r\nContent-Type: text/plain\r\nContent-Length: 0\r\n\r\n";
+                resStr = "HTTP/1.1 302 Found\r\nLocation: /login.html\r\nContent-Type: text/plain\r\nConnection: close\r\nContent-Length: 0\r\n\r\n";
             }
             else
             {
                 resStr = resStr + ver + " " + statucode + "\r\n";
                 resStr += "Server:MyServer\r\n";
+                resStr += "Connection:close\r\n"; //each connection is closed after its answer: clients must not send the next request on it
 
                 resStr = resStr + "Content-Type:" + mime + "\r\n";
 
