@@ -54,7 +54,8 @@ namespace Dornelor
                     }
 
                     mainPart.Document.Save();
-                    var fs = WordprocessingDocumentToStream(package);
+                    package.Close(); //under Mono the parts cannot be copied into a new package (WordprocessingDocumentToStream)
+                    var fs = new MemoryStream(generatedDocument.ToArray());
                     string fileName = "文档导出_" + DateTime.Now.ToString("yyyyMMddHHmmss") + ".docx";
                     HttpHelper.StreamToWebClient(fs, HttpContext.Current.Response, fileName, "application/octet-stream");
 

@@ -52,7 +52,7 @@ namespace Business
         public FileURL Upload(HttpContext context)
         {
             FileURL file = new FileURL();
-            string path = context.Server.MapPath("~\\Affix\\file");
+            string path = context.Server.MapPath("~/Affix/file");
             if (!Directory.Exists(path))
             {
                 Directory.CreateDirectory(path);
@@ -75,13 +75,13 @@ namespace Business
             string currName = Path.GetFileNameWithoutExtension(uploadFile.FileName) + "_" + DateTime.Now.ToString("yyyyMMddhhmmssffff") + ext;
 
 
-            string savepath = string.Format("{0}\\{1}", path, currName);
+            string savepath = string.Format("{0}/{1}", path, currName);
 
             uploadFile.SaveAs(savepath);
             file.currname = currName;
             file.origname = Path.GetFileName(uploadFile.FileName);
             file.thuname = currName;
-            file.url = "\\Affix\\file\\" + currName;
+            file.url = "/Affix/file/" + currName;
             file.isimg = 0;
             file.ext = ext;
 
@@ -100,7 +100,7 @@ namespace Business
                     {
                         file.width = 350;
                         string thumbail = Path.GetFileNameWithoutExtension(uploadFile.FileName) + "_th" + ext;
-                        string thsavepath = string.Format("{0}\\{1}", path, thumbail);
+                        string thsavepath = string.Format("{0}/{1}", path, thumbail);
                         string createresult = ImageHelper.CreateThumbnailImage(savepath, thsavepath, 350);
                         if (string.IsNullOrEmpty(createresult))
                         {
@@ -178,13 +178,13 @@ namespace Business
             }
 
             //根目录
-            string fatherPath = context.Server.MapPath(@"~\");
+            string fatherPath = context.Server.MapPath("~/");
             //文件列表
             List<PieceFile> fileList = new List<PieceFile>();
            
             foreach (string fnameitem in fnameArr)
             {
-                string[] fnametmpArr = fnameitem.Split('\\');
+                string[] fnametmpArr = fnameitem.Split('\\', '/');
                 string fnametmp = fnametmpArr[fnametmpArr.Length - 1];
                 fnametmpArr = fnametmp.Split('_');
                 int tmpIndex = Convert.ToInt32(fnametmpArr[0]);
@@ -201,13 +201,13 @@ namespace Business
             file.ext = ext;
             file.origname = fullName;
             string currName = Path.GetFileNameWithoutExtension(fullName) + "_" + DateTime.Now.ToString("yyyyMMddhhmmssffff") + ext;
-            string fullPath = string.Format("{0}\\{1}", fatherPath + "Affix\\file", currName);
+            string fullPath = string.Format("{0}/{1}", fatherPath + "Affix/file", currName);
 
             FileMerge(context, fileList, fullPath);
 
             file.currname = currName;
             file.thuname = currName;
-            file.url = "\\Affix\\file\\" + currName;
+            file.url = "/Affix/file/" + currName;
 
             if (ext == ".gif" || ext == ".jpg" || ext == ".jpeg" || ext == ".bmp" || ext == ".png")
             {
@@ -217,7 +217,7 @@ namespace Business
                 if (file.width > 350)
                 {
                     string thumbail = Path.GetFileNameWithoutExtension(file.origname) + "_th" + ext;
-                    string thsavepath = string.Format("{0}\\{1}", fatherPath + "Affix\\file", thumbail);
+                    string thsavepath = string.Format("{0}/{1}", fatherPath + "Affix/file", thumbail);
                     string createresult = ImageHelper.CreateThumbnailImage(fullPath, thsavepath, 350);
                     if (string.IsNullOrEmpty(createresult))
                     {
@@ -263,7 +263,7 @@ namespace Business
                 throw new Exception("文件列表为空");
             }
 
-            string path = context.Server.MapPath(@"~\");
+            string path = context.Server.MapPath("~/");
             foreach (PieceFile file in files)
             {
                 if (!File.Exists(path + file.FileName))
@@ -339,7 +339,7 @@ namespace Business
                 ExecuteResult execresult = _Qy_Dbcontext.Ot_Affix.Delete(id);
                 if (execresult.Success)
                 {
-                    string deletePath = System.Web.HttpContext.Current.Server.MapPath(@"~\affix\file\" + affix.CURNAME);
+                    string deletePath = System.Web.HttpContext.Current.Server.MapPath("~/Affix/file/" + affix.CURNAME);
                     if (File.Exists(deletePath))
                     {
                         File.Delete(deletePath);
@@ -394,7 +394,7 @@ namespace Business
                 int nTotal = Convert.ToInt32(total);
                 int nIndex = Convert.ToInt32(index);
                 //文件存放路径
-                string path = context.Server.MapPath(@"~\Affix\file");
+                string path = context.Server.MapPath("~/Affix/file");
                 if (!Directory.Exists(path))
                 {
                     Directory.CreateDirectory(path);
@@ -416,7 +416,7 @@ namespace Business
 
                 string ext = Path.GetExtension(fileName);
 
-                string partname = path + "\\" + Path.GetFileNameWithoutExtension(fileName) + "_" + affixGUID + ext;
+                string partname = path + "/" + Path.GetFileNameWithoutExtension(fileName) + "_" + affixGUID + ext;
 
                 using (FileStream fs = new FileStream(partname, FileMode.Append, FileAccess.Write))
                 {
@@ -433,7 +433,7 @@ namespace Business
                     //最后一段
                     file.currname = Path.GetFileName(partname);
                     file.origname = fileName;
-                    file.url = "\\Affix\\file\\" + file.currname;
+                    file.url = "/Affix/file/" + file.currname;
                     file.isimg = 0;
                     file.ext = ext;
 
