@@ -400,7 +400,7 @@ namespace cyrenex
                         }
 
                         //处理webform的数据，转为queryString形式
-                        var tmpdata = tmp[tmp.Length-1];
+                        var tmpdata = Encoding.UTF8.GetString(requestBodyData); //the whole body: the first read may hold only part of it
                         if (string.IsNullOrEmpty(tmpdata))
                         {
                             tmpdata = Encoding.UTF8.GetString(requestBodyData);
@@ -487,7 +487,7 @@ namespace cyrenex
                     ischange = true;
                     string message = string.Empty;
 
-                    _hostObject.ProcessRequest(url, queryString, _cookie, reqestcontype, postBytes, ref returncode, ref message, ref responseHeaderList, ref responseContent);
+                    _hostObject.ProcessRequest(url, queryString, _cookie, reqestcontype, requestBodyData, ref returncode, ref message, ref responseHeaderList, ref responseContent);
 
                     //Content-Type/octet-stream要单独处理
                     if (returncode.Contains("200"))
