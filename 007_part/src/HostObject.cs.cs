@@ -94,6 +94,14 @@ namespace webhosting
         {
             return "";
         }
+        public override string GetHttpVerbName()
+        {
+            return _requestData.Length > 0 ? "POST" : "GET"; //MyServer reads a body for POST only
+        }
+        public override string GetRawUrl()
+        {
+            return GetFilePath() + (string.IsNullOrEmpty(GetQueryString()) ? "" : "?" + GetQueryString()); //base gives "/biz//dic/x.html"
+        }
         public override void SendStatus(int statusCode, string statusDescription)
         {
             _statusCode = statusCode + " " + statusDescription;
@@ -126,6 +134,7 @@ namespace webhosting
 
         public override string GetKnownRequestHeader(int index)
         {
+            if (index == HttpWorkerRequest.HeaderContentLength) return _requestData.Length.ToString(); //the body MyServer read (Mono reads none without it)
             if (index == HttpWorkerRequest.HeaderCookie) return _cookie;
             if (index == HttpWorkerRequest.HeaderContentType) return _contentType;
             return base.GetKnownRequestHeader(index);

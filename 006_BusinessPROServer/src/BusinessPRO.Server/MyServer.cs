@@ -429,9 +429,10 @@ namespace cyrenex
                         return;
                     }
                     //默认路径,gzip压缩后偶尔加载文件不全需刷新
-                    queryString = "appcode="+ url;
+                    if ("POST".Equals(method)) extName = "ashx"; //POST /api, /plugins/<Assembly>/<Class>: PathInterceptor answers JSON
+                    else { queryString = "appcode="+ url;
                     url = "manageforapp.aspx";
-                    extName = "aspx";
+                    extName = "aspx"; }
                 }
                 else
                 {
@@ -463,8 +464,7 @@ namespace cyrenex
                                 }
                             }
 
-                            url = url.Replace(".html", ".aspx");
-                            extName = "aspx";
+                            extName = "aspx"; //*.html: HtmlInterceptor (web.config) opens the page
                             //重新赋值物理路径
                             realPath = _physicalDir.TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar + HttpUtility.UrlDecode(url);
                         }
@@ -487,7 +487,7 @@ namespace cyrenex
                     ischange = true;
                     string message = string.Empty;
 
-                    _hostObject.ProcessRequest(url, queryString, _cookie, reqestcontype, postBytes, ref returncode, ref message, ref responseHeaderList, ref responseContent);
+                    _hostObject.ProcessRequest(url, queryString, _cookie, reqestcontype, requestBodyData, ref returncode, ref message, ref responseHeaderList, ref responseContent);
 
                     //Content-Type/octet-stream要单独处理
                     if (returncode.Contains("200"))
@@ -594,12 +594,12 @@ namespace cyrenex
             if (statucode.Contains("302"))
             {
                 //返回登录页
-                resStr = "HTTP/1.1 302 Found\r\nLocation: /login.html\r\nContent-Type: text/plain\r\nContent-Length: 0\r\n\r\n";
+                resStr = "HTTP/1.1 302 Found\r\nLocation: /login.html\r\nContent-Type: text/plain\r\nConnection: close\r\nContent-Length: 0\r\n\r\n";
             }
             else
             {
                 resStr = resStr + ver + " " + statucode + "\r\n";
-                resStr += "Server:MyServer\r\n";
+                resStr += "Server:MyServer\r\nConnection: close\r\n"; //each connection is closed after its answer: clients must not reuse it
 
                 resStr = resStr + "Content-Type:" + mime + "\r\n";
 

@@ -542,7 +542,7 @@ namespace Business
 
                 NHashtable para = new NHashtable();
 
-                string sqlClause = "select bizguid,bizstatus as status,bizstatus_txt as statustxt,note as message,adduserid,addtime,edituserid,edittime from " + viewName + " where ver > " + syncGetFlowStatusRequest.Ver;
+                string sqlClause = "select bizguid,bizstatus as status,bizstatus_txt as statustxt,latestnodemsg as message,adduserid,addtime,edituserid,edittime from " + viewName + " where ver > " + syncGetFlowStatusRequest.Ver;
 
                 if (!string.IsNullOrEmpty(syncGetFlowStatusRequest.GUID))
                 {
