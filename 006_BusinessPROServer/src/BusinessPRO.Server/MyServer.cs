@@ -429,9 +429,10 @@ namespace cyrenex
                         return;
                     }
                     //默认路径,gzip压缩后偶尔加载文件不全需刷新
-                    queryString = "appcode="+ url;
+                    if ("POST".Equals(method)) extName = "ashx"; //POST /api, /plugins/<Assembly>/<Class>: PathInterceptor answers JSON
+                    else { queryString = "appcode="+ url;
                     url = "manageforapp.aspx";
-                    extName = "aspx";
+                    extName = "aspx"; }
                 }
                 else
                 {
@@ -463,8 +464,7 @@ namespace cyrenex
                                 }
                             }
 
-                            url = url.Replace(".html", ".aspx");
-                            extName = "aspx";
+                            extName = "aspx"; //*.html: HtmlInterceptor (web.config) opens the page
                             //重新赋值物理路径
                             realPath = _physicalDir.TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar + HttpUtility.UrlDecode(url);
                         }
