@@ -594,12 +594,12 @@ namespace cyrenex
             if (statucode.Contains("302"))
             {
                 //返回登录页
-                resStr = "HTTP/1.1 302 Found\r\nLocation: /login.html\r\nContent-Type: text/plain\r\nContent-Length: 0\r\n\r\n";
+                resStr = "HTTP/1.1 302 Found\r\nLocation: /login.html\r\nConnection: close\r\nContent-Type: text/plain\r\nContent-Length: " + contentBytes.Length + "\r\n\r\n";
             }
             else
             {
                 resStr = resStr + ver + " " + statucode + "\r\n";
-                resStr += "Server:MyServer\r\n";
+                resStr += "Server:MyServer\r\nConnection: close\r\n";
 
                 resStr = resStr + "Content-Type:" + mime + "\r\n";
 
