@@ -103,9 +103,7 @@ namespace Tests
             server.Login();
             Tuple<int, string> t = NewTable(Call, "临时");
             Assert.Equal("存在关联页面，暂不能删除！", (string)server.Call("del_table", "ID", t.Item1.ToString())["ErrorString"]);
-            foreach (var rpt in Db.GetDataTable("select ID from Rpt_report where TABLEID = " + t.Item1).Select())
-                Assert.True((bool)server.Call("del_report", "ID", rpt[0].ToString())["Success"]);
-            Assert.True((bool)server.Call("del_table", "ID", t.Item1.ToString())["Success"]);
+            DropTable(t.Item1);
             Assert.False(Db.IsTableExist(t.Item2));
             Assert.Equal("", Scalar("select ID from Tbl_table where ID = " + t.Item1));
         }
@@ -157,11 +155,42 @@ namespace Tests
             NewField(Call, t.Item1, "品名", "3");
             int f = NewField(Call, t.Item1, "数量", "1");
             Assert.Equal("字段存在报表要素，暂不可删除！", (string)server.Call("del_field", "ID", f.ToString())["ErrorString"]);
-            foreach (var s in Db.GetDataTable("select STRUCTUREID from Rpt_reportelement where ELEMENTNAME like '_BDZD' and ELEMENTVALUE = '" + f + "'").Select())
-                Assert.True((bool)server.Call("del_report_elem", "ID", s[0].ToString())["Success"]);
-            Assert.True((bool)server.Call("del_field", "ID", f.ToString())["Success"]);
+            DropField(f);
             Assert.Equal("", ColumnType(t.Item2, "FIELD_2"));
             Assert.Equal("varchar(50)", ColumnType(t.Item2, "FIELD_1"));
+        }
+
+        /// <summary>删去表的页面后删表</summary>
+        void DropTable(int table)
+        {
+            foreach (var rpt in Db.GetDataTable("select ID from Rpt_report where TABLEID = " + table).Select())
+                Assert.True((bool)server.Call("del_report", "ID", rpt[0].ToString())["Success"]);
+            Assert.True((bool)server.Call("del_table", "ID", table.ToString())["Success"]);
+        }
+
+        /// <summary>删去绑定字段的页面要素后删字段</summary>
+        void DropField(int field)
+        {
+            foreach (var s in Db.GetDataTable("select STRUCTUREID from Rpt_reportelement where ELEMENTNAME like '_BDZD' and ELEMENTVALUE = '" + field + "'").Select())
+                Assert.True((bool)server.Call("del_report_elem", "ID", s[0].ToString())["Success"]);
+            Assert.True((bool)server.Call("del_field", "ID", field.ToString())["Success"]);
+        }
+
+        [Fact]
+        public void New_table_and_field_codes_skip_those_still_in_use_after_a_delete()
+        {
+            server.Login();
+            Tuple<int, string> a = NewTable(Call, "甲"), b = NewTable(Call, "乙");
+            int f1 = NewField(Call, b.Item1, "一", "3");
+            NewField(Call, b.Item1, "二", "1");
+            DropTable(a.Item1);
+            DropField(f1);
+            Tuple<int, string> c = NewTable(Call, "丙");
+            Assert.NotEqual(b.Item2, c.Item2);
+            Assert.Equal("integer", ColumnType(c.Item2, "ID"));
+            int f3 = NewField(Call, b.Item1, "三", "2", "LEN", "9", "DECI", "3");
+            Assert.Equal("FIELD_3", Scalar("select CODE from Tbl_field where ID = " + f3));
+            Assert.Equal("int,decimal(9,3)", ColumnType(b.Item2, "FIELD_2") + "," + ColumnType(b.Item2, "FIELD_3"));
         }
 
         [Fact]

@@ -217,6 +217,7 @@ namespace Business
                 else
                 {
                     int count = _Qy_Dbcontext.Tbl_table.FetchCount(new Tbl_table() {USERID = SessionBIZ.FetchCurrUser().ID.ToInt() });
+                    while (_Qy_Dbcontext.FetchBaseDbLogic().IsTableExist("TBL_" + SessionBIZ.FetchCurrUser().ID.ToInt() + "_" + (count + 1))) count++;
                     tbl_table.CODE = "TBL_" + SessionBIZ.FetchCurrUser().ID.ToInt() + "_" + (count + 1);
                     tbl_table.ADDTIME = DateTime.Now;
                     tbl_table.GUID = Guid.NewGuid().ToString();
@@ -714,6 +715,7 @@ namespace Business
                 else
                 {   //code由系统生成 code= FIELD_当前表的字段总数+1
                     int count = _Qy_Dbcontext.Tbl_field.FetchCount(new Tbl_field() { TABLEID = tbl_table.ID.ToInt(), USERID = SessionBIZ.FetchCurrUser().USERID });
+                    while (_Qy_Dbcontext.Tbl_field.IsFieldExist(new FieldClass() { TableName = tbl_table.CODE, FieldName = "FIELD_" + (count + 1) })) count++;
                     tbl_field.CODE = "FIELD_" + (count + 1);
                     tbl_field.ADDTIME = DateTime.Now;
                     tbl_field.GUID = Guid.NewGuid().ToString();
