@@ -24,10 +24,10 @@ namespace Tests
             this.server = server;
         }
 
-        static readonly DBHandler<Model.Tbl_table> Db = DBHandlerFactory.GetHandler2<Model.Tbl_table>(
+        internal static readonly DBHandler<Model.Tbl_table> Db = DBHandlerFactory.GetHandler2<Model.Tbl_table>(
             "Data Source=/" + TestServer.AppCode + "_data/" + TestServer.AppCode + ".db", DatabaseType.SQLite);
 
-        static string Scalar(string sql)
+        internal static string Scalar(string sql)
         {
             return Convert.ToString(Db.GetDataObject(sql));
         }

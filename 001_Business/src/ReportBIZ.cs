@@ -330,6 +330,7 @@ namespace Business
 
                 foreach (Rpt_reportelement rpt_reportelement in rpt_reportelementlst)
                 {
+                    RPT_reportstructure.ID = 0;
                     if (RPT_reportstructure.TYPE == 4 || RPT_reportstructure.TYPE == 6 || RPT_reportstructure.TYPE == 8)
                     {
                         if (rpt_reportelement.ELEMENTNAME.Contains("BDZD"))

@@ -705,7 +705,7 @@ namespace Business
             {
                 obj.EXP = reportElementObj.ELEMENTVALUE;
             }
-            reportElementObj = elementList.FirstOrDefault(p => p.ELEMENTNAME == "CJSPXH");
+            reportElementObj = elementList.FirstOrDefault(p => p.ELEMENTNAME == "CSORT");
             if (reportElementObj != null
                 && !string.IsNullOrEmpty(reportElementObj.ELEMENTVALUE))
             {

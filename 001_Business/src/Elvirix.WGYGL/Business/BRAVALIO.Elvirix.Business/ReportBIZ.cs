@@ -288,7 +288,7 @@ namespace Business
                             cross_report.WhereClause += " and ";
 
                         cross_report.WhereClause += "year(" + f.CODE + ")= @" + f.CODE;
-                        cross_report.WhereHashtable.Add(f.CODE, val);
+                        cross_report.WhereHashtable.Add(f.CODE, val.ToInt());
                     }
                     else  if (condition == "6")//按扩展属性截取格式查询
                     {
@@ -495,13 +495,14 @@ namespace Business
                 {
                     string export_filename = cross_report.Rpt_Report.NAME + "导出_" + DateTime.Now.ToString("yyyyMMddHHmmss") + ".xls";
                     string exportFileFullPath = context.Server.MapPath("~/Affix/file/") + export_filename;
+                    System.IO.Directory.CreateDirectory(context.Server.MapPath("~/Affix/file/"));
                     ExcelHelper excelhelper = new ExcelHelper(exportFileFullPath);
                     string Title = string.Empty;
                     int level = 1;
                     foreach (Key y_title in cross_report.Y_Title_List)
                     {
                         string[] arr = y_title.Type.Split('#');
-                        int type = Convert.ToInt32(arr[0]);
+                        int type = Convert.ToInt32(arr[1]);
                         if (type > level)
                         {
                             level = type;
@@ -515,7 +516,7 @@ namespace Business
                     foreach (Key y_title in cross_report.Y_Title_List)
                     {
                         string[] arr = y_title.Type.Split('#');
-                        int type = Convert.ToInt32(arr[0]);
+                        int type = Convert.ToInt32(arr[1]);
                         if (type == 2)
                         {
                             List<Key> child_key = cross_report.Y_Title_List.Where(p => p.PCode == y_title.Code).ToList<Key>();
@@ -552,7 +553,7 @@ namespace Business
                     foreach (Key x_title in cross_report.X_Title_List)
                     {
                         string[] arr = x_title.Type.Split('#');
-                        int type = Convert.ToInt32(arr[0]);
+                        int type = Convert.ToInt32(arr[1]);
                         if (type == 1)
                         {
                             if (!string.IsNullOrEmpty(Title))
