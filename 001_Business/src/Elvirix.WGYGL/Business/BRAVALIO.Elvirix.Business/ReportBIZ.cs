@@ -495,7 +495,6 @@ namespace Business
                 {
                     string export_filename = cross_report.Rpt_Report.NAME + "导出_" + DateTime.Now.ToString("yyyyMMddHHmmss") + ".xls";
                     string exportFileFullPath = context.Server.MapPath("~/Affix/file/") + export_filename;
-                    System.IO.Directory.CreateDirectory(context.Server.MapPath("~/Affix/file/"));
                     ExcelHelper excelhelper = new ExcelHelper(exportFileFullPath);
                     string Title = string.Empty;
                     int level = 1;
