@@ -3,7 +3,6 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Data.SQLite;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -55,11 +54,7 @@ namespace Tests
 
         string Db(string sql)
         {
-            using (var conn = new SQLiteConnection("Data Source=/" + TestServer.AppCode + "_data/" + TestServer.AppCode + ".db"))
-            {
-                conn.Open();
-                return Convert.ToString(new SQLiteCommand(sql, conn).ExecuteScalar());
-            }
+            return Convert.ToString(server.Db(sql));
         }
 
         JToken Me()

@@ -1,6 +1,5 @@
 using System;
 using System.Data;
-using System.Data.SQLite;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
@@ -82,7 +81,7 @@ namespace Tests
             Assert.True(File.Exists(Stored((string)up["currname"])));
             Assert.True((bool)server.Call("del_file", "ID", (string)up["id"])["Success"]);
             Assert.False(File.Exists(Stored((string)up["currname"])));
-            Assert.Equal(0L, Db("select count(1) from Ot_Affix where ID=" + up["id"]));
+            Assert.Equal(0L, server.Db("select count(1) from Ot_Affix where ID=" + up["id"]));
         }
 
         [Fact]
@@ -107,8 +106,8 @@ namespace Tests
             byte[] xlsx = Xlsx("姓名_FIELD_1,年龄_FIELD_2,工资_FIELD_3", "张三,30,1234.5", "李四,41,");
             JObject r = JObject.Parse(Upload("import_data", "imp.xlsx", xlsx, "RPTID", t[2].ToString(), "appid", t[0].ToString()));
             Assert.Equal("导入完成！共计2条记录！", (string)r["ErrorString"]);
-            string code = (string)Db("select CODE from Tbl_table where ID=" + t[1]);
-            Assert.Equal("张三:30:1234.5|李四:41:", Db("select group_concat(FIELD_1||':'||FIELD_2||':'||ifnull(FIELD_3,''),'|') from " + code));
+            string code = (string)server.Db("select CODE from Tbl_table where ID=" + t[1]);
+            Assert.Equal("张三:30:1234.5|李四:41:", server.Db("select group_concat(FIELD_1||':'||FIELD_2||':'||ifnull(FIELD_3,''),'|') from " + code));
         }
 
         [Fact]
@@ -121,7 +120,7 @@ namespace Tests
             string url1 = (string)JObject.Parse(Upload("upload", "1_imp.xlsx", xlsx.Skip(300).ToArray()))["url"];
             JObject r = server.Call("import_data_ok", "fnames", url0 + "|" + url1, "fullname", "导入.xlsx", "RPTID", t[2].ToString(), "appid", t[0].ToString());
             Assert.Equal("导入完成！共计1条记录！", (string)r["ErrorString"]);
-            Assert.Equal("王五", Db("select FIELD_1 from " + Db("select CODE from Tbl_table where ID=" + t[1]) + " where FIELD_2=22"));
+            Assert.Equal("王五", server.Db("select FIELD_1 from " + server.Db("select CODE from Tbl_table where ID=" + t[1]) + " where FIELD_2=22"));
         }
 
         [Fact]
@@ -192,7 +191,7 @@ namespace Tests
             Assert.Equal("导入失败！第2行  字段工资_FIELD_3值不是数字！", import(new[] { "工资_FIELD_3", "x1" }));
             OtherUser();
             Assert.Equal("    无权！", import(new[] { "姓名_FIELD_1", "x" }));
-            Assert.Equal(0L, Db("select count(1) from " + Db("select CODE from Tbl_table where ID=" + t[1])));
+            Assert.Equal(0L, server.Db("select count(1) from " + server.Db("select CODE from Tbl_table where ID=" + t[1])));
         }
 
         [Fact]
@@ -243,16 +242,6 @@ namespace Tests
             return Path.Combine(server.Dir, "business", "Affix", "file", name);
         }
 
-        static object Db(string sql)
-        {
-            using (SQLiteConnection conn = new SQLiteConnection("Data Source=/" + TestServer.AppCode + "_data/" + TestServer.AppCode + ".db"))
-            {
-                conn.Open();
-                using (SQLiteCommand cmd = new SQLiteCommand(sql, conn))
-                    return cmd.ExecuteScalar();
-            }
-        }
-
         /// <summary>应用 + 表 + 三个字段（姓名 字符、年龄 整数、工资 数值），返回 {应用ID, 表ID, 表单报表ID}</summary>
         int[] MakeTable()
         {
@@ -261,7 +250,7 @@ namespace Tests
             int table = (int)server.Call("add_table", "NAME", "人员" + tag, "APPID", app.ToString())["Data"][0];
             foreach (string[] f in new[] { new[] { "姓名", "3" }, new[] { "年龄", "1" }, new[] { "工资", "2" } })
                 Assert.True((bool)server.Call("add_field", "PID", table.ToString(), "NAME", f[0], "TYPE", f[1])["Success"]);
-            return new[] { app, table, Convert.ToInt32(Db("select ID from Rpt_report where TYPE=1 and TABLEID=" + table)) };
+            return new[] { app, table, Convert.ToInt32(server.Db("select ID from Rpt_report where TYPE=1 and TABLEID=" + table)) };
         }
 
         /// <summary>第一行为列名，逗号分隔</summary>

@@ -1,5 +1,4 @@
 using System;
-using System.Data.SQLite;
 using System.Linq;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -83,30 +82,21 @@ namespace Tests
             return new[] { "RPTID", f.ListRpt.ToString(), "ID", record.ToString() }.Concat(form).ToArray();
         }
 
-        static object Sql(string sql)
-        {
-            using (var c = new SQLiteConnection("Data Source=/" + TestServer.AppCode + "_data/" + TestServer.AppCode + ".db"))
-            {
-                c.Open();
-                return new SQLiteCommand(sql, c).ExecuteScalar();
-            }
-        }
-
         /// <summary>Fw_flowcurrent of the record as "SN of its node/BIZSTATUS/NEXTSN", then its Fw_flowhistory
         /// rows as "SN:BIZSTATUS" in order.</summary>
-        static string State(Flow f, int record)
+        string State(Flow f, int record)
         {
             string where = " where x.FLOWID=" + f.Id + " and x.BIZID=" + record;
-            return Sql("select ifnull(n.SN,0)||'/'||ifnull(x.BIZSTATUS,'-')||'/'||x.NEXTSN from Fw_flowcurrent x left join Fw_flownode n on n.ID=x.FLOWNODEID" + where)
-                + " " + Sql("select group_concat(s, ' ') from (select n.SN||':'||x.BIZSTATUS as s from Fw_flowhistory x join Fw_flownode n on n.ID=x.FLOWNODEID" + where + " order by x.ID)");
+            return server.Db("select ifnull(n.SN,0)||'/'||ifnull(x.BIZSTATUS,'-')||'/'||x.NEXTSN from Fw_flowcurrent x left join Fw_flownode n on n.ID=x.FLOWNODEID" + where)
+                + " " + server.Db("select group_concat(s, ' ') from (select n.SN||':'||x.BIZSTATUS as s from Fw_flowhistory x join Fw_flownode n on n.ID=x.FLOWNODEID" + where + " order by x.ID)");
         }
 
         [Fact]
         public void Add_flow_binds_the_flow_to_the_list_report_and_creates_its_view()
         {
             Flow f = NewFlow();
-            Assert.Equal(1L, Sql("select count(1) from Fw_flow where ID=" + f.Id + " and REPORTID=" + f.ListRpt));
-            Assert.Equal(1L, Sql("select count(1) from sqlite_master where type='view' and name='v_" + f.Code + "'"));
+            Assert.Equal(1L, server.Db("select count(1) from Fw_flow where ID=" + f.Id + " and REPORTID=" + f.ListRpt));
+            Assert.Equal(1L, server.Db("select count(1) from sqlite_master where type='view' and name='v_" + f.Code + "'"));
         }
 
         [Fact]
@@ -148,7 +138,7 @@ namespace Tests
         {
             Flow f = NewFlow();
             int id = Id(server.Call("add_flownode", "PID", f.Id.ToString(), "NAME", "三审", "SN", "4", "ROLES", f.Roles[0] + "," + f.Roles[1]));
-            Assert.Equal(f.Id + "/4/" + f.Roles[0] + "," + f.Roles[1], Sql("select FLOWID||'/'||SN||'/'||ROLEIDS from Fw_flownode where ID=" + id));
+            Assert.Equal(f.Id + "/4/" + f.Roles[0] + "," + f.Roles[1], server.Db("select FLOWID||'/'||SN||'/'||ROLEIDS from Fw_flownode where ID=" + id));
         }
 
         [Fact]
@@ -230,7 +220,7 @@ namespace Tests
             Ok("admin", "submit_process", Run(f, rec));
             Ok("admin", "cancel_process", Run(f, rec));
             Assert.Equal("0/-/2 1:1", State(f, rec));
-            Assert.Equal("取消提交", Sql("select LATESTNODEMSG from Fw_flowcurrent where BIZID=" + rec + " and FLOWID=" + f.Id));
+            Assert.Equal("取消提交", server.Db("select LATESTNODEMSG from Fw_flowcurrent where BIZID=" + rec + " and FLOWID=" + f.Id));
         }
 
         [Fact]

@@ -1,4 +1,5 @@
 using System;
+using System.Data.SQLite;
 using System.Diagnostics;
 using System.IO;
 using System.Net.Http;
@@ -61,6 +62,16 @@ namespace Tests
                 .Select(i => form[2 * i] + "=" + HttpUtility.UrlEncode(form[2 * i + 1])));
             var content = new StringContent(body, System.Text.Encoding.UTF8, "application/x-www-form-urlencoded");
             return Http.PostAsync(Url + "handler.ashx?optype=" + optype, content).Result.Content.ReadAsStringAsync().Result;
+        }
+
+        /// <summary>One value read from the server's SQLite file.</summary>
+        public object Db(string sql)
+        {
+            using (var conn = new SQLiteConnection("Data Source=/" + AppCode + "_data/" + AppCode + ".db"))
+            {
+                conn.Open();
+                return new SQLiteCommand(sql, conn).ExecuteScalar();
+            }
         }
 
         /// <summary>Signs in through the login job, after logout: the server keeps one login for all its clients.</summary>
