@@ -429,10 +429,16 @@ namespace cyrenex
                         return;
                     }
                     //默认路径,gzip压缩后偶尔加载文件不全需刷新
-                    if ("POST".Equals(method)) extName = "ashx"; //POST /api, /plugins/<Assembly>/<Class>: PathInterceptor answers JSON
-                    else { queryString = "appcode="+ url;
-                    url = "manageforapp.aspx";
-                    extName = "aspx"; }
+                    if ("POST".Equals(method))
+                    {
+                        extName = "ashx"; //POST /api, /plugins/<Assembly>/<Class>: PathInterceptor answers JSON
+                    }
+                    else
+                    {
+                        queryString = "appcode="+ url;
+                        url = "manageforapp.aspx";
+                        extName = "aspx";
+                    }
                 }
                 else
                 {
