@@ -73,6 +73,21 @@ namespace Tests
         }
 
         [Fact]
+        public void A_second_sign_in_or_a_registration_without_logout_is_the_one_that_counts()
+        {
+            server.Login();
+            string name = "a" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            server.Call("register", "YHM", name, "NC", name, "PWD", "abc123", "PWD2", "abc123", "EMAIL", name + "@x.cn");
+            Assert.Equal(name, (string)Me()["LOGINNAME"]);
+            server.Call("login", "YHM", "admin", "PWD", "123456");
+            server.Call("login", "YHM", "admin", "PWD", "123456");
+            Assert.Equal("admin", (string)Me()["LOGINNAME"]);
+            Assert.Equal(HttpStatusCode.OK, server.Http.GetAsync(server.Url + "biz/manage.html").Result.StatusCode);
+            server.Call("login", "YHM", name, "PWD", "abc123");
+            Assert.Equal(name, (string)Me()["LOGINNAME"]);
+        }
+
+        [Fact]
         public void Logout_redirects_to_the_login_page_and_ends_the_login()
         {
             server.Login();

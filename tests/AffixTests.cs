@@ -133,6 +133,7 @@ namespace Tests
                 AltChunk chunk = doc.MainDocumentPart.Document.Body.Elements<AltChunk>().Single();
                 Assert.Contains("导出 Word 测试", new StreamReader(doc.MainDocumentPart.GetPartById(chunk.Id).GetStream()).ReadToEnd());
             }
+            Assert.EndsWith(".docx\"", fileName);
         }
 
         [Fact]
@@ -142,6 +143,7 @@ namespace Tests
             byte[] pdf = Post("exportpdf", "content", HttpUtility.UrlEncode("<html><body><p>导出 PDF 测试<br></p></body></html>"));
             Assert.StartsWith("%PDF", Encoding.ASCII.GetString(pdf));
             Assert.Matches("/Type\\s*/Page[^s]", Encoding.ASCII.GetString(pdf));
+            Assert.EndsWith(".pdf\"", fileName);
         }
 
         [Fact]
@@ -154,6 +156,9 @@ namespace Tests
             Assert.Equal("application/octet-stream", res.Content.Headers.ContentType.MediaType);
             Assert.Equal((string)up["currname"], res.Content.Headers.ContentDisposition.FileName.Trim('"'));
             Assert.Equal(new byte[] { 0, 1, 2, 255 }, res.Content.ReadAsByteArrayAsync().Result);
+            Directory.CreateDirectory(Path.Combine(server.Dir, "business", "version"));
+            File.WriteAllText(Path.Combine(server.Dir, "business", "version", "x.valrotec"), "v1");
+            Assert.Equal("v1", server.Get("download.aspx?vertype=x.valrotec"));
         }
 
         [Fact]
@@ -222,11 +227,15 @@ namespace Tests
             return server.Http.PostAsync(server.Url + "handler.ashx?optype=" + optype, content).Result.Content.ReadAsStringAsync().Result;
         }
 
+        string fileName; // of the last Post's attachment
+
         byte[] Post(string optype, params string[] form)
         {
             string body = string.Join("&", Enumerable.Range(0, form.Length / 2).Select(i => form[2 * i] + "=" + HttpUtility.UrlEncode(form[2 * i + 1])));
             StringContent content = new StringContent(body, Encoding.UTF8, "application/x-www-form-urlencoded");
-            return server.Http.PostAsync(server.Url + "handler.ashx?optype=" + optype, content).Result.Content.ReadAsByteArrayAsync().Result;
+            HttpResponseMessage res = server.Http.PostAsync(server.Url + "handler.ashx?optype=" + optype, content).Result;
+            fileName = res.Content.Headers.ContentDisposition?.FileName;
+            return res.Content.ReadAsByteArrayAsync().Result;
         }
 
         /// <summary>.aspx 页面（服务器以 gzip 发送）</summary>

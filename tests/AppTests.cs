@@ -204,6 +204,7 @@ namespace Tests
             Assert.Contains(b, ids);
             Assert.DoesNotContain(a.Id, ids);
             Assert.Equal(new[] { "乙行", "甲行" }, p["Lastest"].Select(x => (string)x["name"]).OrderBy(x => x, StringComparer.Ordinal));
+            Assert.Equal(HttpStatusCode.OK, server.Http.GetAsync(server.Url + ((string)p["Lastest"][0]["type"]).Substring(1)).Result.StatusCode);
         }
 
         [Fact]

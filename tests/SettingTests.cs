@@ -409,11 +409,9 @@ namespace Tests
         [Fact]
         public void Pages_open_through_the_server_and_designer_pages_only_for_an_admin()
         {
-            string site = Path.Combine(server.Dir, "business");
-            string[] pages = Directory.GetFiles(site, "*.aspx", SearchOption.AllDirectories)
-                .Select(f => f.Substring(site.Length + 1).Replace(".aspx", ".html"))
-                .Where(p => p != "biz/app/list.html").ToArray(); // listforapp.html is registered, its markup is list.aspx
-            string[] designer = { "biz/depart/", "biz/dic/", "biz/flow/", "biz/privilege/", "biz/report/", "biz/setting/", "biz/table/", "biz/manage." };
+            string[] pages = new Business.HtmlInterceptor().PageList.Where(p => p.Val.StartsWith("/") && !p.Val.StartsWith("/demo/"))
+                .Select(p => p.Val.Substring(1) + p.Key).ToArray(); // every page the app registers, the product's documents aside
+            string[] designer = { "biz/depart/", "biz/dic/", "biz/flow/", "biz/privilege/", "biz/report/", "biz/setting/", "biz/table/", "biz/manage.", "biz/portal." };
             server.Login();
             foreach (string page in pages)
                 Assert.DoesNotMatch("页面未注册|无权访问|出现问题", Page(page));

@@ -844,6 +844,7 @@ namespace Dornelor
            Response.AddHeader("Content-Length", ms.Length.ToString());
            //生成文件供客户端下载，如果不是要生成文件（xls、doc...）,注释该句代码  
            Response.AddHeader("Content-Disposition", "attachment;filename=" + fileName);
+           Response.Cookies.Add(new HttpCookie("ContentDisposition", fileName)); //the host carries the file name in this cookie, as DownLoadFile sets it
            byte[] bytes = new byte[ms.Length];
            ms.Read(bytes, 0, (int)ms.Length);
            Response.BinaryWrite(bytes);
@@ -861,6 +862,7 @@ namespace Dornelor
            Response.AddHeader("Content-Length", bytes.Length.ToString());
            //生成文件供客户端下载，如果不是要生成文件（xls、doc...）,注释该句代码  
            Response.AddHeader("Content-Disposition", "attachment;filename=" + fileName);
+           Response.Cookies.Add(new HttpCookie("ContentDisposition", fileName)); //the host carries the file name in this cookie, as DownLoadFile sets it
 
            Response.BinaryWrite(bytes);
            Response.Flush();

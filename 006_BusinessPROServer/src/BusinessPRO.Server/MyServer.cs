@@ -638,7 +638,7 @@ namespace cyrenex
                             {
                                 lock (_cookie)
                                 {
-                                    _cookie = _cookie + ";" + response.Value;
+                                    _cookie = _cookie.Split(';')[0] + ";" + response.Value.Split(';')[0]; //the session and the newest token, without expires/path
                                 }
                             }
                         }

@@ -932,7 +932,7 @@ namespace Business
                                         TKey item = new TKey();
                                         item.name = row[qhfield.CODE].ToString();
                                         item.value = row["ID"].ToString();
-                                        item.type = "/biz/app/view.aspx?rptid=" + qkbreport.ID.ToInt() + "&id=" + item.value + "&three_navid=" + three_res.ID.ToInt();
+                                        item.type = "/viewforapp.html?rptid=" + qkbreport.ID.ToInt() + "&id=" + item.value + "&three_navid=" + three_res.ID.ToInt();
                                         item.time = Convert.ToDateTime(row["EDITTIME"].ToString());
 
                                         tkeyList.Add(item);
