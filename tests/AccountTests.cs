@@ -92,6 +92,7 @@ namespace Tests
                 Assert.Equal(name, (string)me["LOGINNAME"]);
                 Assert.Equal("N" + name, (string)me["CNNAME"]);
                 Assert.Equal("1|1", Db("select ISADMIN || '|' || STATUS from Org_user where LOGINNAME='" + name + "'"));
+                Assert.Equal(Db("select ID from Org_user where LOGINNAME='" + name + "'"), Db("select USERID from Org_user where LOGINNAME='" + name + "'"));
             }
         }
 

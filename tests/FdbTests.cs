@@ -97,7 +97,8 @@ namespace Tests
         public void Insert_ReturnsTheNewId(string db)
         {
             DBHandler<Fdb_row> h = Open(db);
-            ExecuteResult first = h.Insert(new Fdb_row { NAME = "a", GUID = "g1" });
+            Fdb_row row = new Fdb_row { NAME = "a", GUID = "g1" };
+            ExecuteResult first = h.Insert(row);
             NHashtable ht = new NHashtable();
             ht.Add("NAME", "b");
             ht.Add("VER", 1);
@@ -105,6 +106,7 @@ namespace Tests
             Ok(first);
             Ok(second);
             Assert.True(first.ID > 0);
+            Assert.Equal(first.ID, row.ID);
             Assert.Equal(first.ID + 1, second.ID);
             Assert.Equal("a", h.Fetch(first.ID).NAME);
             Assert.Equal("b", h.Fetch(second.ID).NAME);

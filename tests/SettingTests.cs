@@ -32,14 +32,20 @@ namespace Tests
 
         string AddDic(string typeId, string name)
         {
-            Assert.True((bool)server.Call("add_dic", "TYPEID", typeId, "NAME", name, "CODE", name)["Success"]);
-            return (string)server.Call("query_dic_tree")["Data"].Single(n => (string)n["Name"] == name + "[" + name + "]")["BizID"];
+            JObject added = server.Call("add_dic", "TYPEID", typeId, "NAME", name, "CODE", name);
+            Assert.True((bool)added["Success"]);
+            string id = (string)server.Call("query_dic_tree")["Data"].Single(n => (string)n["Name"] == name + "[" + name + "]")["BizID"];
+            Assert.Equal(id, (string)added["Data"][0]);
+            return id;
         }
 
         string AddSyncApp(string appId, string status = "1")
         {
-            Assert.True((bool)server.Call("add_syncapp", "TBFMC", "三方", "YYMC", "应用", "YYID", appId, "MY", "s", "STATUS", status)["Success"]);
-            return (string)First("query_syncapp", "KEYWORD", appId)["ID"];
+            JObject added = server.Call("add_syncapp", "TBFMC", "三方", "YYMC", "应用", "YYID", appId, "MY", "s", "STATUS", status);
+            Assert.True((bool)added["Success"]);
+            string id = (string)First("query_syncapp", "KEYWORD", appId)["ID"];
+            Assert.Equal(id, (string)added["Data"][0]);
+            return id;
         }
 
         /// <summary>App + table with a text field and a dictionary field, as a designer makes them; returns the table code.</summary>
@@ -85,8 +91,10 @@ namespace Tests
         {
             server.Login();
             string name = Uniq("dt");
-            Assert.True((bool)server.Call("add_dictype", "NAME", name, "CODE", name, "SORT", "2", "NOTE", "n")["Success"]);
+            JObject added = server.Call("add_dictype", "NAME", name, "CODE", name, "SORT", "2", "NOTE", "n");
+            Assert.True((bool)added["Success"]);
             JObject type = First("query_dictype", "KEYWORD", name);
+            Assert.Equal((string)type["ID"], (string)added["Data"][0]);
             Assert.Equal(2, (int)type["SORT"]);
             Assert.Equal(1, (int)type["USERID"]);
         }

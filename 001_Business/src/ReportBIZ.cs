@@ -474,6 +474,7 @@ namespace Business
                             Rpt_reportelement is_reportelement = _Qy_Dbcontext.Rpt_reportelement.Fetch(new Rpt_reportelement() { ELEMENTNAME = rpt_reportelement.ELEMENTNAME, STRUCTUREID = rpt_reportelement.STRUCTUREID.ToInt() });
                             if (is_reportelement == null)
                             {
+                                rpt_reportelement.ID = 0;//上面已插入的元素行之外再加一行
                                 er = _Qy_Dbcontext.Rpt_reportelement.Insert(rpt_reportelement);
                             }
                             else

@@ -300,7 +300,7 @@ namespace Fdb
         #region 实体
 
         /// <summary>
-        /// 新增实体：值为 null 的属性不写，MinValue 写作 NULL，主键为 0 时由数据库生成
+        /// 新增实体：值为 null 的属性不写，MinValue 写作 NULL，主键为 0 时由数据库生成并写回实体的主键
         /// </summary>
         public override ExecuteResult Insert(T t)
         {
@@ -309,7 +309,13 @@ namespace Fdb
             {
                 ht.Remove(_KeyProper.Name);
             }
-            return Insert(_TableName, ht);
+            bool generated = !ht.ContainsKey(_KeyProper.Name);
+            ExecuteResult er = Insert(_TableName, ht);
+            if (er.Success && generated)
+            {
+                _KeyProper.SetValue(t, Convert.ChangeType(er.ID, Nullable.GetUnderlyingType(_KeyProper.PropertyType) ?? _KeyProper.PropertyType), null);
+            }
+            return er;
         }
 
         /// <summary>
