@@ -108,6 +108,10 @@ namespace Tests
             Assert.Equal("导入完成！共计2条记录！", (string)r["ErrorString"]);
             string code = (string)server.Db("select CODE from Tbl_table where ID=" + t[1]);
             Assert.Equal("张三:30:1234.5|李四:41:", server.Db("select group_concat(FIELD_1||':'||FIELD_2||':'||ifnull(FIELD_3,''),'|') from " + code));
+            string appId = "imp" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            Assert.True((bool)server.Call("add_syncapp", "TBFMC", "三方", "YYMC", "应用", "YYID", appId, "MY", "s", "STATUS", "1")["Success"]);
+            string get = new JObject { ["AppID"] = appId, ["FunctionName"] = "getdata", ["Data"] = new JObject { ["RptCode"] = code + "_2", ["PageIndex"] = 1, ["Ver"] = 0 }.ToString() }.ToString();
+            Assert.Equal(2, (int)JObject.Parse((string)JObject.Parse(server.Post("api", get, "application/json"))["Data"])["Total"]); // imported rows carry VER 1
         }
 
         [Fact]

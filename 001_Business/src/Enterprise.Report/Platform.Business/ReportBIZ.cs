@@ -225,6 +225,7 @@ namespace Business
                         ht.Add("ADDTIME", DateTime.Now);
                         ht.Add("EDITUSERID", Dornelor.ConvertExt.ToInt(SessionBIZ.FetchCurrUser().ID));
                         ht.Add("EDITTIME", DateTime.Now);
+                        ht.Add("VER", 1);
 
                         htList.Add(ht);
 
