@@ -324,13 +324,15 @@ namespace Tests
                 "TYPE", "cross_sum_element", "OHZFS", "1", "OHZZD", s.F[2].ToString()));
             Id(Call("add_report_elem", "ID", y.ToString(), "RPTID", r, "TYPE", "group_fh_title", "MLYSJB", s.Class.ToString(), "MFZZD", s.F[5].ToString()));
             Id(Call("add_report_elem", "RPTID", r, "TYPE", "query_where", "DBDZD", s.F[3].ToString(), "DKJBXXS", "3"));
+            Save(s, "钱七", "22", "200.25", "2024-06-01", "5", "2");
+            Save(s, "孙八", "23", "33.3", "2024-07-01", "5", "2");
             JObject st = Call("statistic", "RPTID", r, "FIELD_4", "2024");
             Assert.True((bool)st["Success"], (string)st["ErrorString"]);
             Assert.Equal("大专,本科,小计", string.Join(",", st["Obj"].Select(k => k["Name"])));
             Func<string, string> row = key => string.Join(",", new[] { x + "_4", x + "_5", subtotal.ToString() }
-                .Select(c => ((decimal)st["Model"].Single(m => (string)m["keycode"] == key)["f_" + c]).ToString("0.#")));
+                .Select(c => ((decimal)st["Model"].Single(m => (string)m["keycode"] == key)["f_" + c]).ToString("0.##")));
             Assert.Equal("0,150,150", row(y + "_1"));
-            Assert.Equal("88,0,88", row(y + "_2"));
+            Assert.Equal("88,233.55,321.55", row(y + "_2")); // the first row's sums are whole: SQLite's integer sums must not round the others
             byte[] xls = server.Http.PostAsync(server.Url + "handler.ashx?optype=statistic",
                 new System.Net.Http.StringContent("RPTID=" + r + "&EXPORT=true", Encoding.UTF8, "application/x-www-form-urlencoded")).Result.Content.ReadAsByteArrayAsync().Result;
             Assert.Equal(new byte[] { 0xD0, 0xCF, 0x11, 0xE0 }, xls.Take(4));

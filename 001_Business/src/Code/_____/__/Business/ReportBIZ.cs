@@ -258,6 +258,7 @@ namespace Business
                         continue;
                     }
                     var sql = "select ";
+                    var zero = _Qy_Dbcontext._DatabaseType == DatabaseType.SQLite ? "0.0" : "0";//SQLite 把整值小数存为整数，整数的和是整数，数据表按第一行定列类型：小数的和要为实数
                     var sql_s_fields = "";
                     var sql_ss_fields = "";
                     var sql_ss_s_fields = "";
@@ -322,7 +323,7 @@ namespace Business
                                 where += "s." + org_filed.CODE + "=" + tmp;
                             }
                             sql += where;
-                            sql += " then sc_val else 0 end) as f_" + title_jh.ID.ToInt();
+                            sql += " then sc_val else " + zero + " end) as f_" + title_jh.ID.ToInt();
                         }
                         else
                         {
@@ -334,7 +335,7 @@ namespace Business
                         var cols_tmp = title_fh.GROUP_VALS.Split(',');
                         foreach (var tmp in cols_tmp)
                         {
-                            sql += ",Sum(case when s." + org_filed.CODE + "=" + tmp + " then sc_val else 0 end) as f_" + title_fh.ID.ToInt() + "_" + tmp.Replace("'", "");
+                            sql += ",Sum(case when s." + org_filed.CODE + "=" + tmp + " then sc_val else " + zero + " end) as f_" + title_fh.ID.ToInt() + "_" + tmp.Replace("'", "");
                         }
                     }
 
@@ -364,7 +365,7 @@ namespace Business
                             result.ErrorString = "汇总要素 汇总字段不存在";
                             return result;
                         }
-                        sql_field = "o." + tbl_field.CODE;
+                        sql_field = "o." + tbl_field.CODE + (tbl_field.TYPE == 2 ? "+" + zero : "");
 
                         region_ds.DECIMALS = tbl_field.DECIMALS.ToInt();
                     }
