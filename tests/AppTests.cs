@@ -197,7 +197,9 @@ namespace Tests
         public void FetchPortalObjApp_lists_the_other_applications_and_the_latest_rows()
         {
             server.Login();
-            App a = AddAppWithTable(Uniq("应用"), "甲行", "乙行");
+            App a = AddAppWithTable(Uniq("应用"), "甲行", "乙行", "丙行");
+            server.Db("update " + server.Db("select CODE from Tbl_table where ID = " + a.Table) + " set EDITTIME = '"
+                + DateTime.Now.AddDays(-20).ToString("yyyy-MM-dd HH:mm:ss") + "' where " + a.Field + " = '丙行'");
             int b = AddApp(Uniq("应用"));
             JToken p = server.Call("fetch_portal_obj_app", "APPID", a.Id.ToString())["Data"][0];
             var ids = p["Org_Resource_App_List"].Select(x => (int)x["ID"]).ToList();

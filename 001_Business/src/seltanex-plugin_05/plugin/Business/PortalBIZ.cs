@@ -921,7 +921,7 @@ namespace Business
                                     listfields = "ID,EDITTIME," + listfields;
 
 
-                                    tmpwhere += "edittime>='" + DateTime.Now.AddDays(-10) + "' and adduserid=" + SessionBIZ.FetchCurrUser().ID.ToString();
+                                    tmpwhere += "edittime>='" + DateTime.Now.AddDays(-10).ToString("yyyy-MM-dd HH:mm:ss") + "' and adduserid=" + SessionBIZ.FetchCurrUser().ID.ToString();
 
                                     string sql = "select " + listfields + " from " + tbl.CODE + " where " + tmpwhere + " order by edittime desc";
 
