@@ -37,10 +37,20 @@ namespace Tests
             JObject img = JObject.Parse(Upload("upload", "pic.bmp", Bmp(400, 20), "issmall", "1"));
             Assert.Equal(1, (int)img["isimg"]);
             Assert.Equal(350, (int)img["width"]);
-            Assert.Equal("pic_th.bmp", (string)img["thuname"]);
+            Assert.Equal(Path.GetFileNameWithoutExtension((string)img["currname"]) + "_th.bmp", (string)img["thuname"]);
             byte[] thumb = server.Http.GetByteArrayAsync(server.Url + ((string)img["url"]).TrimStart('/')).Result;
             Assert.Equal(350, BitConverter.ToInt32(thumb, 18));
             Assert.Equal(400, BitConverter.ToInt32(File.ReadAllBytes(Stored((string)img["currname"])), 18));
+        }
+
+        [Fact]
+        public void Pictures_of_the_same_name_keep_their_own_thumbnails()
+        {
+            server.Login();
+            JObject first = JObject.Parse(Upload("upload", "same.bmp", Bmp(400, 40), "issmall", "1"));
+            string piece = (string)JObject.Parse(Upload("upload", "0_same.bmp", Bmp(700, 40)))["url"];
+            JObject second = server.Call("upload_ok", "fnames", piece, "fullname", "same.bmp");
+            Assert.Equal(new[] { 35, 20 }, new[] { first, second }.Select(f => BitConverter.ToInt32(File.ReadAllBytes(Stored((string)f["thuname"])), 22)));
         }
 
         [Fact]

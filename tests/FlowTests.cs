@@ -224,6 +224,19 @@ namespace Tests
         }
 
         [Fact]
+        public void Query_formfield_opens_a_withdrawn_record_for_an_app_owner_who_did_not_add_it()
+        {
+            Flow f = NewFlow();
+            int rec = Record(f);
+            Ok("admin", "submit_process", Run(f, rec));
+            Ok("admin", "cancel_process", Run(f, rec));
+            Ok(f.User1, "add_resource", "ID", f.App.ToString(), "NAME", "app" + f.Code); // editing the app hands it to user 1
+            JObject r = server.Call("query_formfield", "RPTID", f.FormRpt.ToString(), "ID", rec.ToString(), "three_navid", "1");
+            Assert.True((bool)r["Success"], (string)r["ErrorString"]);
+            Assert.Equal("事假", (string)r["Data"][0]["FIELDVALUE"]);
+        }
+
+        [Fact]
         public void Fetch_flowchart_ds_gives_the_progress_of_a_record()
         {
             Flow f = NewFlow();

@@ -361,6 +361,16 @@ namespace Tests
         }
 
         [Fact]
+        public void Query_log_names_each_call_and_page_by_its_own_entry()
+        {
+            server.Login();
+            string mark = Uniq("m");
+            Page("biz/dic/dictree.html?x=" + mark);
+            server.Call("add_dictype", "NAME", mark);
+            Assert.Equal(new[] { "字典类新建", "字典列表页面" }, server.Call("query_log", "KEYWORD", mark)["Data"].Select(r => (string)r["PAGENAME"]));
+        }
+
+        [Fact]
         public void Query_log_filters_by_date()
         {
             server.Login();

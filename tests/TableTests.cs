@@ -98,6 +98,16 @@ namespace Tests
         }
 
         [Fact]
+        public void Query_table_names_no_app_for_a_table_without_one()
+        {
+            server.Login();
+            string key = Guid.NewGuid().ToString("N").Substring(0, 8);
+            Id(server.Call("add_resource", "NAME", "应用" + key, "RESTYPE", "1"));
+            NewTable(Call, "无应用" + key);
+            Assert.Null((string)server.Call("query_table", "KEYWORD", key)["Data"][0]["APPNAME"]);
+        }
+
+        [Fact]
         public void Del_table_drops_the_physical_table_once_its_reports_are_deleted()
         {
             server.Login();

@@ -89,7 +89,7 @@ namespace Business
                                 Fw_flowcurrent flowcuttent = _Qy_Dbcontext.Fw_flowcurrent.Fetch(new Model.Fw_flowcurrent() { FLOWID = flow.ID.ToInt(), BIZID = Convert.ToInt32(id) });
                                 if (flowcuttent != null)
                                 {
-                                    object obj = _Qy_Dbcontext.FetchBaseDbLogic().FetchDataObject("select IS_VIEWABLE(" + SessionBIZ.FetchCurrUser().ID.ToInt() + ",'" + SessionBIZ.FetchCurrUser().ROLEIDS + "'," + adduserid + "," + flow.ID.ToInt() + "," + flowcuttent.NEXTSN + "," + flowcuttent.BIZSTATUS + ")");
+                                    object obj = _Qy_Dbcontext.FetchBaseDbLogic().FetchDataObject("select IS_VIEWABLE(" + SessionBIZ.FetchCurrUser().ID.ToInt() + ",'" + SessionBIZ.FetchCurrUser().ROLEIDS + "'," + adduserid + "," + flow.ID.ToInt() + "," + flowcuttent.NEXTSN + "," + (flowcuttent.BIZSTATUS ?? 1) + ")");
                                     if (obj != null && !string.IsNullOrEmpty(obj.ToString()))
                                     {
                                         int is_vieable = Convert.ToInt32(obj);

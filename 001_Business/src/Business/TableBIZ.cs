@@ -115,7 +115,7 @@ namespace Business
                 {
                     Tbl_table_Ex tbl_table1_ex = new Tbl_table_Ex(tbl_table1);
                     tbl_table1_ex.FieldCount = _Qy_Dbcontext.Tbl_field.FetchCount(new Tbl_field() { TABLEID = tbl_table1.ID.ToInt() });
-                    Org_resource org_resource = _Qy_Dbcontext.Org_resource.Fetch(new Org_resource() { ID = tbl_table1.PID.ToInt() });
+                    Org_resource org_resource = _Qy_Dbcontext.Org_resource.Fetch(tbl_table1.PID.ToInt());
                     if(org_resource!=null){
                         tbl_table1_ex.APPNAME = org_resource.NAME;
                     }

@@ -99,7 +99,7 @@ namespace Business
                     if (file.width > 350)
                     {
                         file.width = 350;
-                        string thumbail = Path.GetFileNameWithoutExtension(uploadFile.FileName) + "_th" + ext;
+                        string thumbail = Path.GetFileNameWithoutExtension(currName) + "_th" + ext;
                         string thsavepath = string.Format("{0}/{1}", path, thumbail);
                         string createresult = ImageHelper.CreateThumbnailImage(savepath, thsavepath, 350);
                         if (string.IsNullOrEmpty(createresult))
@@ -216,7 +216,7 @@ namespace Business
                 file.width = b1.Size.Width;
                 if (file.width > 350)
                 {
-                    string thumbail = Path.GetFileNameWithoutExtension(file.origname) + "_th" + ext;
+                    string thumbail = Path.GetFileNameWithoutExtension(currName) + "_th" + ext;
                     string thsavepath = string.Format("{0}/{1}", fatherPath + "Affix/file", thumbail);
                     string createresult = ImageHelper.CreateThumbnailImage(fullPath, thsavepath, 350);
                     if (string.IsNullOrEmpty(createresult))

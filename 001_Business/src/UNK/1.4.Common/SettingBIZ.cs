@@ -1353,82 +1353,82 @@ namespace Business
             List<Key> list = new List<Key>();
             Key k = new Key();
 
-            k.Code = "departtree.html";
+            k.Code = "/biz/depart/departtree.html";
             k.Name = "部门列表页面";
             list.Add(k);
 
-            k = new Key(); k.Code = "departadd.html"; k.Name = "部门新建页面"; list.Add(k);
+            k = new Key(); k.Code = "/biz/depart/departadd.html"; k.Name = "部门新建页面"; list.Add(k);
             k = new Key(); k.Code = "/handler.ashx?optype=add_depart"; k.Name = "部门新建"; list.Add(k);
             k = new Key(); k.Code = "/handler.ashx?optype=add_depart#"; k.Name = "部门编辑"; list.Add(k);
             k = new Key(); k.Code = "/handler.ashx?optype=del_depart"; k.Name = "部门删除"; list.Add(k);
 
-            k = new Key(); k.Code = "usertree.html"; k.Name = "用户列表页面"; list.Add(k);
-            k = new Key(); k.Code = "useradd.html"; k.Name = "用户新建页面"; list.Add(k);
+            k = new Key(); k.Code = "/biz/depart/usertree.html"; k.Name = "用户列表页面"; list.Add(k);
+            k = new Key(); k.Code = "/biz/depart/useradd.html"; k.Name = "用户新建页面"; list.Add(k);
             k = new Key(); k.Code = "/handler.ashx?optype=add_user"; k.Name = "用户新建"; list.Add(k);
             k = new Key(); k.Code = "/handler.ashx?optype=add_user#"; k.Name = "用户编辑"; list.Add(k);
             k = new Key(); k.Code = "/handler.ashx?optype=del_user"; k.Name = "用户删除"; list.Add(k);
 
-            k = new Key(); k.Code = "dictree.html"; k.Name = "字典列表页面"; list.Add(k);
-            k = new Key(); k.Code = "dictypeadd.html"; k.Name = "字典类新建页面"; list.Add(k);
-            k = new Key(); k.Code = "/handler.ashx?optype=add_dictype"; k.Name = "字典类新建"; list.Add(k);
-            k = new Key(); k.Code = "/handler.ashx?optype=add_dictype#"; k.Name = "字典类编辑"; list.Add(k);
-            k = new Key(); k.Code = "/handler.ashx?optype=del_dictype"; k.Name = "字典类删除"; list.Add(k);
-            k = new Key(); k.Code = "dicadd.html"; k.Name = "字典项新建页面"; list.Add(k);
+            k = new Key(); k.Code = "/biz/dic/dictree.html"; k.Name = "字典列表页面"; list.Add(k);
+            k = new Key(); k.Code = "/biz/dic/dictypeadd.html"; k.Name = "字典类新建页面"; list.Add(k);
+            k = new Key(); k.Code = "/biz/dic/dicadd.html"; k.Name = "字典项新建页面"; list.Add(k);
             k = new Key(); k.Code = "/handler.ashx?optype=add_dic"; k.Name = "字典项新建"; list.Add(k);
             k = new Key(); k.Code = "/handler.ashx?optype=add_dic#"; k.Name = "字典项编辑"; list.Add(k);
             k = new Key(); k.Code = "/handler.ashx?optype=del_dic"; k.Name = "字典项删除"; list.Add(k);
+            k = new Key(); k.Code = "/handler.ashx?optype=add_dictype"; k.Name = "字典类新建"; list.Add(k);
+            k = new Key(); k.Code = "/handler.ashx?optype=add_dictype#"; k.Name = "字典类编辑"; list.Add(k);
+            k = new Key(); k.Code = "/handler.ashx?optype=del_dictype"; k.Name = "字典类删除"; list.Add(k);
 
-            k = new Key(); k.Code = "flowlist.html"; k.Name = "流程列表页面"; list.Add(k);
-            k = new Key(); k.Code = "flowadd.html"; k.Name = "流程新建页面"; list.Add(k);
+            k = new Key(); k.Code = "/biz/flow/flowlist.html"; k.Name = "流程列表页面"; list.Add(k);
+            k = new Key(); k.Code = "/biz/flow/flowadd.html"; k.Name = "流程新建页面"; list.Add(k);
             k = new Key(); k.Code = "/handler.ashx?optype=add_flow"; k.Name = "流程新建"; list.Add(k);
             k = new Key(); k.Code = "/handler.ashx?optype=add_flow#"; k.Name = "流程编辑"; list.Add(k);
             k = new Key(); k.Code = "/handler.ashx?optype=del_flow"; k.Name = "流程删除"; list.Add(k);
-            k = new Key(); k.Code = "nodelist.html"; k.Name = "流程设计页面"; list.Add(k);
-            k = new Key(); k.Code = "nodeadd.html"; k.Name = "流程节点新建页面"; list.Add(k);
+            k = new Key(); k.Code = "/biz/flow/nodelist.html"; k.Name = "流程设计页面"; list.Add(k);
+            k = new Key(); k.Code = "/biz/flow/nodeadd.html"; k.Name = "流程节点新建页面"; list.Add(k);
             k = new Key(); k.Code = "/handler.ashx?optype=add_flownode"; k.Name = "流程节点新建"; list.Add(k);
             k = new Key(); k.Code = "/handler.ashx?optype=add_flownode#"; k.Name = "流程节点编辑"; list.Add(k);
             k = new Key(); k.Code = "/handler.ashx?optype=del_flownode"; k.Name = "流程节点删除"; list.Add(k);
 
-            k = new Key(); k.Code = "tablelist.html"; k.Name = "表格列表页面"; list.Add(k);
-            k = new Key(); k.Code = "tableadd.html"; k.Name = "表格新建页面"; list.Add(k);
+            k = new Key(); k.Code = "/biz/table/tablelist.html"; k.Name = "表格列表页面"; list.Add(k);
+            k = new Key(); k.Code = "/biz/table/tableadd.html"; k.Name = "表格新建页面"; list.Add(k);
             k = new Key(); k.Code = "/handler.ashx?optype=add_table"; k.Name = "表格新建"; list.Add(k);
             k = new Key(); k.Code = "/handler.ashx?optype=add_table#"; k.Name = "表格编辑"; list.Add(k);
             k = new Key(); k.Code = "/handler.ashx?optype=del_table"; k.Name = "表格删除"; list.Add(k);
-            k = new Key(); k.Code = "fieldlist.html"; k.Name = "表格设计页面"; list.Add(k);
-            k = new Key(); k.Code = "fieldadd.html"; k.Name = "字段新建页面"; list.Add(k);
+            k = new Key(); k.Code = "/biz/table/fieldlist.html"; k.Name = "表格设计页面"; list.Add(k);
+            k = new Key(); k.Code = "/biz/table/fieldadd.html"; k.Name = "字段新建页面"; list.Add(k);
             k = new Key(); k.Code = "/handler.ashx?optype=add_field"; k.Name = "字段新建"; list.Add(k);
             k = new Key(); k.Code = "/handler.ashx?optype=add_field#"; k.Name = "字段编辑"; list.Add(k);
             k = new Key(); k.Code = "/handler.ashx?optype=del_field"; k.Name = "字段删除"; list.Add(k);
 
-            k = new Key(); k.Code = "privilegetree.html"; k.Name = "资源树页面"; list.Add(k);
-            k = new Key(); k.Code = "privilegeadd.html"; k.Name = "资源新建页面"; list.Add(k);
+            k = new Key(); k.Code = "/biz/privilege/privilegetree.html"; k.Name = "资源树页面"; list.Add(k);
+            k = new Key(); k.Code = "/biz/privilege/privilegeadd.html"; k.Name = "资源新建页面"; list.Add(k);
             k = new Key(); k.Code = "/handler.ashx?optype=add_resource"; k.Name = "资源新建"; list.Add(k);
             k = new Key(); k.Code = "/handler.ashx?optype=add_resource#"; k.Name = "资源编辑"; list.Add(k);
             k = new Key(); k.Code = "/handler.ashx?optype=del_resource"; k.Name = "资源删除"; list.Add(k);
             k = new Key(); k.Code = "/biz/privilege/rolelist.html"; k.Name = "角色列表页面"; list.Add(k);
-            k = new Key(); k.Code = "roleadd.html"; k.Name = "角色新建页面"; list.Add(k);
+            k = new Key(); k.Code = "/biz/privilege/roleadd.html"; k.Name = "角色新建页面"; list.Add(k);
             k = new Key(); k.Code = "/handler.ashx?optype=add_role"; k.Name = "角色新建"; list.Add(k);
             k = new Key(); k.Code = "/handler.ashx?optype=add_role#"; k.Name = "角色编辑"; list.Add(k);
             k = new Key(); k.Code = "/handler.ashx?optype=del_role"; k.Name = "角色删除"; list.Add(k);
 
-            k = new Key(); k.Code = "reportlist.html"; k.Name = "报表列表页面"; list.Add(k);
-            k = new Key(); k.Code = "reportadd.html"; k.Name = "报表新建页面"; list.Add(k);
+            k = new Key(); k.Code = "/biz/report/reportlist.html"; k.Name = "报表列表页面"; list.Add(k);
+            k = new Key(); k.Code = "/biz/report/reportadd.html"; k.Name = "报表新建页面"; list.Add(k);
             k = new Key(); k.Code = "/handler.ashx?optype=add_report"; k.Name = "报表新建"; list.Add(k);
             k = new Key(); k.Code = "/handler.ashx?optype=add_report#"; k.Name = "报表编辑"; list.Add(k);
             k = new Key(); k.Code = "/handler.ashx?optype=del_report"; k.Name = "报表删除"; list.Add(k);
-            k = new Key(); k.Code = "reportdesign.html"; k.Name = "报表设计页面"; list.Add(k);
-            k = new Key(); k.Code = "reportelemadd.html"; k.Name = "报表元素新建页面"; list.Add(k);
+            k = new Key(); k.Code = "/biz/report/reportdesign.html"; k.Name = "报表设计页面"; list.Add(k);
+            k = new Key(); k.Code = "/biz/report/reportelemadd.html"; k.Name = "报表元素新建页面"; list.Add(k);
             k = new Key(); k.Code = "/handler.ashx?optype=add_report_elem"; k.Name = "报表元素新建"; list.Add(k);
             k = new Key(); k.Code = "/handler.ashx?optype=add_report_elem#"; k.Name = "报表元素编辑"; list.Add(k);
             k = new Key(); k.Code = "/handler.ashx?optype=del_report_elem"; k.Name = "报表元素删除"; list.Add(k);
 
-            k = new Key(); k.Code = "log.html"; k.Name = "日志列表页面"; list.Add(k);
+            k = new Key(); k.Code = "/biz/setting/log.html"; k.Name = "日志列表页面"; list.Add(k);
 
-            k = new Key(); k.Code = "pwdupdate.html"; k.Name = "密码修改页面"; list.Add(k);
-            k = new Key(); k.Code = "userinfo.html"; k.Name = "我的页面"; list.Add(k);
+            k = new Key(); k.Code = "/biz/setting/pwdupdate.html"; k.Name = "密码修改页面"; list.Add(k);
+            k = new Key(); k.Code = "/biz/setting/userinfo.html"; k.Name = "我的页面"; list.Add(k);
 
-            k = new Key(); k.Code = "/handler.ashx?optype=update_curruserpwd"; k.Name = "密码修改"; list.Add(k);
             k = new Key(); k.Code = "/handler.ashx?optype=update_curruser"; k.Name = "我的基础信息修改"; list.Add(k);
+            k = new Key(); k.Code = "/handler.ashx?optype=update_curruserpwd"; k.Name = "密码修改"; list.Add(k);
 
 
             return list;
