@@ -366,16 +366,7 @@ namespace Tests
             JToken rows = server.Call("query_log", "KEYWORD", mark, "MODULE", "8")["Data"];
             Assert.Equal(2, rows.Count());
             Assert.Contains(rows, r => ((string)r["URL"]).EndsWith("/biz/dic/dictree.html?x=" + mark));
-        }
-
-        [Fact]
-        public void Query_log_names_each_call_and_page_by_its_own_entry()
-        {
-            server.Login();
-            string mark = Uniq("m");
-            Page("biz/dic/dictree.html?x=" + mark);
-            server.Call("add_dictype", "NAME", mark);
-            Assert.Equal(new[] { "字典类新建", "字典列表页面" }, server.Call("query_log", "KEYWORD", mark)["Data"].Select(r => (string)r["PAGENAME"]));
+            Assert.Equal(new[] { "字典类新建", "字典列表页面" }, rows.Select(r => (string)r["PAGENAME"])); // each by its own entry
         }
 
         [Fact]
