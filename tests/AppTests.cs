@@ -136,6 +136,15 @@ namespace Tests
         }
 
         [Fact]
+        public void FetchAppTblTree_gives_a_new_user_without_applications_the_root()
+        {
+            string user = Uniq("u");
+            server.Send("logout");
+            Assert.True((bool)server.Call("register", "YHM", user, "NC", user, "PWD", "abc123", "PWD2", "abc123", "EMAIL", user + "@x.cn")["Success"]);
+            Assert.Equal("所有应用", (string)server.Call("fetch_app_tbl_tree")["Data"].Single()["Name"]);
+        }
+
+        [Fact]
         public void AddRole_adds_a_role_with_its_resources_and_edits_them()
         {
             server.Login();
@@ -244,6 +253,18 @@ namespace Tests
         }
 
         [Fact]
+        public void SearchApp_searches_the_tables_that_have_fields()
+        {
+            server.Login();
+            string kw = Uniq("客户");
+            App a = AddAppWithTable(Uniq("应用"), kw + "公司");
+            Id(server.Call("add_table", "NAME", Uniq("表"), "APPID", a.Id.ToString()));
+            JObject r = server.Call("search_app", "APPID", a.Id.ToString(), "KEYWORD", kw);
+            Assert.True((bool)r["Success"], (string)r["ErrorString"]);
+            Assert.Equal(kw + "公司", (string)r["Data"].Single()["Content"]);
+        }
+
+        [Fact]
         public void Resource_and_role_jobs_refuse_missing_names_unknown_ids_and_others_roles()
         {
             server.Login();
@@ -274,9 +295,6 @@ namespace Tests
             Assert.Equal("rptid  无权", (string)server.Call("fetch_app_nav", "appid", AddApp(Uniq("应用")).ToString(), "rptid", a.List.ToString())["ErrorString"]);
             Assert.Contains("appid为空", (string)server.Call("fetch_portal_obj_app")["ErrorString"]);
             Assert.Equal("appid为空", (string)server.Call("search_app", "KEYWORD", "x")["ErrorString"]);
-            int bare = AddApp(Uniq("应用"));
-            Id(server.Call("add_table", "NAME", Uniq("表"), "APPID", bare.ToString()));
-            Assert.Equal("表格未设计字段！", (string)server.Call("search_app", "APPID", bare.ToString(), "KEYWORD", "x")["ErrorString"]);
             string user = Uniq("u"), role = Id(server.Call("add_role", "NAME", Uniq("角色"))).ToString();
             Id(server.Call("add_user", "DLM", user, "ZWM", user, "USERTYPE", "1", "ROLES", role));
             server.Login(user);

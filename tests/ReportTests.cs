@@ -1,6 +1,8 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Text;
+using Dornelor;
 using Newtonsoft.Json.Linq;
 using Xunit;
 using static Tests.TableTests;
@@ -290,6 +292,26 @@ namespace Tests
         }
 
         [Fact]
+        public void Query_data_in_the_picker_finds_a_keyword_in_any_text_column()
+        {
+            server.Login();
+            School s = NewSchool();
+            JObject r = Call("query_data", "TABLEID", s.Table.ToString(), "showinbox", "true", "KEYWORD", "张三");
+            Assert.Equal(new[] { "张三" }, r["Model"].Select(x => (string)x["NAME"]));
+        }
+
+        [Fact]
+        public void Query_data_lists_on_once_a_text_field_is_taken_off_the_form()
+        {
+            server.Login();
+            School s = NewSchool();
+            Assert.True((bool)Call("del_report_elem", "ID", FieldStructure(s.Form, s.F[0]).ToString())["Success"]);
+            JObject r = Data(s);
+            Assert.True((bool)r["Success"], (string)r["ErrorString"]);
+            Assert.Equal(4, (int)r["Total"]);
+        }
+
+        [Fact]
         public void Del_data_deletes_a_record()
         {
             server.Login();
@@ -335,6 +357,22 @@ namespace Tests
                 new System.Net.Http.StringContent("RPTID=" + r + "&EXPORT=true", Encoding.UTF8, "application/x-www-form-urlencoded")).Result.Content.ReadAsByteArrayAsync().Result;
             Assert.Equal(new byte[] { 0xD0, 0xCF, 0x11, 0xE0 }, xls.Take(4));
             Assert.Contains(BitConverter.ToString(Encoding.Unicode.GetBytes("二班")), BitConverter.ToString(xls));
+        }
+
+        [Fact]
+        public void Statistic_export_puts_each_column_title_over_its_figures()
+        {
+            server.Login();
+            School s = NewSchool();
+            string r = s.Stat.ToString();
+            Id(Call("add_report_elem", "ID", Structure(s.Stat, 11, 100).ToString(), "RPTID", r, "TYPE", "group_fh_title", "MLYSJB", s.Table.ToString(), "MFZZD", s.F[4].ToString(), "MFZZ", "5,4"));
+            Id(Call("add_report_elem", "ID", Scalar("select ID from Rpt_reportstructure where TYPE = 13 and REPORTID = " + r), "RPTID", r,
+                "TYPE", "cross_sum_element", "OHZFS", "1", "OHZZD", s.F[2].ToString()));
+            Id(Call("add_report_elem", "ID", Structure(s.Stat, 11, 10).ToString(), "RPTID", r, "TYPE", "group_fh_title", "MLYSJB", s.Class.ToString(), "MFZZD", s.F[5].ToString()));
+            string path = Path.GetTempFileName() + ".xls";
+            File.WriteAllBytes(path, server.Http.GetByteArrayAsync(server.Url + "handler.ashx?optype=statistic&EXPORT=true&RPTID=" + r).Result);
+            using (ExcelHelper excel = new ExcelHelper(path))
+                Assert.Equal("本科|大专|小计,一班|150|0", string.Join(",", excel.ExcelToDataTable("", false).Select().Take(2).Select(x => string.Join("|", x.ItemArray))));
         }
 
         [Fact]

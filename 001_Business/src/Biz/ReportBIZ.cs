@@ -567,7 +567,7 @@ namespace Business
                         else
                         {
                             Rpt_reportelement ele2 = FetchReportElement(field.TABLEID.ToInt(), 1, field.ID.ToInt(), "HKJBXXS");
-                            if(ele2.ELEMENTVALUE=="6" || ele2.ELEMENTVALUE=="10")
+                            if(ele2 != null && (ele2.ELEMENTVALUE=="6" || ele2.ELEMENTVALUE=="10"))
                             {
                                 q.KEYS = new List<Key>();
                                 if(ele2.ELEMENTVALUE=="10")

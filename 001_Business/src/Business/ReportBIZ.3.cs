@@ -198,6 +198,7 @@ namespace Business
                 int i = 0;
                 string ncolcode = "-1";
                 string scolcode = "-1";
+                string kwhere = "";
 
                 //设置查询字段
                 foreach (var field in fieldlist)
@@ -404,16 +405,20 @@ namespace Business
                         {
                             if (field.TYPE == 3)
                             {
-                                if (!string.IsNullOrEmpty(pager.WhereClause))
+                                if (!string.IsNullOrEmpty(kwhere))
                                 {
-                                    pager.WhereClause += " and ";
+                                    kwhere += " or ";
                                 }
-                                pager.WhereClause += field.CODE + " like @" + kcode;
+                                kwhere += field.CODE + " like @" + kcode;
                                 pager.ParamList.Add(kcode, "%" + keyword + "%");
                             }
                         }
                     }
                     i++;
+                }
+                if (!string.IsNullOrEmpty(kwhere))
+                {
+                    pager.WhereClause += (string.IsNullOrEmpty(pager.WhereClause) ? "" : " and ") + "(" + kwhere + ")";
                 }
                 Tbl_field tmpField = fieldlist.OrderBy(p => p.SORT.ToInt()).OrderBy(p => p.ID).FirstOrDefault(p => p.TYPE == 3);
                 if (tmpField != null)

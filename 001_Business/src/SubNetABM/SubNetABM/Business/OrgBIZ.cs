@@ -1668,7 +1668,7 @@ namespace Business
 
             List<Org_resource> applist = _Qy_Dbcontext.Org_resource.FetchList(query);
 
-            int maxappid = applist.Max<Org_resource>(p => p.ID.ToInt());
+            int maxappid = applist.Count == 0 ? 0 : applist.Max<Org_resource>(p => p.ID.ToInt());
 
             foreach (Org_resource item in applist)
             {

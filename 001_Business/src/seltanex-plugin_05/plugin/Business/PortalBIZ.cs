@@ -687,9 +687,7 @@ namespace Business
 
                                             if (qhfields.Count == 0)
                                             {
-                                                result.Success = false;
-                                                result.ErrorString = "表格未设计字段！";
-                                                return result;
+                                                continue;
                                             }
 
                                             foreach (Tbl_field field in qhfields )

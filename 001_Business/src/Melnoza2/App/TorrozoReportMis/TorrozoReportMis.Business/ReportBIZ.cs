@@ -214,7 +214,7 @@ namespace Business
                                     }
                                     fh_temp.GROUP_VALS = types;
                                 }
-                                List<Model.Sz_dic> sz_dics = _Qy_Dbcontext.Sz_dic.FetchList("select * from Sz_dic where typeid=" + group_field.DICTYPEID + (string.IsNullOrEmpty(fh_temp.GROUP_VALS) ? "" : " and code in (" + fh_temp.GROUP_VALS + ")") + " order by code asc");
+                                List<Model.Sz_dic> sz_dics = _Qy_Dbcontext.Sz_dic.FetchList("select * from Sz_dic where typeid=" + group_field.DICTYPEID + (string.IsNullOrEmpty(fh_temp.GROUP_VALS) ? "" : " and code in (" + fh_temp.GROUP_VALS + ")") + " order by code asc").OrderBy(p => Array.IndexOf(fh_temp.GROUP_VALS.Split(','), "'" + p.CODE.Replace("'", "''") + "'")).ToList();
                                 List<Key> member_temp_title_list = cross_report.TempKeyList.Where(p => p.Reserve1 == child_structure.PID).ToList();
                                 if (member_temp_title_list.Count == 0)
                                 {
