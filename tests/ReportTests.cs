@@ -374,7 +374,7 @@ namespace Tests
             string path = Path.GetTempFileName() + ".xls";
             File.WriteAllBytes(path, server.Http.GetByteArrayAsync(server.Url + "handler.ashx?optype=statistic&EXPORT=true&RPTID=" + r).Result);
             using (ExcelHelper excel = new ExcelHelper(path))
-                Assert.Equal("本科|大专|小计,一班|150|0", string.Join(",", excel.ExcelToDataTable("", false).Select().Take(2).Select(x => string.Join("|", x.ItemArray))));
+                Assert.Equal("|本科|大专|小计,一班|150|0|150", string.Join(",", excel.ExcelToDataTable("", false).Select().Take(2).Select(x => string.Join("|", x.ItemArray))));
         }
 
         [Fact]

@@ -555,8 +555,7 @@ namespace Business
                         int type = Convert.ToInt32(arr[1]);
                         if (type == 1)
                         {
-                            if (!string.IsNullOrEmpty(Title))
-                                Title += "#";
+                            Title += "#"; //after the row titles' cells, named or not
 
                             Title += x_title.Name;
 
