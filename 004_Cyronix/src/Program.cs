@@ -54,7 +54,7 @@ namespace Dornelor
                     }
 
                     mainPart.Document.Save();
-                    package.Close(); //under Mono the parts cannot be copied into a new package (WordprocessingDocumentToStream)
+                    package.Close(); //Mono 下不能把部件复制到新包中（WordprocessingDocumentToStream）
                     var fs = new MemoryStream(generatedDocument.ToArray());
                     string fileName = "文档导出_" + DateTime.Now.ToString("yyyyMMddHHmmss") + ".docx";
                     HttpHelper.StreamToWebClient(fs, HttpContext.Current.Response, fileName, "application/octet-stream");

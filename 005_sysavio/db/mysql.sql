@@ -1,7 +1,7 @@
--- MariaDB / MySQL schema of the platform (tables = 003_Out model classes, columns = their properties), the seed rows,
--- and the stored functions that the hand-written SQL calls (SQLite: 001_Business/src/Business/BIZ/FuncForSqlite).
--- Load with the mariadb/mysql client into an empty utf8mb4 database; the server needs lower_case_table_names=1
--- (the code writes org_depart and Org_depart alike).
+-- 平台的 MariaDB / MySQL 表结构（表即 003_Out 的实体类，列即其属性）、初始数据，
+-- 以及手写 SQL 调用的存储函数（SQLite 下见 001_Business/src/Business/BIZ/FuncForSqlite）。
+-- 用 mariadb/mysql 客户端导入空的 utf8mb4 数据库；服务器需设 lower_case_table_names=1
+-- （代码中 org_depart 与 Org_depart 混用）。
 SET NAMES utf8mb4;
 
 CREATE TABLE Org_user (
@@ -309,8 +309,8 @@ CREATE TABLE Person (
     affixguid VARCHAR(255)
 );
 
--- Seeds: the root department (PID 0), the super user admin (password 123456, stored as FormsAuthentication's
--- upper-hex MD5), and the dictionary edu_code whose item codes are the values of Person.edu / Person.edu2.
+-- 初始数据：根部门（PID 0）、超级用户 admin（密码 123456，按 FormsAuthentication 的
+-- 大写十六进制 MD5 存储），以及字典 edu_code，其条目编码即 Person.edu / Person.edu2 的值。
 INSERT INTO Org_depart (ID, PID, NAME, FULLNAME, CODE, GUID, PGUID, SORT, STATUS, VER, ADDTIME, EDITTIME, USERID)
 VALUES (1, 0, '本单位', '本单位', '001', 'a3f1c2d4-5b6e-4f70-8a91-b2c3d4e5f601', '', 1, 1, 1, NOW(), NOW(), 1);
 

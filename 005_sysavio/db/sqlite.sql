@@ -1,6 +1,6 @@
--- SQLite schema of the platform (tables = 003_Out model classes, columns = their properties) and the seed rows.
--- The build makes business/bin/template.db from this file with the sqlite3 tool.
--- Table names are case-insensitive in SQLite, as the hand-written SQL (org_depart / Org_depart) needs.
+-- 平台的 SQLite 表结构（表即 003_Out 的实体类，列即其属性）及初始数据。
+-- 编译时用 sqlite3 工具由此文件生成 business/bin/template.db。
+-- SQLite 表名不区分大小写，手写 SQL（org_depart / Org_depart）需要这一点。
 
 CREATE TABLE Org_user (
     ID INTEGER PRIMARY KEY AUTOINCREMENT,
@@ -307,8 +307,8 @@ CREATE TABLE Person (
     affixguid TEXT
 );
 
--- Seeds: the root department (PID 0), the super user admin (password 123456, stored as FormsAuthentication's
--- upper-hex MD5), and the dictionary edu_code whose item codes are the values of Person.edu / Person.edu2.
+-- 初始数据：根部门（PID 0）、超级用户 admin（密码 123456，按 FormsAuthentication 的
+-- 大写十六进制 MD5 存储），以及字典 edu_code，其条目编码即 Person.edu / Person.edu2 的值。
 INSERT INTO Org_depart (ID, PID, NAME, FULLNAME, CODE, GUID, PGUID, SORT, STATUS, VER, ADDTIME, EDITTIME, USERID)
 VALUES (1, 0, '本单位', '本单位', '001', 'a3f1c2d4-5b6e-4f70-8a91-b2c3d4e5f601', '', 1, 1, 1, datetime('now', 'localtime'), datetime('now', 'localtime'), 1);
 

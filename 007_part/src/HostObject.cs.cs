@@ -76,7 +76,7 @@ namespace webhosting
         private string _contentType; 
         private readonly byte[] _requestData;
         private string _statusCode;
-        private bool _closed; //Response.Close(): under Mono the page would go on writing after it
+        private bool _closed; //已调用 Response.Close()：Mono 下页面在其后还会继续输出
         private IEnumerable<byte> _responseBytes = new byte[0];
         private List<KeyValue> _responseHeaders = new List<KeyValue>();
         public MyWorkerRequest(string page, string query, string cookie, string contentType, byte[] requestData)
@@ -97,11 +97,11 @@ namespace webhosting
         }
         public override string GetHttpVerbName()
         {
-            return _requestData.Length > 0 ? "POST" : "GET"; //MyServer reads a body for POST only
+            return _requestData.Length > 0 ? "POST" : "GET"; //MyServer 只在 POST 时读取请求体
         }
         public override string GetRawUrl()
         {
-            return GetFilePath() + (string.IsNullOrEmpty(GetQueryString()) ? "" : "?" + GetQueryString()); //base gives "/biz//dic/x.html"
+            return GetFilePath() + (string.IsNullOrEmpty(GetQueryString()) ? "" : "?" + GetQueryString()); //基类返回 "/biz//dic/x.html"
         }
         public override void SendStatus(int statusCode, string statusDescription)
         {
@@ -120,7 +120,7 @@ namespace webhosting
                 if (splitstr.Length > 1)
                     value = splitstr[1].Split(';')[0];
             }
-            if (index != HttpWorkerRequest.HeaderContentLength) //MyServer.Send writes the length of what it sends (gzip)
+            if (index != HttpWorkerRequest.HeaderContentLength) //由 MyServer.Send 按实际发送的内容（gzip）写长度
                 _responseHeaders.Add(new KeyValue { Key = knownResponseHeaderName, Value = value });
             base.SendKnownResponseHeader(index, value);
         }
@@ -138,7 +138,7 @@ namespace webhosting
 
         public override string GetKnownRequestHeader(int index)
         {
-            if (index == HttpWorkerRequest.HeaderContentLength) return _requestData.Length.ToString(); //the body MyServer read (Mono reads none without it)
+            if (index == HttpWorkerRequest.HeaderContentLength) return _requestData.Length.ToString(); //MyServer 读到的请求体长度（没有它 Mono 不读请求体）
             if (index == HttpWorkerRequest.HeaderCookie) return _cookie;
             if (index == HttpWorkerRequest.HeaderContentType) return _contentType;
             return base.GetKnownRequestHeader(index);

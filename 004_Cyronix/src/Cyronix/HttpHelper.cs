@@ -844,7 +844,7 @@ namespace Dornelor
            Response.AddHeader("Content-Length", ms.Length.ToString());
            //生成文件供客户端下载，如果不是要生成文件（xls、doc...）,注释该句代码  
            Response.AddHeader("Content-Disposition", "attachment;filename=" + fileName);
-           Response.Cookies.Add(new HttpCookie("ContentDisposition", fileName)); //the host carries the file name in this cookie, as DownLoadFile sets it
+           Response.Cookies.Add(new HttpCookie("ContentDisposition", fileName)); //宿主程序从此 cookie 取文件名，与 DownLoadFile 相同
            byte[] bytes = new byte[ms.Length];
            ms.Read(bytes, 0, (int)ms.Length);
            Response.BinaryWrite(bytes);
@@ -862,7 +862,7 @@ namespace Dornelor
            Response.AddHeader("Content-Length", bytes.Length.ToString());
            //生成文件供客户端下载，如果不是要生成文件（xls、doc...）,注释该句代码  
            Response.AddHeader("Content-Disposition", "attachment;filename=" + fileName);
-           Response.Cookies.Add(new HttpCookie("ContentDisposition", fileName)); //the host carries the file name in this cookie, as DownLoadFile sets it
+           Response.Cookies.Add(new HttpCookie("ContentDisposition", fileName)); //宿主程序从此 cookie 取文件名，与 DownLoadFile 相同
 
            Response.BinaryWrite(bytes);
            Response.Flush();

@@ -400,7 +400,7 @@ namespace cyrenex
                         }
 
                         //处理webform的数据，转为queryString形式
-                        var tmpdata = Encoding.UTF8.GetString(requestBodyData); //the whole body: the first read may hold only part of it
+                        var tmpdata = Encoding.UTF8.GetString(requestBodyData); //取完整的请求体：第一次读取可能只有一部分
                         if (string.IsNullOrEmpty(tmpdata))
                         {
                             tmpdata = Encoding.UTF8.GetString(requestBodyData);
@@ -431,7 +431,7 @@ namespace cyrenex
                     //默认路径,gzip压缩后偶尔加载文件不全需刷新
                     if ("POST".Equals(method))
                     {
-                        extName = "ashx"; //POST /api, /plugins/<Assembly>/<Class>: PathInterceptor answers JSON
+                        extName = "ashx"; //POST /api、/plugins/<Assembly>/<Class>：由 PathInterceptor 返回 JSON
                     }
                     else
                     {
@@ -470,7 +470,7 @@ namespace cyrenex
                                 }
                             }
 
-                            extName = "aspx"; //*.html: HtmlInterceptor (web.config) opens the page
+                            extName = "aspx"; //*.html：由 HtmlInterceptor（web.config）打开页面
                             //重新赋值物理路径
                             realPath = _physicalDir.TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar + HttpUtility.UrlDecode(url);
                         }
@@ -638,7 +638,7 @@ namespace cyrenex
                             {
                                 lock (_cookie)
                                 {
-                                    _cookie = _cookie.Split(';')[0] + ";" + response.Value.Split(';')[0]; //the session and the newest token, without expires/path
+                                    _cookie = _cookie.Split(';')[0] + ";" + response.Value.Split(';')[0]; //只保留会话和最新的令牌，去掉 expires/path
                                 }
                             }
                         }

@@ -555,7 +555,7 @@ namespace Business
                         int type = Convert.ToInt32(arr[1]);
                         if (type == 1)
                         {
-                            Title += "#"; //after the row titles' cells, named or not
+                            Title += "#"; //放在行标题单元格之后，行标题有无名称都加
 
                             Title += x_title.Name;
 
