@@ -14,8 +14,8 @@ namespace Tests
     /// <summary>
     /// Starts the real server (run/BusinessPRO.Server.exe under mono) from a copy of the run folder whose appcode is
     /// BPTEST_APPCODE (default "bptest"), so that it works on a fresh /bptest_data/bptest.db, and ends it by its process id.
-    /// One server is shared by all tests of the "server" collection, which run one after another (the server keeps one
-    /// login for all its clients).
+    /// One server is shared by all tests of the "server" collection, which run one after another (they share one client,
+    /// Http, whose cookies hold one login).
     /// </summary>
     public class TestServer : IDisposable
     {
@@ -74,7 +74,7 @@ namespace Tests
             }
         }
 
-        /// <summary>Signs in through the login job, after logout: the server keeps one login for all its clients.</summary>
+        /// <summary>Signs in through the login job, after logout of the login that Http's cookies hold.</summary>
         public JObject Login(string user = "admin", string password = "123456")
         {
             Send("logout");

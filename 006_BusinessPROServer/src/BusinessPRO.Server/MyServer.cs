@@ -27,7 +27,6 @@ namespace cyrenex
         bool _isRunning = true;
         Dictionary<String, FileContent> _fileCache = new Dictionary<string, FileContent>();
         Object _cacheLock = new Object();
-        string _cookie = String.Empty;
 
         bool _isInitComplete = false;
         public string _LocalUrl = string.Empty;
@@ -98,9 +97,6 @@ namespace cyrenex
                         Thread.Sleep(1000);
                     }
                 }).Start();
-
-                //生产cookie
-               _cookie = "ASP.NET_SessionId=" + Guid.NewGuid().ToString();
 
                 Thread thread = new Thread(new ThreadStart(Init));
                 thread.Start();
@@ -269,7 +265,18 @@ namespace cyrenex
                 try
                 {
                     TcpClient tcpClient = _tcpListener.AcceptTcpClient();
-                    Thread thread = new Thread(() => ProcessRequest(tcpClient));
+                    Thread thread = new Thread(() =>
+                    {
+                        try
+                        {
+                            ProcessRequest(tcpClient);
+                        }
+                        catch (Exception ex)
+                        {
+                            tcpClient.Close();
+                            WriteLine("请求处理失败!\r\n" + ex.ToString(), false, true);
+                        }
+                    });
                     thread.Start();
                 }
                 catch (Exception ex)
@@ -326,6 +333,12 @@ namespace cyrenex
                     reqestcontype = reqestcontype.Split(':')[1].Trim();
                 }
 
+                var reqestcookie = tmp.FirstOrDefault(s => s.StartsWith("Cookie:")) ?? string.Empty; //各浏览器自己带回的cookie
+                if (!string.IsNullOrEmpty(reqestcookie))
+                {
+                    reqestcookie = reqestcookie.Substring("Cookie:".Length).Trim();
+                }
+
                 string reqestcontlenstr = tmp.FirstOrDefault(s => s.StartsWith("Content-Length"));
                 int contentlen = 0;
                 if (!string.IsNullOrEmpty(reqestcontlenstr))
@@ -372,6 +385,7 @@ namespace cyrenex
                 var url = requestVirtPath.TrimStart('/').Replace('/', Path.DirectorySeparatorChar);
                 //物理路径
                 var realPath = _physicalDir.TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar + HttpUtility.UrlDecode(url);
+                if (!Path.GetFullPath(realPath).StartsWith(Path.GetFullPath(_physicalDir).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar)) realPath = string.Empty; //解码后的 ../ 不得走出站点目录
 
                 //查询字符串
                 var queryString = requestProtocol.Contains('?') ? requestProtocol.Split('?')[1] : string.Empty;
@@ -493,7 +507,7 @@ namespace cyrenex
                     ischange = true;
                     string message = string.Empty;
 
-                    _hostObject.ProcessRequest(url, queryString, _cookie, reqestcontype, requestBodyData, ref returncode, ref message, ref responseHeaderList, ref responseContent);
+                    _hostObject.ProcessRequest(url, queryString, reqestcookie, reqestcontype, requestBodyData, ref returncode, ref message, ref responseHeaderList, ref responseContent);
 
                     //Content-Type/octet-stream要单独处理
                     if (returncode.Contains("200"))
@@ -501,13 +515,6 @@ namespace cyrenex
                         if (responseHeaderList.Count(p => p.Key.Equals("Content-Type") && p.Value.Contains("application/octet-stream")) > 0)
                         {
                             responseMime = "application/octet-stream";
-                        }
-                    }
-                    else if (returncode.Contains("302"))
-                    {
-                        if (requestProtocol.Contains("/handler.ashx?optype"))
-                        {
-                            _cookie = String.Empty;
                         }
                     }
                 }
@@ -600,7 +607,8 @@ namespace cyrenex
             if (statucode.Contains("302"))
             {
                 //返回登录页
-                resStr = "HTTP/1.1 302 Found\r\nLocation: /login.html\r\nConnection: close\r\nContent-Type: text/plain\r\nContent-Length: " + contentBytes.Length + "\r\n\r\n";
+                resStr = "HTTP/1.1 302 Found\r\nLocation: /login.html\r\nConnection: close\r\nContent-Type: text/plain\r\nContent-Length: " + contentBytes.Length + "\r\n";
+                resStr += string.Concat(responseHeaderList.Where(p => "Set-Cookie".Equals(p.Key)).Select(p => p.Key + ":" + p.Value + "\r\n")) + "\r\n"; //登出时作废的cookie也要带给浏览器
             }
             else
             {
@@ -630,18 +638,6 @@ namespace cyrenex
                     foreach (var response in responseHeaderList)
                     {
                         resStr +=  response.Key + ":" + response.Value + "\r\n";
-
-                        //Set-Cookie关键保存字段值
-                        if ("Set-Cookie".Equals(response.Key))
-                        {
-                            if (response.Value.Contains("bralevan_cookie"))
-                            {
-                                lock (_cookie)
-                                {
-                                    _cookie = _cookie.Split(';')[0] + ";" + response.Value.Split(';')[0]; //只保留会话和最新的令牌，去掉 expires/path
-                                }
-                            }
-                        }
                     }
 
                     //资源gzip压缩
