@@ -1,13 +1,20 @@
 using System;
+using System.Collections.Generic;
 using System.Data;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Text;
 using System.Threading;
+using System.Web;
+using DocumentFormat.OpenXml;
+using DocumentFormat.OpenXml.Packaging;
+using DocumentFormat.OpenXml.Validation;
 using Dornelor;
 using Xunit;
+using W = DocumentFormat.OpenXml.Wordprocessing;
 
 namespace Tests
 {
@@ -24,6 +31,11 @@ namespace Tests
         private class RowEx : Row
         {
             public string NAME_TEXT { get; set; }
+        }
+
+        private class Flags
+        {
+            public bool ACTIVE { get; set; }
         }
 
         [Fact]
@@ -58,6 +70,99 @@ namespace Tests
             RowEx ex = ReflectHelper.Convert<Row, RowEx>(new Row { ID = 5, NAME = "a" });
             Assert.Equal(5, ex.ID);
             Assert.Equal("a", ex.NAME);
+        }
+
+        [Fact]
+        public void TOOBJ_SetsBoolPropertyFromRequest()
+        {
+            HttpContext context = new HttpContext(new HttpRequest("", "http://127.0.0.1/", "ACTIVE=true"), new HttpResponse(new StringWriter()));
+            Assert.True(context.TOOBJ<Flags>().ACTIVE);
+        }
+
+        [Fact]
+        public void UniteDataTable_KeepsSameNamedColumnsOfBoth()
+        {
+            DataTable a = new DataTable();
+            a.Columns.Add("NAME");
+            a.Rows.Add("甲");
+            DataTable b = a.Clone();
+            b.Rows.Add("乙");
+            Assert.Equal(new object[] { "甲", "乙" }, DataTableHelper.UniteDataTable(a, b, "report_ds").Rows[0].ItemArray);
+        }
+
+        [Fact]
+        public void Url_KeepsQueryShapeAndDecodesLowercaseUtf8()
+        {
+            Assert.Equal("add.aspx?x=2", HttpHelper.BuildUrl("add.aspx?id=1&x=2", "id"));
+            Assert.Equal("abc中", HttpHelper.GetParamValue("add.aspx?name=abc%e4%b8%ad", "name"));
+        }
+
+        [Fact]
+        public void Http_FailureIsThrownAndResponsesAreReleased()
+        {
+            Assert.Throws<WebException>(() => HttpHelper.GetResponseFromURLWithSmall("http://127.0.0.1:" + FreePort() + "/"));
+            int port = FreePort();
+            using (HttpListener listener = new HttpListener())
+            {
+                listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
+                listener.Start();
+                new Thread(() =>
+                {
+                    try
+                    {
+                        while (true)
+                        {
+                            HttpListenerResponse response = listener.GetContext().Response;
+                            response.ContentType = "text/xml";
+                            byte[] body = Encoding.UTF8.GetBytes("<definitions/>");
+                            response.OutputStream.Write(body, 0, body.Length);
+                            response.Close();
+                        }
+                    }
+                    catch (Exception)
+                    {
+                    }
+                }) { IsBackground = true }.Start();
+                for (int i = 0; i < 4; i++)
+                {
+                    Assert.True(HttpHelper.CheckActiveWebService("http://127.0.0.1:" + port + "/ws.asmx", "u", "p"), "check " + i);
+                }
+            }
+        }
+
+        [Fact]
+        public void Docx_WritesValidPartsEscapesTextAndCountsInChinese()
+        {
+            DocxHelper helper = new DocxHelper();
+            Assert.Equal(new[] { "一", "十", "十一", "二十", "一百零一", "一百一十", "一千零一十" }, new[] { 1, 10, 11, 20, 101, 110, 1010 }.Select(helper.NumberToChinese));
+            string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".docx");
+            try
+            {
+                using (WordprocessingDocument doc = WordprocessingDocument.Create(path, WordprocessingDocumentType.Document))
+                {
+                    doc.AddMainDocumentPart().Document = new W.Document(new W.Body());
+                }
+                helper.AddString(path, "标题");
+                helper.AddTable(path, new List<string[]> { new[] { "1", "2" } }, new[] { "甲", "乙" });
+                using (WordprocessingDocument doc = WordprocessingDocument.Open(path, false))
+                {
+                    Assert.Empty(new OpenXmlValidator().Validate(doc).Select(e => e.Path.XPath + " " + e.Description));
+                }
+                using (WordprocessingDocument doc = WordprocessingDocument.Create(path, WordprocessingDocumentType.Document))
+                {
+                    doc.AddMainDocumentPart().Document = new W.Document(new W.Body(
+                        new W.Paragraph(new W.Run(new W.Text("<b>甲</b>")), new W.Run(new W.RunProperties(new W.Bold()), new W.Text("<i>乙</i>"))),
+                        new W.SectionProperties(new W.PageSize { Width = 11906U, Height = 16838U }, new W.PageMargin { Left = 1800U, Right = 1800U })));
+                    doc.MainDocumentPart.AddNewPart<StyleDefinitionsPart>().Styles = new W.Styles();
+                }
+                string html = helper.ConvertDoc2Html(path);
+                Assert.Contains("&lt;b&gt;甲&lt;/b&gt;", html);
+                Assert.Contains("&lt;i&gt;乙&lt;/i&gt;", html);
+            }
+            finally
+            {
+                File.Delete(path);
+            }
         }
 
         [Theory]
@@ -120,6 +225,15 @@ namespace Tests
                     Directory.Delete(folder, true);
                 }
             }
+        }
+
+        private static int FreePort()
+        {
+            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            return port;
         }
 
         private static bool CanConnect(int port)

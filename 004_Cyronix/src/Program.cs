@@ -129,12 +129,12 @@ namespace Dornelor
                 }; // font size: 26
                 Color colorItem = new Color()
                 {
-                    Val = "red"
+                    Val = "FF0000"
                 }; // red
 
+                runPropertiesItem.Append(runFontsItem);  // Set Kai Font
                 runPropertiesItem.Append(colorItem);
                 runPropertiesItem.Append(FontSizeItem);
-                runPropertiesItem.Append(runFontsItem);  // Set Kai Font
 
                 runItem.Append(runPropertiesItem);
                 runItem.Append(new Text(str)); // Insert text
@@ -159,14 +159,14 @@ namespace Dornelor
                 var maxCount = lstData.Select(x => x.Count()).Max();
                 for (int i = 0; i < maxCount; i++)
                 {
-                    tableGridItem.Append(new TableGrid());
+                    tableGridItem.Append(new GridColumn());
                 }
 
                 TableProperties tableProperties1 = new TableProperties(
                         new TableBorders(
                             new TopBorder() { Val = new EnumValue<BorderValues>(BorderValues.Double), Size = (UInt32Value)3U },
-                            new BottomBorder() { Val = new EnumValue<BorderValues>(BorderValues.Double), Size = (UInt32Value)3U },
                             new LeftBorder() { Val = new EnumValue<BorderValues>(BorderValues.Double), Size = (UInt32Value)3U },
+                            new BottomBorder() { Val = new EnumValue<BorderValues>(BorderValues.Double), Size = (UInt32Value)3U },
                             new RightBorder() { Val = new EnumValue<BorderValues>(BorderValues.Double), Size = (UInt32Value)3U },
                             new InsideHorizontalBorder() { Val = new EnumValue<BorderValues>(BorderValues.Double), Size = (UInt32Value)3U },
                             new InsideVerticalBorder() { Val = new EnumValue<BorderValues>(BorderValues.Double), Size = (UInt32Value)3U }));
@@ -174,6 +174,7 @@ namespace Dornelor
 
                 Table tableItem = new Table();
                 tableItem.AppendChild<TableProperties>(tableProperties1);
+                tableItem.Append(tableGridItem);
                 TableRow tableRow = new TableRow();
                 foreach (var str in headerArray)
                 {
@@ -196,7 +197,7 @@ namespace Dornelor
                     }
                     tableItem.Append(tableRowItem);
                 }
-                wordprocessingDocument.MainDocumentPart.Document.Body.Append(new Paragraph(new Run(tableItem)));
+                wordprocessingDocument.MainDocumentPart.Document.Body.Append(tableItem);
 
             }
         }
@@ -210,7 +211,7 @@ namespace Dornelor
 
             tableCellPropertiesItem.Append(tableCellWidthItem);
 
-            TC.Append(tableCellPropertiesItem);
+            TC.PrependChild(tableCellPropertiesItem); //tcPr 须在单元格内容之前
         }
         //创建表格
         public void CreateTable(string filePath)
@@ -1072,7 +1073,7 @@ namespace Dornelor
 
                         Text t1 = r.Descendants<Text>().FirstOrDefault();
                         if (t1 != null)
-                            str1 = str1 + t1.Text;
+                            str1 = str1 + HttpUtility.HtmlEncode(t1.Text);
 
                     }
                     else
@@ -1160,7 +1161,7 @@ namespace Dornelor
                         
                         foreach (var item in lstText)
                         {
-                            tmp2 += item.Text;
+                            tmp2 += HttpUtility.HtmlEncode(item.Text);
                         }
                         Italic italicItem = rp.Descendants<Italic>().FirstOrDefault();
                         //italic
@@ -1715,6 +1716,8 @@ namespace Dornelor
                 }
                 if (str.Length > 1)
                 {
+                    if (str.Length == 2 && schar == "1")
+                        res = string.Empty; //十至十九读“十…”
                     switch (str.Length)
                     {
                         case 2:
@@ -1734,7 +1737,13 @@ namespace Dornelor
                         default:
                             break;
                     }
-                    res += NumberToChinese(int.Parse(str.Substring(1, str.Length - 1)));
+                    string rest = str.Substring(1, str.Length - 1).TrimStart('0');
+                    if (rest.Length > 0)
+                    {
+                        string tail = NumberToChinese(int.Parse(rest));
+                        //中间有零补“零”，高位之后的十位读“一十”
+                        res += (rest.Length < str.Length - 1 ? "零" : "") + (tail.StartsWith("十") ? "一" : "") + tail;
+                    }
                 }
                 return res;
             }

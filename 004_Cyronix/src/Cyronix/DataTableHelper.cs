@@ -34,7 +34,7 @@ namespace Dornelor
             dt.TableName = tableName;
             foreach (DataColumn column in b.Columns)
             {
-                dt.Columns.Add(column.ColumnName, column.DataType);
+                dt.Columns.Add(dt.Columns.Contains(column.ColumnName) ? null : column.ColumnName, column.DataType); //重名列自动命名（Column1…）
             }
             for (int i = 0; i < Math.Max(a.Rows.Count, b.Rows.Count); i++)
             {

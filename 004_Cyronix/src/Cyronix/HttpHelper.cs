@@ -128,7 +128,7 @@ namespace Dornelor
                 {
                     string first = url.Substring(0, url.IndexOf(param) - 1);
                     string last = url.Substring(url.IndexOf("&", (url.IndexOf(param) + param.Length)));
-                    url = first + last;
+                    url = url[url.IndexOf(param) - 1] == '?' ? first + "?" + last.Substring(1) : first + last; //去掉首个参数时保留“?”
                 }
                 else
                 {
@@ -248,7 +248,7 @@ namespace Dornelor
                 string code = HttpUtility.UrlDecode(str.ToUpper(), utf8);
                 //将已经解码的字符再次进行编码
                 string encode = HttpUtility.UrlEncode(code, utf8).ToUpper();
-                if (str == encode)
+                if (str.ToUpper() == encode)
                     encoding = Encoding.UTF8;
                 else
                     encoding = Encoding.GetEncoding("gb2312");
@@ -273,12 +273,14 @@ namespace Dornelor
                 webrequest.Method = "GET";
                 // 设置连接超时时间
                 webrequest.Timeout = 5000;
-                HttpWebResponse response = (HttpWebResponse)webrequest.GetResponse();
-                if (response.StatusCode == System.Net.HttpStatusCode.OK && response.ContentType.StartsWith("text/xml", StringComparison.Ordinal))
+                using (HttpWebResponse response = (HttpWebResponse)webrequest.GetResponse())
                 {
-                    return true;
+                    if (response.StatusCode == System.Net.HttpStatusCode.OK && response.ContentType.StartsWith("text/xml", StringComparison.Ordinal))
+                    {
+                        return true;
+                    }
+                    return false;
                 }
-                return false;
             }
             catch (WebException ex)
             {
@@ -438,7 +440,7 @@ namespace Dornelor
                 catch (WebException webEx)
                 {
                     maxcount = maxcount + 1;
-                    if (maxcount == 6)
+                    if (maxcount == 5)
                     {
                         throw webEx;
                     }
@@ -902,9 +904,9 @@ namespace Dornelor
                 }
                 else
                 {
-                    if (request_value.GetType().ToString().Equals("system.boolean"))
+                    if (t.IndexOf("System.Boolean") > -1)
                     {
-                        request_value = (request_value.ToString().Equals("true")) ? 1 : 0;
+                        request_value = request_value.ToString().Equals("true");
                         p.SetValue(obj, request_value, null);
                     }
                     else if (t.Equals("System.Nullable`1[System.Double]"))
