@@ -124,6 +124,10 @@ namespace Tests
             Assert.Equal(3, h.FetchCount(new Fdb_row { NAME = "%%" }));
             Assert.Equal("banana", h.Fetch(new Fdb_row { CODE = "B1" }).NAME);
             Assert.Null(h.Fetch(new Fdb_row { CODE = "none" }));
+
+            // a key above the int range is a condition like any other
+            Ok(h.ExecuteSQLWithResult("insert into Fdb_row (ID, NAME) values (3000000000, 'big')"));
+            Assert.Equal("big", h.Fetch(new Fdb_row { ID = 3000000000 }).NAME);
         }
 
         [Theory, MemberData(nameof(Dbs))]
@@ -176,6 +180,11 @@ namespace Tests
             ht.Add("GUID", "g");
             Ok(h.Update("Fdb_row", ht, " where guid=@guid"));
             Assert.Equal("by guid", h.Fetch(id).NAME);
+
+            // an Int64 value above the int range is written
+            Ok(h.ExecuteSQLWithResult("insert into Fdb_row (ID, NAME) values (3000000000, 'big')"));
+            Ok(h.Update(new Fdb_row { ID = 3000000000, NAME = "bigger" }));
+            Assert.Equal("bigger", h.Fetch(3000000000).NAME);
         }
 
         [Theory, MemberData(nameof(Dbs))]

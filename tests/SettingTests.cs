@@ -296,6 +296,23 @@ namespace Tests
             JToken depart = Data(Api(appId, "getdepart", new { })).Single(d => (string)d["DeptGUID"] == guid);
             Assert.Equal("乙", (string)depart["DeptName"]);
             Assert.Equal(2, (int)depart["Ver"]);
+
+            // a move to another parent and a status-only change are saved
+            string parent = Uniq("g");
+            Api(appId, "addorupdatedepart", new { DeptGUID = parent, DeptName = "丁", Status = 1 });
+            Assert.Equal("成功", (string)Api(appId, "addorupdatedepart", new { DeptGUID = guid, DeptName = "乙", DeptCode = "J", PDeptGUID = parent, Status = 1 })["Message"]);
+            Assert.Equal("成功", (string)Api(appId, "addorupdatedepart", new { DeptGUID = guid, DeptName = "乙", DeptCode = "J", PDeptGUID = parent, Status = 0 })["Message"]);
+            depart = Data(Api(appId, "getdepart", new { })).Single(d => (string)d["DeptGUID"] == guid);
+            Assert.Equal(parent, (string)depart["PDeptGUID"]);
+            Assert.Equal(0, (int)depart["Status"]);
+
+            // the root edited with an empty or no parent stays the root, and departments can still be added below it
+            JToken root = Data(Api(appId, "getdepart", new { })).Single(d => (string)d["DeptName"] == "本单位");
+            string rootGuid = (string)root["DeptGUID"];
+            Assert.Equal("成功", (string)Api(appId, "addorupdatedepart", new { DeptGUID = rootGuid, DeptName = "本单位", DeptCode = "R", PDeptGUID = "", Status = 1 })["Message"]);
+            Assert.Equal("成功", (string)Api(appId, "addorupdatedepart", new { DeptGUID = rootGuid, DeptName = "本单位", DeptCode = (string)root["DeptCode"], Status = 1 })["Message"]);
+            Assert.Equal("", (string)Data(Api(appId, "getdepart", new { })).Single(d => (string)d["DeptGUID"] == rootGuid)["PDeptGUID"]);
+            Assert.Equal("成功", (string)Api(appId, "addorupdatedepart", new { DeptGUID = Uniq("g"), DeptName = "戊", Status = 1 })["Message"]);
         }
 
         [Fact]
@@ -310,6 +327,12 @@ namespace Tests
             Assert.Equal("未变化", (string)Api(appId, "addorupdateuser", user)["Message"]);
             JToken synced = Data(Api(appId, "getuser", new { Ver = 0 })).Single(u => (string)u["UserGUID"] == guid);
             Assert.Equal(dept, (string)synced["DeptGUID"]);
+
+            // a move to another department is saved
+            string other = Uniq("g");
+            Api(appId, "addorupdatedepart", new { DeptGUID = other, DeptName = "丁", Status = 1 });
+            Assert.Equal("成功", (string)Api(appId, "addorupdateuser", new { GUID = guid, DeptGUID = other, Code = guid, Name = "张三", Email = "z@x", Phone = "1", Status = 1 })["Message"]);
+            Assert.Equal(other, (string)Data(Api(appId, "getuser", new { Ver = 0 })).Single(u => (string)u["UserGUID"] == guid)["DeptGUID"]);
         }
 
         [Fact]

@@ -188,7 +188,7 @@ namespace Fdb
             strTablesinfo += "    /// 全局数据库上下文构造方法\r\n";
             strTablesinfo += "    /// </summary>\r\n";
             strTablesinfo += "    /// <param name=\"connectionString\">数据库连接字符串</param>\r\n";
-            strTablesinfo += "    public " + StringHelper.FirstLetterUpper(this.DbInfo.DatabaseName) + "_DbContext(string connectionString) : base(connectionString, DatabaseType."+dbtype+")\r\n";
+            strTablesinfo += "    public " + StringHelper.FirstLetterUpper(this.DbInfo.DatabaseName) + "_DbContext(string connectionString) : base(connectionString)\r\n";
             strTablesinfo += "    {\r\n";
             i = 0;
             foreach (TableClass table in this.TableList)

@@ -138,7 +138,7 @@ namespace Fdb
                 {
                     if (objType.IndexOf("int") > -1)
                     {
-                        int val = Convert.ToInt32(obj);
+                        long val = Convert.ToInt64(obj);
                         if (val == Int32.MinValue) obj = null;
                     }
                     if (objType.IndexOf("double") > -1)
@@ -190,7 +190,7 @@ namespace Fdb
                     {
                         if (objType.IndexOf("System.String") == -1)//非字符串类型
                         {
-                            if (Convert.ToInt32(obj.ToString()) == 0)
+                            if (Convert.ToInt64(obj.ToString()) == 0)
                             {
                                 continue;
                             }
@@ -264,7 +264,7 @@ namespace Fdb
                     {
                         if (objType.IndexOf("System.String") == -1)//非字符串类型
                         {
-                            if (Convert.ToInt32(obj.ToString()) == 0)
+                            if (Convert.ToInt64(obj.ToString()) == 0)
                             {
                                 continue;
                             }

@@ -181,7 +181,7 @@ namespace Business
             try
             {
                 Org_depart org_depart = _Qy_Dbcontext.Org_depart.Fetch(new Org_depart { GUID = syncAddOrUpdateDepartRequest.DeptGUID });
-                Org_depart pDepart = _Qy_Dbcontext.Org_depart.Fetch(new Org_depart { GUID = syncAddOrUpdateDepartRequest.PDeptGUID });
+                Org_depart pDepart = _Qy_Dbcontext.Org_depart.Fetch(new Org_depart { GUID = syncAddOrUpdateDepartRequest.PDeptGUID.ToStringEx() });
 
                 if (org_depart == null)
                 {
@@ -197,7 +197,9 @@ namespace Business
                     if (!syncAddOrUpdateDepartRequest.DeptName.ToStringEx().Equals(org_depart.NAME)) isModify = true;
                     if (!syncAddOrUpdateDepartRequest.DeptCode.ToStringEx().Equals(org_depart.CODE)) isModify = true;
 
-                    string org_PGUID = pDepart == null ? string.Empty : pDepart.GUID;
+                    if (syncAddOrUpdateDepartRequest.Status != org_depart.STATUS) isModify = true;
+
+                    string org_PGUID = org_depart.PGUID == null ? string.Empty : org_depart.PGUID;
                     if (!syncAddOrUpdateDepartRequest.PDeptGUID.ToStringEx().Equals(org_PGUID)) isModify = true;
 
                     org_depart.VER = org_depart.VER + 1;
@@ -216,7 +218,7 @@ namespace Business
                 {
                     Org_depart topDepart = _Qy_Dbcontext.Org_depart.Fetch(new Org_depart { PID = 0 });
 
-                    if (topDepart != null)
+                    if (topDepart != null && topDepart.ID != org_depart.ID)
                     {
                         org_depart.PGUID = topDepart.GUID;
                         org_depart.PID = topDepart.ID.ToInt();
@@ -283,7 +285,7 @@ namespace Business
 
                     if (syncAddOrUpdateUserRequest.Status != org_user.STATUS) isModify = true;
 
-                    string org_DeptGUID = org_depart == null ? string.Empty : org_depart.GUID;
+                    string org_DeptGUID = org_user.DEPARTGUID == null ? string.Empty : org_user.DEPARTGUID;
                     if (!syncAddOrUpdateUserRequest.DeptGUID.ToStringEx().Equals(org_DeptGUID)) isModify = true;
 
                     org_user.VER = org_user.VER + 1;
