@@ -57,6 +57,13 @@ namespace Tests
             return Convert.ToString(server.Db(sql));
         }
 
+        /// <summary>The decoded body of the mail the stand-in received for the user's address.</summary>
+        string MailTo(string name)
+        {
+            string mail = Directory.GetFiles(smtp.Folder, "*.eml").Select(File.ReadAllText).Single(m => m.Contains("X-Rcpt-To: <" + name + "@x.cn>"));
+            return System.Text.Encoding.UTF8.GetString(Convert.FromBase64String(mail.Substring(mail.IndexOf("\r\n\r\n") + 4).Replace("\r\n", "")));
+        }
+
         JToken Me()
         {
             return server.Call("view_curruser")["Data"][0];
@@ -124,9 +131,9 @@ namespace Tests
         {
             string name = Register();
             Assert.True((bool)server.Call("forgotpwd", "YHM", name, "EMAIL", name + "@x.cn")["Success"]);
-            Assert.Matches("^[0-9A-F-]{36}$", Db("select EMAILTESTCODE from Org_user where LOGINNAME='" + name + "'"));
-            // the body does not carry the code (as the code is written): only the recipient is checked
-            Assert.Contains(Directory.GetFiles(smtp.Folder), f => File.ReadAllText(f).Contains("X-Rcpt-To: <" + name + "@x.cn>"));
+            string code = Db("select EMAILTESTCODE from Org_user where LOGINNAME='" + name + "'");
+            Assert.Matches("^[0-9A-F-]{36}$", code);
+            Assert.Contains(code, MailTo(name));
         }
 
         [Fact]
@@ -134,7 +141,7 @@ namespace Tests
         {
             string name = Register();
             server.Call("forgotpwd", "YHM", name, "EMAIL", name + "@x.cn");
-            string code = Db("select EMAILTESTCODE from Org_user where LOGINNAME='" + name + "'");
+            string code = System.Text.RegularExpressions.Regex.Match(MailTo(name), "[0-9A-F-]{36}").Value; // the code as the mail gives it
             Assert.True((bool)server.Call("changepwd", "YHM", name, "PWD", "new_12", "PWD2", "new_12", "CHECKCODE", code)["Success"]);
             Assert.Equal("", Db("select EMAILTESTCODE from Org_user where LOGINNAME='" + name + "'"));
             Assert.True((bool)server.Login(name, "new_12")["Success"]);

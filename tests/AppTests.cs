@@ -280,12 +280,16 @@ namespace Tests
             Assert.Equal("请输入角色名称!", (string)server.Call("add_role", "NOTE", "x")["ErrorString"]);
             Assert.Equal("无此ID!", (string)server.Call("add_role", "ID", "999999", "NAME", "x")["ErrorString"]);
             int role = Id(server.Call("add_role", "NAME", Uniq("角色")));
+            int app = AddApp(Uniq("应用"));
             string user = Uniq("u");
             Id(server.Call("add_user", "DLM", user, "ZWM", user, "USERTYPE", "1", "ROLES", role.ToString()));
             server.Login(user);
             Assert.Equal("未找到！", (string)View("del_role", role)["ErrorString"]);
+            Assert.Equal("未找到！", (string)View("add_role", role, "NAME", "x")["ErrorString"]);
+            Assert.Equal("未找到！", (string)View("del_resource", app)["ErrorString"]);
             server.Login();
             Assert.True((bool)View("view_role", role)["Success"]);
+            Assert.True((bool)View("view_resource", app)["Success"]);
         }
 
         [Fact]

@@ -247,6 +247,7 @@ namespace Tests
             server.Login("o" + u, "123456");
             Refused(server.Call("view_depart", "ID", id.ToString()), "未找到！");
             Refused(server.Call("del_depart", "ID", id.ToString()), "未找到！");
+            Refused(server.Call("add_depart", "ID", id.ToString(), "BMMC", "X"), "未找到！");
         }
 
         [Fact]

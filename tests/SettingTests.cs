@@ -403,6 +403,10 @@ namespace Tests
             Assert.Equal("未找到！", (string)server.Call("del_syncapp", "ID", app)["ErrorString"]);
             Assert.Equal("未找到！", (string)server.Call("view_log", "ID", log)["ErrorString"]);
             Assert.DoesNotContain(server.Call("query_dictype")["Data"], t => (string)t["NAME"] == mark);
+            Assert.DoesNotContain(server.Call("query_dic_tree")["Data"], n => (string)n["Name"] == mark + "[" + mark + "]");
+            Assert.Equal("未找到！", (string)server.Call("add_dictype", "ID", type, "NAME", "x")["ErrorString"]);
+            Assert.Equal("未找到！", (string)server.Call("add_dic", "ID", dic, "NAME", "x", "CODE", "x")["ErrorString"]);
+            Assert.Equal("未找到！", (string)server.Call("add_syncapp", "ID", app, "TBFMC", "x", "YYMC", "x", "YYID", "x", "MY", "x")["ErrorString"]);
         }
 
         // ---- plugins, pages, demo data

@@ -61,6 +61,16 @@ namespace Tests
             return server.Call(optype, form);
         }
 
+        /// <summary>Signs in as a new ordinary user.</summary>
+        void LoginAsNewUser()
+        {
+            server.Login();
+            string role = Id(server.Call("add_role", "NAME", "角色" + Guid.NewGuid().ToString("N").Substring(0, 8), "DATASCOPETYPE", "1")).ToString();
+            string name = "u" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            Id(server.Call("add_user", "DLM", name, "ZWM", name, "USERTYPE", "1", "ROLES", role));
+            Assert.True((bool)server.Login(name)["Success"]);
+        }
+
         [Fact]
         public void Add_table_creates_the_physical_table_and_its_form_list_and_statistics_reports()
         {
@@ -70,6 +80,9 @@ namespace Tests
             Assert.Equal("1,2,4", Scalar("select group_concat(TYPE) from (select TYPE from Rpt_report where TABLEID = " + t.Item1 + " order by TYPE)"));
             Assert.True((bool)server.Call("add_table", "ID", t.Item1.ToString(), "NAME", "学生改")["Success"]);
             Assert.Equal("学生改", Scalar("select NAME from Tbl_table where ID = " + t.Item1));
+            LoginAsNewUser();
+            Assert.Equal("未找到！", (string)server.Call("add_table", "ID", t.Item1.ToString(), "NAME", "他人改")["ErrorString"]);
+            Assert.Equal("学生改|1", Scalar("select NAME || '|' || USERID from Tbl_table where ID = " + t.Item1));
         }
 
         [Fact]
@@ -88,13 +101,18 @@ namespace Tests
             server.Login();
             string key = Guid.NewGuid().ToString("N").Substring(0, 8);
             int a = NewTable(Call, "课程" + key).Item1;
-            NewTable(Call, "教师");
+            int b = NewTable(Call, "教师").Item1;
             NewField(Call, a, "名称", "3");
             NewField(Call, a, "学分", "2");
             JObject r = server.Call("query_table", "KEYWORD", key);
             Assert.Equal(1, (int)r["Total"]);
             Assert.Equal(a, (int)r["Data"][0]["ID"]);
             Assert.Equal(2, (int)r["Data"][0]["FieldCount"]);
+            // tables whose foreign keys point at each other: the related tables of a page
+            NewField(Call, a, "教师", "1", "WJ", b.ToString());
+            NewField(Call, b, "课程", "1", "WJ", a.ToString());
+            string rpt = Scalar("select ID from Rpt_report where TYPE = 2 and TABLEID = " + a);
+            Assert.Equal(new[] { a, b }, server.Call("query_table", "SHOWINBOX", "true", "RPT_ID", rpt)["Data"].Select(x => (int)x["ID"]).OrderBy(x => x));
         }
 
         [Fact]
@@ -133,6 +151,9 @@ namespace Tests
             Id(server.Call("add_field", "ID", name.ToString(), "NAME", "全名", "TYPE", "3", "LEN", "40"));
             Assert.Equal("varchar(40)", ColumnType(t.Item2, "FIELD_1"));
             Assert.Equal("全名", Scalar("select NAME from Tbl_field where ID = " + name));
+            LoginAsNewUser();
+            Assert.Equal("未找到！", (string)server.Call("add_field", "ID", name.ToString(), "NAME", "他人改", "TYPE", "3", "LEN", "60")["ErrorString"]);
+            Assert.Equal("全名|1|varchar(40)", Scalar("select NAME || '|' || USERID from Tbl_field where ID = " + name) + "|" + ColumnType(t.Item2, "FIELD_1"));
         }
 
         [Fact]

@@ -134,14 +134,19 @@ namespace Business
             HttpHelper.ResponseJsonWrite(json);
 
         }
-        public List<int> GET_RelationTable_List(int tblid) {
+        //path：当前递归路径上的表，自引用或互相引用的表不再重复进入
+        public List<int> GET_RelationTable_List(int tblid, List<int> path = null) {
             List<int> list = new List<int>();
+            path = path ?? new List<int>();
+            path.Add(tblid);
             List<Tbl_field> tbl_fieldList = _Qy_Dbcontext.Tbl_field.FetchList("select * from tbl_field where tableid="+ tblid + " and ftableid>0");
             foreach (Tbl_field tmpField in tbl_fieldList) {
                 list.Add(tmpField.FTABLEID.ToInt());
-                List<int> tmpList = GET_RelationTable_List(tmpField.FTABLEID.ToInt());
+                if (path.Contains(tmpField.FTABLEID.ToInt())) continue;
+                List<int> tmpList = GET_RelationTable_List(tmpField.FTABLEID.ToInt(), path);
                 list.AddRange(tmpList);
             }
+            path.RemoveAt(path.Count - 1);
             return list;
         }
         //添加数据表
@@ -181,6 +186,11 @@ namespace Business
                     {
                         result.Success = false;
                         result.ErrorString = "无此ID!";
+                        return result;
+                    }
+                    if (tbl_table.USERID != SessionBIZ.FetchCurrUser().ID) {
+                        result.Success = false;
+                        result.ErrorString = "未找到！";
                         return result;
                     }
                     currCode = tbl_table.CODE;
@@ -564,6 +574,12 @@ namespace Business
                     {
                         result.Success = false;
                         result.ErrorString = "无此ID!";
+                        return result;
+                    }
+                    if (tbl_field.USERID != SessionBIZ.FetchCurrUser().ID)
+                    {
+                        result.Success = false;
+                        result.ErrorString = "未找到！";
                         return result;
                     }
                     tbl_field_old.CODE = tbl_field.CODE.Trim();

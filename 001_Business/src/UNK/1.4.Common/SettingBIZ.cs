@@ -264,7 +264,7 @@ namespace Business
                 }
 
                 int maxD = typelist.Count > 0 ? typelist.Max(p => ConvertExt.ToInt(p.ID)) : 0;
-                List<Sz_dic> diclist = _Qy_Dbcontext.Sz_dic.FetchList();
+                List<Sz_dic> diclist = _Qy_Dbcontext.Sz_dic.FetchList().Where(p => typelist.Any(t => t.ID == p.TYPEID)).ToList();
                 foreach (Sz_dic dic in diclist)
                 {
                     basenode = new fTreeNode();
@@ -345,6 +345,12 @@ namespace Business
                     {
                         result.Success = false;
                         result.ErrorString = "无此ID!";
+                        return result;
+                    }
+                    if (thedictype.USERID != SessionBIZ.FetchCurrUser().ID)
+                    {
+                        result.Success = false;
+                        result.ErrorString = "未找到！";
                         return result;
                     }
                 }
@@ -488,6 +494,12 @@ namespace Business
                     {
                         result.Success = false;
                         result.ErrorString = "无此ID!";
+                        return result;
+                    }
+                    if (thedic.USERID != SessionBIZ.FetchCurrUser().ID)
+                    {
+                        result.Success = false;
+                        result.ErrorString = "未找到！";
                         return result;
                     }
                 }
@@ -1021,6 +1033,12 @@ namespace Business
                     {
                         result.Success = false;
                         result.ErrorString = "无此ID!";
+                        return result;
+                    }
+                    if (thesyncapp.USERID != SessionBIZ.FetchCurrUser().ID)
+                    {
+                        result.Success = false;
+                        result.ErrorString = "未找到！";
                         return result;
                     }
                 }

@@ -448,7 +448,7 @@ namespace Business
             string mailusername = "noreply@mailhost.example";
             string mailuserpwd = "MAIL_PASSWORD_PLACEHOLDER";
 
-            body = "对不起，你的新密码已经发送到你的邮箱，请查收您的邮件！(current)";
+            body = "您的密码修改验证码为：" + changepwdcode + "，2分钟内有效。";
 
             result = MailHelper.Send(fromemail, to, subject, body, SMTPAddress, port, mailusername, mailuserpwd);
 
@@ -828,6 +828,12 @@ namespace Business
                     {
                         result.Success = false;
                         result.ErrorString = "无此ID!";
+                        return result;
+                    }
+                    if (orgDepart.USERID != SessionBIZ.FetchCurrUser().ID)
+                    {
+                        result.Success = false;
+                        result.ErrorString = "未找到！";
                         return result;
                     }
                 }
@@ -2036,6 +2042,12 @@ namespace Business
                     result.ErrorString = "未找到！";
                     return result;
                 }
+                if (resource.USERID != SessionBIZ.FetchCurrUser().ID)
+                {
+                    result.Success = false;
+                    result.ErrorString = "未找到！";
+                    return result;
+                }
 
                 ExecuteResult exeResult = _Qy_Dbcontext.Org_resource.Delete(intId);
 
@@ -2160,6 +2172,12 @@ namespace Business
                     {
                         result.Success = false;
                         result.ErrorString = "无此ID!";
+                        return result;
+                    }
+                    if (role.USERID != SessionBIZ.FetchCurrUser().ID)
+                    {
+                        result.Success = false;
+                        result.ErrorString = "未找到！";
                         return result;
                     }
                 }
