@@ -68,6 +68,11 @@ namespace Tests
             }
             Assert.True((int)last["Data"][0]["id"] > 0);
             Assert.Equal("AAABBBC", File.ReadAllText(Stored("big_" + guid + ".txt")));
+            // without an affixguid the first piece answers the one it made, for the next pieces to send
+            string made = (string)JObject.Parse(Upload("uploadfile", "blob", Encoding.ASCII.GetBytes("DD"),
+                "piecetotal", "2", "pieceindex", "0", "filename", "auto.txt"))["Data"][0]["affixguid"];
+            Upload("uploadfile", "blob", Encoding.ASCII.GetBytes("E"), "piecetotal", "2", "pieceindex", "1", "filename", "auto.txt", "affixguid", made);
+            Assert.Equal("DDE", File.ReadAllText(Stored("auto_" + made + ".txt")));
         }
 
         [Fact]
@@ -183,11 +188,24 @@ namespace Tests
             Assert.Equal("参数不合法！", (string)JObject.Parse(Upload("uploadfile", "b", new byte[] { 1 },
                 "piecetotal", "2", "pieceindex", "2", "filename", "x.txt"))["ErrorString"]);
             Assert.Contains("不存在", server.Send("upload_ok", "fnames", "/Affix/file/0_none.txt", "fullname", "x.txt"));
+            File.WriteAllText(Path.Combine(server.Dir, "business", "0_keep.txt"), "k"); // pieces come from the upload folder only
+            Assert.Contains("不存在", server.Send("upload_ok", "fnames", "/0_keep.txt", "fullname", "k.txt"));
+            Assert.True(File.Exists(Path.Combine(server.Dir, "business", "0_keep.txt")));
+            Assert.Equal("参数不合法！", (string)JObject.Parse(Upload("uploadfile", "b", new byte[] { 1 },
+                "piecetotal", "1", "pieceindex", "0", "filename", "x.txt", "affixguid", "../x"))["ErrorString"]);
+            // no pages the server would run
+            Assert.Equal(0, (int)JObject.Parse(Upload("upload", "p.aspx", new byte[] { 1 }, "issmall", "1"))["id"]);
+            string piece = (string)JObject.Parse(Upload("upload", "0_p.txt", new byte[] { 1 }))["url"];
+            Assert.Equal("不允许上传该类型文件！", (string)server.Call("upload_ok", "fnames", piece, "fullname", "p.ashx")["msg"]);
+            Assert.Equal("不允许上传该类型文件！", (string)JObject.Parse(Upload("uploadfile", "b", new byte[] { 1 },
+                "piecetotal", "1", "pieceindex", "0", "filename", "p.aspx"))["ErrorString"]);
             Assert.Equal("缺少参数！", (string)server.Call("del_file")["ErrorString"]);
             Assert.Equal("未找到！", (string)server.Call("del_file", "ID", "999999")["ErrorString"]);
             JObject up = JObject.Parse(Upload("upload", "mine.txt", new byte[] { 7 }, "issmall", "1"));
             string download = "download.aspx?path=" + Uri.EscapeDataString((string)up["url"]) + "&filename=" + Uri.EscapeDataString((string)up["currname"]);
             Assert.StartsWith("文件不存在！", Page("download.aspx?path=/Affix/file/none.txt"));
+            Assert.StartsWith("文件不存在！", Page("download.aspx?path=/web.config")); // only from the attachment folder
+            Assert.StartsWith("文件不存在！", Page("download.aspx?vertype=valrotec/../../web.config")); // only from the version folder
 
             OtherUser();
             Assert.Equal("未找到！", (string)server.Call("del_file", "ID", (string)up["id"])["ErrorString"]);

@@ -424,6 +424,7 @@ namespace Tests
             server.Login();
             foreach (string page in pages)
                 Assert.DoesNotMatch("页面未注册|无权访问|出现问题", Page(page));
+            Assert.Equal("对不起，出现问题！请联系系统管理员。", Page("about.html")); // a listed page whose file is missing: no error details
             LoginAsNewUser();
             foreach (string page in pages)
                 if (designer.Any(page.StartsWith)) Assert.Equal("无权访问该页面 " + Path.GetFileName(page), Page(page));

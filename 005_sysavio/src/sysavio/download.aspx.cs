@@ -49,7 +49,8 @@ namespace sysavio
             filename = arr[arr.Length - 1];
             string transferedPath = Server.MapPath(path);
             FileInfo fileInfo = new FileInfo(transferedPath);
-            if (fileInfo.Exists)
+            //带 path 时只下载附件目录内的文件，否则只下载版本目录内的文件
+            if (fileInfo.Exists && fileInfo.DirectoryName == Server.MapPath(Request["path"] == null ? "~/version" : "~/Affix/file"))
             {
                 Result aresult = HttpHelper.DownLoadFile(Server.UrlEncode(filename), transferedPath);
                 if (!aresult.Success)

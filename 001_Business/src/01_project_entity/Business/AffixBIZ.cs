@@ -14,6 +14,11 @@ namespace Business
     {
         public Elvirix_Dbcontext _Qy_Dbcontext = new Elvirix_Dbcontext("fyydbconn");
 
+        /// <summary>
+        /// ASP.NET 会执行的文件后缀，不允许上传到网站目录
+        /// </summary>
+        private static readonly string[] ExecExts = { ".aspx", ".ashx", ".asmx", ".soap", ".svc" };
+
         #region 附件文件上传
 
         /// <summary>
@@ -72,6 +77,11 @@ namespace Business
 
             HttpPostedFile uploadFile = System.Web.HttpContext.Current.Request.Files[0];
             string ext = Path.GetExtension(uploadFile.FileName);
+            if (ExecExts.Contains(ext.TrimEnd('.', ' ').ToLower()))
+            {
+                file.msg = "不允许上传该类型文件！";
+                return file;
+            }
             string currName = Path.GetFileNameWithoutExtension(uploadFile.FileName) + "_" + DateTime.Now.ToString("yyyyMMddhhmmssffff") + ext;
 
 
@@ -190,13 +200,18 @@ namespace Business
                 int tmpIndex = Convert.ToInt32(fnametmpArr[0]);
                 PieceFile piece = new PieceFile();
                 piece.Index = tmpIndex;
-                piece.FileName = fnameitem;
+                piece.FileName = "Affix/file/" + fnametmp; //分片只从上传目录读取
                 fileList.Add(piece);
             }
             fileList = fileList.OrderBy(p => p.Index).ToList();
 
             //文件后缀
             string ext = Path.GetExtension(fullName );
+            if (ExecExts.Contains(ext.TrimEnd('.', ' ').ToLower()))
+            {
+                file.msg = "不允许上传该类型文件！";
+                return file;
+            }
 
             file.ext = ext;
             file.origname = fullName;
@@ -402,7 +417,8 @@ namespace Business
 
                 HttpFileCollection uploadFiles = System.Web.HttpContext.Current.Request.Files;
 
-                if (uploadFiles.Count == 0 || string.IsNullOrEmpty(total) || string.IsNullOrEmpty(index) || string.IsNullOrEmpty(fileName) || nIndex >= nTotal)
+                if (uploadFiles.Count == 0 || string.IsNullOrEmpty(total) || string.IsNullOrEmpty(index) || string.IsNullOrEmpty(fileName) || nIndex >= nTotal
+                    || (affixGUID ?? "").IndexOfAny(new[] { '/', '\\' }) >= 0)
                 {
                     result.Success = false;
                     result.ErrorString = "参数不合法！";
@@ -415,6 +431,12 @@ namespace Business
                 }
 
                 string ext = Path.GetExtension(fileName);
+                if (ExecExts.Contains(ext.TrimEnd('.', ' ').ToLower()))
+                {
+                    result.Success = false;
+                    result.ErrorString = "不允许上传该类型文件！";
+                    return result;
+                }
 
                 string partname = path + "/" + Path.GetFileNameWithoutExtension(fileName) + "_" + affixGUID + ext;
 
@@ -474,6 +496,7 @@ namespace Business
                 }
                 else
                 {
+                    file.affixguid = affixGUID; //首段未带 affixguid 时，把生成的返回给后续分片
                     file.status = 201;
                 }
                 result.Data.Add(file);

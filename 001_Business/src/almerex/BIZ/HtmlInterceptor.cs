@@ -161,9 +161,9 @@ namespace Business
                 }
                 context.Server.Execute("~" + aspxPageName);//该功能只能二级目录及以内使用不了~表示根目录，比如biz/xxx.aspx
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                context.Response.Write("对不起，出现问题！请联系系统管理员。" + ex.ToString()+ex.StackTrace);
+                context.Response.Write("对不起，出现问题！请联系系统管理员。");
             }
         }
 
