@@ -117,6 +117,8 @@ namespace Tests
             JObject r = Call("view_report", "ID", s.List.ToString());
             Assert.Equal(s.Name + "列表", (string)r["Data"][0]["NAME"]);
             Assert.Equal(s.Name + "###", (string)r["MSG"]);
+            int none = Id(Call("add_report", "NAME", "无表页面", "BBLX", "1", "BG", "0"));
+            Assert.Equal("###", (string)Call("view_report", "ID", none.ToString())["MSG"]);
         }
 
         [Fact]
@@ -128,6 +130,9 @@ namespace Tests
             Assert.Equal(3, (int)r["Total"]);
             Assert.Equal(new[] { "表单页面", "列表页面", "统计页面" }, r["Data"].Select(x => (string)x["TYPE_TEXT"]));
             Assert.All(r["Data"], x => Assert.Equal(s.Name + "|学校" + s.Name, x["TABLE_NAME"] + "|" + x["APPNAME"]));
+            string[] codes = Call("query_report", "APPID", s.App.ToString(), "ORDERBY", "0")["Data"].Select(x => (string)x["CODE"]).ToArray();
+            Assert.Equal(6, codes.Length);
+            Assert.Equal(codes.OrderBy(c => c, StringComparer.Ordinal), codes);
         }
 
         [Fact]
@@ -359,6 +364,27 @@ namespace Tests
                 new System.Net.Http.StringContent("RPTID=" + r + "&EXPORT=true", Encoding.UTF8, "application/x-www-form-urlencoded")).Result.Content.ReadAsByteArrayAsync().Result;
             Assert.Equal(new byte[] { 0xD0, 0xCF, 0x11, 0xE0 }, xls.Take(4));
             Assert.Contains(BitConverter.ToString(Encoding.Unicode.GetBytes("二班")), BitConverter.ToString(xls));
+
+            // a class whose only record has no score yet sums to 0; a computed title (subtotal / 大专) whose divisor is 0 in a row leaves 0 in that cell only
+            Id(Call("add_form", "RPTID", Rpt(s.Class, 1).ToString(), "appid", s.App.ToString(), "FIELD_1", "三班"));
+            Id(Call("add_form", "RPTID", s.Form.ToString(), "appid", s.App.ToString(), "FIELD_1", "周九", "FIELD_4", "2024-08-01", "FIELD_5", "5", "FIELD_6", "3"));
+            string xroot = Scalar("select ID from Rpt_reportstructure where TYPE = 100 and REPORTID = " + r);
+            Id(Call("add_report_elem", "PID", xroot, "RPTID", r, "TYPE", "calcu_title", "CBTMC", "小计比大专", "CJSFS", "1", "CJSEXP", "{4}/{2}"));
+            st = Call("statistic", "RPTID", r, "FIELD_4", "2024");
+            Assert.True((bool)st["Success"], (string)st["ErrorString"]);
+            Assert.Equal("0,3.65,0", string.Join(",", new[] { y + "_1", y + "_2", y + "_3" }.Select(key =>
+                ((decimal)st["Model"].Single(m => (string)m["keycode"] == key)["f_" + st["Obj"][0]["Code"]]).ToString("0.##"))));
+
+            // X also by month of the entry date (no group values); Y by degree under each class: each row keeps a code of its own
+            int month = Id(Call("add_report_elem", "PID", xroot, "RPTID", r, "TYPE", "group_fh_title", "MLYSJB", s.Table.ToString(), "MFZZD", s.F[3].ToString(), "MFZFS", "1"));
+            Id(Call("add_report_elem", "PID", month.ToString(), "RPTID", r, "TYPE", "cross_sum_element", "OHZFS", "1", "OHZZD", s.F[2].ToString()));
+            Id(Call("add_report_elem", "PID", y.ToString(), "RPTID", r, "TYPE", "group_fh_title", "MLYSJB", s.Table.ToString(), "MFZZD", s.F[4].ToString(), "MFZZ", "4,5"));
+            st = Call("statistic", "RPTID", r, "FIELD_4", "2024");
+            Assert.True((bool)st["Success"], (string)st["ErrorString"]);
+            Func<int, string, int, string> cell = (cls, degree, m) => ((decimal)st["Model"].Single(row => (string)row["keycode"]
+                == (string)st["Obj2"].Single(k => (string)k["PCode"] == y + "_" + cls && (string)k["Name"] == degree)["Code"])["f_" + month + "_" + m]).ToString("0.##");
+            Assert.Equal("60,90,0,200.25,33.3", string.Join(",", cell(1, "本科", 3), cell(1, "本科", 9), cell(2, "本科", 5), cell(2, "本科", 6), cell(2, "本科", 7)));
+            Assert.Equal("88", cell(2, "大专", 5));
         }
 
         [Fact]
@@ -416,6 +442,10 @@ namespace Tests
                     + " update " + code + " set FIELD_3 = FIELD_2 * 10 where ID = JSON_VALUE(strin, '$.ID');";
                 Assert.Equal("扩展过程体中不能包含delete关键字！", (string)m.Call("add_report_elem", "RPTID", list, "TYPE", "form_extendpro",
                     "PKZGCMC", "fill_score", "PKZGCT", "delete from " + code + ";", "PKZTRIGGER", "2")["ErrorString"]);
+                string other = m.Scalar("select CODE from Tbl_table where ID = " + Id(m.Call("add_table", "NAME", "班级", "APPID", app)));
+                m.Scalar("update Tbl_table set USERID = USERID + 1 where CODE = '" + other + "'");
+                Assert.Equal("扩展过程体无权对表【" + other.ToLower() + "】进行编辑操作！", (string)m.Call("add_report_elem", "RPTID", list, "TYPE", "form_extendpro",
+                    "PKZGCMC", "fill_other", "PKZGCT", "update\n" + other + "\tset FIELD_1 = '甲';", "PKZTRIGGER", "2")["ErrorString"]);
                 Id(m.Call("add_report_elem", "RPTID", form, "TYPE", "form_extendpro", "PKZGCMC", "fill_score", "PKZGCRC", "表单JSON",
                     "PKZGCCC", "错误信息", "PKZGCT", body, "PKZTRIGGER", "2"));
                 Assert.Equal("1", m.Scalar("select count(1) from information_schema.ROUTINES where ROUTINE_SCHEMA = database() and ROUTINE_NAME = 'fill_score'"));

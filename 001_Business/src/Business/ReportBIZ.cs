@@ -628,20 +628,21 @@ namespace Business
                                 result.ErrorString = "扩展过程体中不能包含delete关键字！";
                                 return result;
                             }
-                            int index = PKZGCT.ToLower().IndexOf("update ");
+                            string lowerct = System.Text.RegularExpressions.Regex.Replace(PKZGCT.ToLower(), @"\s", " ");//制表符、换行等空白都按空格查找
+                            int index = lowerct.IndexOf("update ");
                             while (index > -1)
                             {
                                 index += 7;
                                 int start = PKZGCT.ToLower().Length;
                                 for (int i = index; i < PKZGCT.ToLower().Length; i++)
                                 {
-                                    if (PKZGCT.ToLower()[i] != ' ')
+                                    if (lowerct[i] != ' ')
                                     {
                                         start = i;
                                         break;
                                     }
                                 }
-                                int index1 = PKZGCT.ToLower().IndexOf(" ", start);
+                                int index1 = lowerct.IndexOf(" ", start);
                                 if (index1 == -1)
                                 {
                                     result.Success = false;
@@ -664,7 +665,7 @@ namespace Business
                                 }
                                 if (index < PKZGCT.ToLower().Length)
                                 {
-                                    index = PKZGCT.ToLower().IndexOf("update ", index);
+                                    index = lowerct.IndexOf("update ", index);
                                 }
                                 else
                                 {

@@ -42,6 +42,7 @@ namespace Business
                         case "4": qry.SortClause = "TABLEID "; break;
                         case "5": qry.SortClause = "EDITTIME "; break;
                         case "6": qry.SortClause = "TABLEID "; break;
+                        default: qry.SortClause = "CODE "; break; //0及其他按编号
                     }
 
                     qry.SortClause += orderType == "0" ? "desc" : "asc";
@@ -482,7 +483,7 @@ namespace Business
                     string fields_str = "";
                     string sdf = "";
                     string fsdf = "";
-                    var fieldslist = _Qy_Dbcontext.Tbl_field.FetchList(new Model.Tbl_field() { TABLEID = ConvertExt.ToInt(tb.ID) });
+                    var fieldslist = _Qy_Dbcontext.Tbl_field.FetchList(new Model.Tbl_field() { TABLEID = ConvertExt.ToInt(rpt_report.TABLEID) });
                     if (fieldslist.Count > 0)
                     {
                         foreach (var item in fieldslist)

@@ -19,7 +19,7 @@ namespace Business
             int originSN = Convert.ToInt32(args[2]);
             int flowid = Convert.ToInt32(args[3]);
             int nextsn = Convert.ToInt32(args[4]);
-            int? status = Convert.ToInt32( args[5]);
+            int? status = args[5] is DBNull ? (int?)null : Convert.ToInt32(args[5]);
 
             if (currSN == originSN)
             {

@@ -26,8 +26,8 @@ namespace Business
             {
                 if (string.IsNullOrEmpty(xleaf_key.Reserve2))//只处理合计的数据
                 {
-                    //先找到父节点下 排除自身以外叶子节点 为统计数据合集
-                    List<Key> contial_node = cross_report.X_Title_List.Where(p => p.PCode == xleaf_key.PCode && !p.Code.Equals(xleaf_key.Code)).ToList<Key>();
+                    //先找到父节点下 排除自身及其他计算标题以外叶子节点 为统计数据合集
+                    List<Key> contial_node = cross_report.X_Title_List.Where(p => p.PCode == xleaf_key.PCode && !p.Code.Equals(xleaf_key.Code) && !p.Type.StartsWith("calcu")).ToList<Key>();
                     if (contial_node.Count > 0)
                     {
                         report_ds.Columns.Add("f_" + xleaf_key.Code, report_ds.Columns["f_" + contial_node[0].Code].DataType);//代类型
@@ -85,6 +85,10 @@ namespace Business
                                     cacu_expression = cacu_expression.Replace("{" + index + "}", data);
                                 }
                                 dr["f_" + xleaf_key.Code] = CalcByDataTable(cacu_expression);
+                            }
+                            catch (DivideByZeroException)
+                            {
+                                dr["f_" + xleaf_key.Code] = 0;//该行除数为0时只此格记0
                             }
                             catch
                             {
@@ -162,6 +166,8 @@ namespace Business
             DataTable dt = new DataTable();
 
             object value = dt.Compute(expression, "");
+            if (value is double && (double.IsInfinity((double)value) || double.IsNaN((double)value)))
+                throw new DivideByZeroException();//整数相除除数为0时得无穷大或非数
             return decimal.Parse(value+"");
         }
         public bool ISOrgKEYReport(Cross_Report cross_report)

@@ -332,10 +332,11 @@ namespace Business
                     }
                     else if (x_title.TYPE == 11)
                     {
-                        var cols_tmp = title_fh.GROUP_VALS.Split(',');
+                        //未配置分组值时为日期按月、年分组（GROUP_TYPE 1月 否则年），取已生成的X标题值
+                        var cols_tmp = string.IsNullOrEmpty(title_fh.GROUP_VALS) ? cross_report.X_Title_List.Where(p => p.Reserve1 == title_fh.ID).Select(p => p.Code.Substring(p.Code.LastIndexOf('_') + 1)).Distinct().ToArray() : title_fh.GROUP_VALS.Split(',');
                         foreach (var tmp in cols_tmp)
                         {
-                            sql += ",Sum(case when s." + org_filed.CODE + "=" + tmp + " then sc_val else " + zero + " end) as f_" + title_fh.ID.ToInt() + "_" + tmp.Replace("'", "");
+                            sql += ",Sum(case when " + (title_fh.GROUP_TYPE == 0 ? "s." + org_filed.CODE : (title_fh.GROUP_TYPE == 1 ? "month" : "year") + "(s." + org_filed.CODE + ")") + "=" + tmp + " then sc_val else " + zero + " end) as f_" + title_fh.ID.ToInt() + "_" + tmp.Replace("'", "");
                         }
                     }
 
@@ -484,11 +485,11 @@ namespace Business
                 newRow["keycode"] = key.Code;
                 foreach (DataRow row in rows)
                 {
-                    //汇总
+                    //汇总（某组汇总字段全为空时该值为空，不计）
                     foreach (DataColumn _col in region_ds.DS.Columns)
                     {
                         if (region_ds.Y_GROUP_FIELDS.Count(p => p.CODE.Equals(_col.ColumnName)) == 0
-                            && !sql_method.Equals(_col.ColumnName))
+                            && !sql_method.Equals(_col.ColumnName) && !(row[_col.ColumnName] is DBNull))
                         {
                             var coltype = row[_col.ColumnName].GetType().ToString();
                             if (coltype.Equals("System.Int32"))

@@ -232,7 +232,8 @@ namespace Business
                                         }
                                         else
                                         {
-                                            main_key.Code = child_structure.ID.ToInt().ToString() + "_" + sz_dic.CODE;
+                                            //父标题有多项时加父标题编码，各父标题下的编码才不重复
+                                            main_key.Code = child_structure.ID.ToInt().ToString() + (member_temp_title_list.Count > 1 ? "_" + member_temp_title.Code : "") + "_" + sz_dic.CODE;
                                         }
                                         main_key.PCode = member_temp_title.Code;
                                         main_key.Type = level.ToString();
