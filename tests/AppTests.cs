@@ -287,6 +287,7 @@ namespace Tests
             Assert.Equal("未找到！", (string)View("del_role", role)["ErrorString"]);
             Assert.Equal("未找到！", (string)View("add_role", role, "NAME", "x")["ErrorString"]);
             Assert.Equal("未找到！", (string)View("del_resource", app)["ErrorString"]);
+            Assert.Equal("未找到！", (string)View("add_resource", app, "NAME", "x")["ErrorString"]);
             server.Login();
             Assert.True((bool)View("view_role", role)["Success"]);
             Assert.True((bool)View("view_resource", app)["Success"]);

@@ -230,7 +230,8 @@ namespace Tests
             int rec = Record(f);
             Ok("admin", "submit_process", Run(f, rec));
             Ok("admin", "cancel_process", Run(f, rec));
-            Ok(f.User1, "add_resource", "ID", f.App.ToString(), "NAME", "app" + f.Code); // editing the app hands it to user 1
+            server.Db("update Org_resource set USERID = (select ID from Org_user where LOGINNAME = '" + f.User1 + "') where ID = " + f.App); // the app is user 1's
+            server.Login(f.User1);
             JObject r = server.Call("query_formfield", "RPTID", f.FormRpt.ToString(), "ID", rec.ToString(), "three_navid", "1");
             Assert.True((bool)r["Success"], (string)r["ErrorString"]);
             Assert.Equal("事假", (string)r["Data"][0]["FIELDVALUE"]);

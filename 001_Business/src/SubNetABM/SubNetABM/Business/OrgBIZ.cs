@@ -1866,6 +1866,12 @@ namespace Business
                         result.ErrorString = "无此ID!";
                         return result;
                     }
+                    if (resource.USERID != SessionBIZ.FetchCurrUser().ID)
+                    {
+                        result.Success = false;
+                        result.ErrorString = "未找到！";
+                        return result;
+                    }
                     _pid = resource.ID.ToInt();
                 }
                 else
