@@ -66,15 +66,6 @@ namespace Tests
 
         static JToken Data(JObject response) { return JToken.Parse((string)response["Data"]); }
 
-        void LoginAsNewUser()
-        {
-            server.Login();
-            string role = (string)server.Call("add_role", "NAME", Uniq("role"), "DATASCOPETYPE", "1")["Data"][0];
-            string name = Uniq("u");
-            Assert.True((bool)server.Call("add_user", "DLM", name, "ZWM", name, "USERTYPE", "1", "ROLES", role)["Success"]);
-            Assert.True((bool)server.Login(name)["Success"]);
-        }
-
         string Page(string path)
         {
             HttpResponseMessage response = server.Http.GetAsync(server.Url + path).Result;
@@ -420,7 +411,7 @@ namespace Tests
             string mark = Uniq("m");
             string type = AddDictype(mark), dic = AddDic(type, mark), app = AddSyncApp(mark);
             string log = (string)First("query_log", "KEYWORD", mark)["ID"];
-            LoginAsNewUser();
+            server.LoginAsNewUser();
             Assert.Equal("未找到！", (string)server.Call("del_dictype", "ID", type)["ErrorString"]);
             Assert.Equal("未找到！", (string)server.Call("del_dic", "ID", dic)["ErrorString"]);
             Assert.Equal("未找到！", (string)server.Call("del_syncapp", "ID", app)["ErrorString"]);
@@ -452,7 +443,7 @@ namespace Tests
             foreach (string page in pages)
                 Assert.DoesNotMatch("页面未注册|无权访问|出现问题", Page(page));
             Assert.Equal("对不起，出现问题！请联系系统管理员。", Page("about.html")); // a listed page whose file is missing: no error details
-            LoginAsNewUser();
+            server.LoginAsNewUser();
             foreach (string page in pages)
                 if (designer.Any(page.StartsWith)) Assert.Equal("无权访问该页面 " + Path.GetFileName(page), Page(page));
                 else Assert.DoesNotMatch("页面未注册|无权访问|出现问题", Page(page));

@@ -61,16 +61,6 @@ namespace Tests
             return server.Call(optype, form);
         }
 
-        /// <summary>Signs in as a new ordinary user.</summary>
-        void LoginAsNewUser()
-        {
-            server.Login();
-            string role = Id(server.Call("add_role", "NAME", "角色" + Guid.NewGuid().ToString("N").Substring(0, 8), "DATASCOPETYPE", "1")).ToString();
-            string name = "u" + Guid.NewGuid().ToString("N").Substring(0, 8);
-            Id(server.Call("add_user", "DLM", name, "ZWM", name, "USERTYPE", "1", "ROLES", role));
-            Assert.True((bool)server.Login(name)["Success"]);
-        }
-
         [Fact]
         public void Add_table_creates_the_physical_table_and_its_form_list_and_statistics_reports()
         {
@@ -80,7 +70,7 @@ namespace Tests
             Assert.Equal("1,2,4", Scalar("select group_concat(TYPE) from (select TYPE from Rpt_report where TABLEID = " + t.Item1 + " order by TYPE)"));
             Assert.True((bool)server.Call("add_table", "ID", t.Item1.ToString(), "NAME", "学生改")["Success"]);
             Assert.Equal("学生改", Scalar("select NAME from Tbl_table where ID = " + t.Item1));
-            LoginAsNewUser();
+            server.LoginAsNewUser();
             Assert.Equal("未找到！", (string)server.Call("add_table", "ID", t.Item1.ToString(), "NAME", "他人改")["ErrorString"]);
             Assert.Equal("学生改|1", Scalar("select NAME || '|' || USERID from Tbl_table where ID = " + t.Item1));
         }
@@ -151,7 +141,7 @@ namespace Tests
             Id(server.Call("add_field", "ID", name.ToString(), "NAME", "全名", "TYPE", "3", "LEN", "40"));
             Assert.Equal("varchar(40)", ColumnType(t.Item2, "FIELD_1"));
             Assert.Equal("全名", Scalar("select NAME from Tbl_field where ID = " + name));
-            LoginAsNewUser();
+            server.LoginAsNewUser();
             Assert.Equal("未找到！", (string)server.Call("add_field", "ID", name.ToString(), "NAME", "他人改", "TYPE", "3", "LEN", "60")["ErrorString"]);
             Assert.Equal("全名|1|varchar(40)", Scalar("select NAME || '|' || USERID from Tbl_field where ID = " + name) + "|" + ColumnType(t.Item2, "FIELD_1"));
         }

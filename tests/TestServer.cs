@@ -81,6 +81,16 @@ namespace Tests
             return Call("login", "YHM", user, "PWD", password);
         }
 
+        /// <summary>Signs in as a new ordinary user (a role of their own, made by the admin).</summary>
+        public void LoginAsNewUser()
+        {
+            Login();
+            string role = (string)Call("add_role", "NAME", "role" + Guid.NewGuid().ToString("N").Substring(0, 8), "DATASCOPETYPE", "1")["Data"][0];
+            string name = "u" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            Assert.True((bool)Call("add_user", "DLM", name, "ZWM", name, "USERTYPE", "1", "ROLES", role)["Success"]);
+            Assert.True((bool)Login(name)["Success"]);
+        }
+
         /// <summary>POSTs a raw body to a path of the server (/api, /plugins/...) and returns the body.</summary>
         public string Post(string path, string body, string contentType)
         {

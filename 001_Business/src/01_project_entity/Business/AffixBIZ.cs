@@ -19,6 +19,11 @@ namespace Business
         /// </summary>
         private static readonly string[] ExecExts = { ".aspx", ".ashx", ".asmx", ".soap", ".svc" };
 
+        private static bool IsExecExt(string ext)
+        {
+            return ExecExts.Contains(ext.TrimEnd('.', ' ').ToLower());
+        }
+
         #region 附件文件上传
 
         /// <summary>
@@ -77,7 +82,7 @@ namespace Business
 
             HttpPostedFile uploadFile = System.Web.HttpContext.Current.Request.Files[0];
             string ext = Path.GetExtension(uploadFile.FileName);
-            if (ExecExts.Contains(ext.TrimEnd('.', ' ').ToLower()))
+            if (IsExecExt(ext))
             {
                 file.msg = "不允许上传该类型文件！";
                 return file;
@@ -207,7 +212,7 @@ namespace Business
 
             //文件后缀
             string ext = Path.GetExtension(fullName );
-            if (ExecExts.Contains(ext.TrimEnd('.', ' ').ToLower()))
+            if (IsExecExt(ext))
             {
                 file.msg = "不允许上传该类型文件！";
                 return file;
@@ -431,7 +436,7 @@ namespace Business
                 }
 
                 string ext = Path.GetExtension(fileName);
-                if (ExecExts.Contains(ext.TrimEnd('.', ' ').ToLower()))
+                if (IsExecExt(ext))
                 {
                     result.Success = false;
                     result.ErrorString = "不允许上传该类型文件！";
