@@ -12,7 +12,7 @@ namespace Business
 {
     public class AffixBIZ
     {
-        public Elvirix_Dbcontext _Qy_Dbcontext = new Elvirix_Dbcontext("fyydbconn");
+        public Qy_Dbcontext _Qy_Dbcontext = new Qy_Dbcontext("fyydbconn");
 
         /// <summary>
         /// ASP.NET 会执行的文件后缀，不允许上传到网站目录

@@ -16,7 +16,7 @@ namespace Business
     /// </summary>
     public class ApiBIZ
     {
-        public Model.Elvirix_Dbcontext _Qy_Dbcontext = new Model.Elvirix_Dbcontext("fyydbconn");
+        public Model.Qy_Dbcontext _Qy_Dbcontext = new Model.Qy_Dbcontext("fyydbconn");
         private int _UserID = 0;
         private ReportBIZ _ReportBIZ = new ReportBIZ();
         private OrgBIZ _OrgBIZ = new OrgBIZ();

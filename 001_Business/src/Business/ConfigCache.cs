@@ -14,7 +14,7 @@ namespace Business
 
         private static Dictionary<string, List<Fw_flownode>> _cache = new Dictionary<string, List<Fw_flownode>>();
 
-        private static Elvirix_Dbcontext _qy_Dbcontext = new Elvirix_Dbcontext("fyydbconn");
+        private static Qy_Dbcontext _qy_Dbcontext = new Qy_Dbcontext("fyydbconn");
 
         public static List<Fw_flownode> GetFlowNodeConfig()
         {

@@ -14,7 +14,7 @@ namespace Business
 {
     public class FlowBIZ
     {
-        public Model.Elvirix_Dbcontext _Qy_Dbcontext = new Model.Elvirix_Dbcontext("fyydbconn");
+        public Model.Qy_Dbcontext _Qy_Dbcontext = new Model.Qy_Dbcontext("fyydbconn");
         public int _PageSize = 20;
         public void FetchFlowList(HttpContext context)
         {

@@ -14,7 +14,7 @@ namespace Business
     {
         #region 公共变量
         //当前数据库对象[Start]
-        public Elvirix_Dbcontext _Qy_Dbcontext = new Elvirix_Dbcontext("fyydbconn");
+        public Qy_Dbcontext _Qy_Dbcontext = new Qy_Dbcontext("fyydbconn");
 
         //当前数据条数
         public int _PageSize = 15;

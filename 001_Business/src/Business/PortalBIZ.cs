@@ -18,7 +18,7 @@ namespace Business
     /// </summary>
     public class PortalBIZ
     {
-        public Elvirix_Dbcontext _Qy_Dbcontext = new Elvirix_Dbcontext("fyydbconn");
+        public Qy_Dbcontext _Qy_Dbcontext = new Qy_Dbcontext("fyydbconn");
 
         public OrgBIZ _OrgBIZ = new OrgBIZ();
 

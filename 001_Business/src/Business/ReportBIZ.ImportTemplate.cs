@@ -12,7 +12,7 @@ namespace Business
 {
     public partial class ReportBIZ
     {
-        public Elvirix_Dbcontext _Qy_Dbcontext = new Elvirix_Dbcontext("fyydbconn");
+        public Qy_Dbcontext _Qy_Dbcontext = new Qy_Dbcontext("fyydbconn");
 
         public OrgBIZ _OrgBIZ = new OrgBIZ();
         public AffixBIZ _AffixBIZ = new AffixBIZ();

@@ -9,7 +9,7 @@ namespace Business
 {
     public class SessionBIZ : IHttpModule
     {
-        public Elvirix_Dbcontext _Qy_Dbcontext = new Elvirix_Dbcontext("fyydbconn");
+        public Qy_Dbcontext _Qy_Dbcontext = new Qy_Dbcontext("fyydbconn");
 
         public int _PageSize = 20;
 
@@ -36,7 +36,7 @@ namespace Business
         public static Org_user FetchCurrUser(string tokenValue)
         {
             //定义一个本地变量_Qy_Dbcontext为了不与已经定义好的数据库连接冲突
-            Elvirix_Dbcontext _Qy_Dbcontext = new Elvirix_Dbcontext("fyydbconn");
+            Qy_Dbcontext _Qy_Dbcontext = new Qy_Dbcontext("fyydbconn");
             Org_user model = _Qy_Dbcontext.Org_user.Fetch(new Org_user()
             {
                 TOKEN = tokenValue

@@ -24,7 +24,7 @@ namespace Business
     /// </summary>
     public class SettingBIZ
     {
-        public Elvirix_Dbcontext _Qy_Dbcontext = new Elvirix_Dbcontext("fyydbconn");
+        public Qy_Dbcontext _Qy_Dbcontext = new Qy_Dbcontext("fyydbconn");
 
 
         public int _PageSize = 20;

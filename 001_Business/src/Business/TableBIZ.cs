@@ -19,7 +19,7 @@ namespace Business
     public class TableBIZ
     {
         //数据上下文
-        public Elvirix_Dbcontext _Qy_Dbcontext = new Elvirix_Dbcontext("fyydbconn");
+        public Qy_Dbcontext _Qy_Dbcontext = new Qy_Dbcontext("fyydbconn");
         //分页页面量设置
         public int _PageSize = 20;
         //报表BIZ

@@ -14,7 +14,7 @@ namespace Business
         /// </summary>
         public override object Invoke(object[] args)
         {
-            List<Org_depart> list = new Elvirix_Dbcontext("fyydbconn").Org_depart.FetchList();
+            List<Org_depart> list = new Qy_Dbcontext("fyydbconn").Org_depart.FetchList();
             List<long> ids = new List<long> { Convert.ToInt64(args[0]) };
             for (int i = 0; i < ids.Count; i++)
             {

@@ -8,9 +8,9 @@ namespace Model
     /// <summary>
     /// 数据库上下文对象
     /// </summary>
-    public class Elvirix_Dbcontext : BaseDbContext
+    public class Qy_Dbcontext : BaseDbContext
     {
-        public Elvirix_Dbcontext()
+        public Qy_Dbcontext()
         {
         }
         
@@ -18,7 +18,7 @@ namespace Model
         /// 构造后台对象模型
         /// </summary>
         /// <param name="connectionString">数据库连接</param>
-        public Elvirix_Dbcontext(string connectionString)
+        public Qy_Dbcontext(string connectionString)
         :base(connectionString)
         {
             
