@@ -341,7 +341,7 @@ namespace Business
                     return result;
                 }
                 int id = ConvertHelper.stringToInt(idmd5);
-                Ot_Affix affix = _Qy_Dbcontext.Ot_Affix.Fetch((long)id);
+                Ot_Affix affix = _Qy_Dbcontext.Ot_Affix.Fetch(id);
                 if (affix == null)
                 {
                     result.Success = false;

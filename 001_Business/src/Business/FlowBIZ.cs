@@ -132,7 +132,7 @@ namespace Business
                     node_flow.BizID = ConvertExt.ToInt(flow.ID);
                     node_flow.Type = 2;
                     node_flow.Name = flow.NAME;
-                    node_flow.PID = (long)resource.ID; 
+                    node_flow.PID = resource.ID; 
                     node_flow.ParentType = 0;
                     node_flow.Icon = "/images/tree_node_green.png"; 
                     node_flow.IsOpen = "true";
@@ -202,7 +202,7 @@ namespace Business
                 Fw_flow dataObj = new Fw_flow();
                 if (!string.IsNullOrEmpty(id))
                 {
-                    dataObj.ID =(long) Convert.ToInt32(id);
+                    dataObj.ID = Convert.ToInt32(id);
                     dataObj = _Qy_Dbcontext.Fw_flow.Fetch(new Fw_flow()
                     {
                         ID=dataObj.ID
@@ -558,7 +558,7 @@ namespace Business
                 Fw_flownode dataObj = new Fw_flownode();
                 if (!string.IsNullOrEmpty(id))
                 {
-                    dataObj.ID =(long) Convert.ToInt32(id);
+                    dataObj.ID = Convert.ToInt32(id);
                     dataObj = _Qy_Dbcontext.Fw_flownode.Fetch(new Fw_flownode()
                     {
                         ID=dataObj.ID

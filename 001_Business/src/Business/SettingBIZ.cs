@@ -544,7 +544,7 @@ namespace Business
                 if (!string.IsNullOrEmpty(sort))
                     thedic.SORT = Convert.ToInt32(sort);
                 else
-                    thedic.SORT = (int)int.MinValue;
+                    thedic.SORT = int.MinValue;
                 thedic.NOTE = dicnote;
                 thedic.USERID = ConvertExt.ToInt(SessionBIZ.FetchCurrUser().ID);
                 thedic.EDITTIME = DateTime.Now;
