@@ -840,8 +840,7 @@ namespace Business
         //流程图HND
         public void FetchFlowChartDSHND(HttpContext context)
         {
-            Result<FlowChartDS> result = new Result<FlowChartDS>();
-            result = FetchFlowChartDS(context);
+            Result<FlowChartDS> result = FetchFlowChartDS(context);
 
             string ret = JsonHelper.SerializeObject(result, "yyyy-MM-dd HH:mm");
             HttpHelper.ResponseJsonWrite(ret);
@@ -914,8 +913,7 @@ namespace Business
             }
 
 
-            fw_flownode_current = _Qy_Dbcontext.Fw_flownode.Fetch(new Fw_flownode() { FLOWID = ConvertExt.ToInt(fw_flowcurrent.FLOWID), SN = target_sn } );
-            return fw_flownode_current;
+            return _Qy_Dbcontext.Fw_flownode.Fetch(new Fw_flownode() { FLOWID = ConvertExt.ToInt(fw_flowcurrent.FLOWID), SN = target_sn } );
         
         }
         //AFFIXGUID
@@ -1114,7 +1112,7 @@ namespace Business
             }
 
 
-            return result;  ;
+            return result;
 
 
 
@@ -1149,8 +1147,6 @@ namespace Business
             DataTable dataTable = _Qy_Dbcontext.FetchBaseDbLogic().FetchDataTable("select * from v_" + flow.CODE + " where " + where);
             foreach (DataRow dataRow in dataTable.Rows)
             {
-                string guid = System.Guid.NewGuid().ToString();
-
                 Fw_flowhistory fw_flowhistory = new Fw_flowhistory
                 {
                     BIZID = Convert.ToInt32(dataRow["BIZID"]),

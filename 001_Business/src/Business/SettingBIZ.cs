@@ -808,9 +808,7 @@ namespace Business
                 theuser.USERID = ConvertExt.ToInt(SessionBIZ.FetchCurrUser().ID);
                 theuser.EDITTIME = DateTime.Now;
 
-                ExecuteResult eResult = new ExecuteResult();
-
-                eResult = _Qy_Dbcontext.Org_user.Update(theuser);
+                ExecuteResult eResult = _Qy_Dbcontext.Org_user.Update(theuser);
 
                 result.Success = eResult.Success;
                 result.ErrorString = eResult.ResultString;
@@ -886,8 +884,7 @@ namespace Business
 
                 theuser.EDITTIME = DateTime.Now;
 
-                ExecuteResult eResult = new ExecuteResult();
-                eResult = _Qy_Dbcontext.Org_user.Update(theuser);
+                ExecuteResult eResult = _Qy_Dbcontext.Org_user.Update(theuser);
 
                 result.Success = eResult.Success;
                 result.ErrorString = eResult.ResultString;
@@ -1466,9 +1463,8 @@ namespace Business
             if (type == null)
                 return null;
             List<Sz_dic> list = _Qy_Dbcontext.Sz_dic.FetchList(new Sz_dic { TYPEID = ConvertExt.ToInt(type.ID) });
-            Sz_dic one = list.FirstOrDefault(p => diccode.Equals(p.CODE));
 
-            return one;
+            return list.FirstOrDefault(p => diccode.Equals(p.CODE));
         }
 
         /// <summary>
