@@ -109,8 +109,8 @@ namespace Business
                 {
                     file.isimg = 1;
 
-                    System.Drawing.Bitmap b1 = new System.Drawing.Bitmap(savepath);
-                    file.width = b1.Size.Width;
+                    System.Drawing.Bitmap bitmap = new System.Drawing.Bitmap(savepath);
+                    file.width = bitmap.Size.Width;
                     if (file.width > 350)
                     {
                         file.width = 350;
@@ -123,7 +123,7 @@ namespace Business
                             file.url = "/Affix/file/" + file.thuname;
                         }
                     }
-                    b1.Dispose();
+                    bitmap.Dispose();
                 }
 
                 affixobj = new Ot_Affix();                    
@@ -232,8 +232,8 @@ namespace Business
             if (ext == ".gif" || ext == ".jpg" || ext == ".jpeg" || ext == ".bmp" || ext == ".png")
             {
                 file.isimg = 1;
-                System.Drawing.Bitmap b1 = new System.Drawing.Bitmap(fullPath);
-                file.width = b1.Size.Width;
+                System.Drawing.Bitmap bitmap = new System.Drawing.Bitmap(fullPath);
+                file.width = bitmap.Size.Width;
                 if (file.width > 350)
                 {
                     string thumbail = Path.GetFileNameWithoutExtension(currName) + "_th" + ext;
@@ -246,7 +246,7 @@ namespace Business
                     }
                     file.width = 350;
                 }
-                b1.Dispose();
+                bitmap.Dispose();
             }
 
 
@@ -333,14 +333,14 @@ namespace Business
             Result result = new Result();
             try
             {
-                string idmd5 = context.Request["ID"];
-                if (string.IsNullOrEmpty(idmd5))
+                string idStr = context.Request["ID"];
+                if (string.IsNullOrEmpty(idStr))
                 {
                     result.Success = false;
                     result.ErrorString = "缺少参数！";
                     return result;
                 }
-                int id = ConvertHelper.stringToInt(idmd5);
+                int id = ConvertHelper.stringToInt(idStr);
                 Ot_Affix affix = _Qy_Dbcontext.Ot_Affix.Fetch(id);
                 if (affix == null)
                 {
@@ -470,13 +470,13 @@ namespace Business
                     if (ext == ".gif" || ext == ".jpg" || ext == ".jpeg" || ext == ".bmp" || ext == ".png")
                     {
                         file.isimg = 1;
-                        System.Drawing.Bitmap b1 = new System.Drawing.Bitmap(partname);
-                        file.width = b1.Size.Width;
+                        System.Drawing.Bitmap bitmap = new System.Drawing.Bitmap(partname);
+                        file.width = bitmap.Size.Width;
                         if (file.width > 300)
                         {
                             file.width = 300;
                         }
-                        b1.Dispose();
+                        bitmap.Dispose();
                     }
                     affixobj = new Ot_Affix();
                     affixobj.AFFIXGUID = affixGUID;

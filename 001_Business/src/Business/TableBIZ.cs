@@ -504,13 +504,13 @@ namespace Business
                
                 //查找表格保留字段
                 List<Tbl_field> tbl_fieldList = _Qy_Dbcontext.Tbl_field.FetchList(tbl_field);
-                foreach (Tbl_field tmpTable in tbl_fieldList)
+                foreach (Tbl_field tmpField in tbl_fieldList)
                 {
                     if (!string.IsNullOrEmpty(result.Reserve))
                     {
                         result.Reserve += ",";
                     }
-                    result.Reserve += tmpTable.ID.ToInt();
+                    result.Reserve += tmpField.ID.ToInt();
                 }
                 result.PageSize = _PageSize;
             }
@@ -772,15 +772,15 @@ namespace Business
                     || !oldField.FieldLength.Equals(newField.FieldLength))
                 {
 
-                    List<Rpt_report> lstRpt1 = _Qy_Dbcontext.Rpt_report.FetchList(new Rpt_report() { TABLEID = tbl_field.TABLEID.ToInt(), TYPE = 1 });
-                    List<Rpt_report> lstRpt2 = _Qy_Dbcontext.Rpt_report.FetchList(new Rpt_report() { TABLEID = tbl_field.TABLEID.ToInt(), TYPE = 2 });
+                    List<Rpt_report> lstFormRpt = _Qy_Dbcontext.Rpt_report.FetchList(new Rpt_report() { TABLEID = tbl_field.TABLEID.ToInt(), TYPE = 1 });
+                    List<Rpt_report> lstListRpt = _Qy_Dbcontext.Rpt_report.FetchList(new Rpt_report() { TABLEID = tbl_field.TABLEID.ToInt(), TYPE = 2 });
 
-                    foreach (Rpt_report rpt in lstRpt1)
+                    foreach (Rpt_report rpt in lstFormRpt)
                     {//关联表单编辑 可修改要素
                         Result<int> rst = _ReportBIZ.BatchAddReportElem(rpt.ID.ToString(), "form_field", tbl_field.ID.ToString());
                     }
 
-                    foreach (Rpt_report rpt in lstRpt2)
+                    foreach (Rpt_report rpt in lstListRpt)
                     {//关联列表编辑 可修改要素
                         Result<int> rst = _ReportBIZ.BatchAddReportElem(rpt.ID.ToString(), "form_col_title", tbl_field.ID.ToString());
                         rst = _ReportBIZ.BatchAddReportElem(rpt.ID.ToString(), "query_where", tbl_field.ID.ToString());
