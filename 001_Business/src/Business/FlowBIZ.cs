@@ -132,7 +132,7 @@ namespace Business
                     node_flow.BizID = ConvertExt.ToInt(flow.ID);
                     node_flow.Type = 2;
                     node_flow.Name = flow.NAME;
-                    node_flow.PID = (long)resource.ID; 
+                    node_flow.PID = resource.ID; 
                     node_flow.ParentType = 0;
                     node_flow.Icon = "/images/tree_node_green.png"; 
                     node_flow.IsOpen = "true";
@@ -202,7 +202,7 @@ namespace Business
                 Fw_flow dataObj = new Fw_flow();
                 if (!string.IsNullOrEmpty(id))
                 {
-                    dataObj.ID =(long) Convert.ToInt32(id);
+                    dataObj.ID = Convert.ToInt32(id);
                     dataObj = _Qy_Dbcontext.Fw_flow.Fetch(new Fw_flow()
                     {
                         ID=dataObj.ID
@@ -558,7 +558,7 @@ namespace Business
                 Fw_flownode dataObj = new Fw_flownode();
                 if (!string.IsNullOrEmpty(id))
                 {
-                    dataObj.ID =(long) Convert.ToInt32(id);
+                    dataObj.ID = Convert.ToInt32(id);
                     dataObj = _Qy_Dbcontext.Fw_flownode.Fetch(new Fw_flownode()
                     {
                         ID=dataObj.ID
@@ -840,8 +840,7 @@ namespace Business
         //流程图HND
         public void FetchFlowChartDSHND(HttpContext context)
         {
-            Result<FlowChartDS> result = new Result<FlowChartDS>();
-            result = FetchFlowChartDS(context);
+            Result<FlowChartDS> result = FetchFlowChartDS(context);
 
             string ret = JsonHelper.SerializeObject(result, "yyyy-MM-dd HH:mm");
             HttpHelper.ResponseJsonWrite(ret);
@@ -914,8 +913,7 @@ namespace Business
             }
 
 
-            fw_flownode_current = _Qy_Dbcontext.Fw_flownode.Fetch(new Fw_flownode() { FLOWID = ConvertExt.ToInt(fw_flowcurrent.FLOWID), SN = target_sn } );
-            return fw_flownode_current;
+            return _Qy_Dbcontext.Fw_flownode.Fetch(new Fw_flownode() { FLOWID = ConvertExt.ToInt(fw_flowcurrent.FLOWID), SN = target_sn } );
         
         }
         //AFFIXGUID
@@ -1114,7 +1112,7 @@ namespace Business
             }
 
 
-            return result;  ;
+            return result;
 
 
 
@@ -1149,8 +1147,6 @@ namespace Business
             DataTable dataTable = _Qy_Dbcontext.FetchBaseDbLogic().FetchDataTable("select * from v_" + flow.CODE + " where " + where);
             foreach (DataRow dataRow in dataTable.Rows)
             {
-                string guid = System.Guid.NewGuid().ToString();
-
                 Fw_flowhistory fw_flowhistory = new Fw_flowhistory
                 {
                     BIZID = Convert.ToInt32(dataRow["BIZID"]),
