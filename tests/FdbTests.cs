@@ -55,8 +55,8 @@ namespace Tests
         static DBHandler<Fdb_row> Open(string db)
         {
             DBHandler<Fdb_row> h = db == "mysql"
-                ? DBHandlerFactory.GetHandler2<Fdb_row>(MysqlConn, DatabaseType.Mysql)
-                : DBHandlerFactory.GetHandler2<Fdb_row>("Data Source=" + Path.GetTempFileName(), DatabaseType.SQLite);
+                ? DBHandlerFactory.GetHandlerByConnString<Fdb_row>(MysqlConn, DatabaseType.Mysql)
+                : DBHandlerFactory.GetHandlerByConnString<Fdb_row>("Data Source=" + Path.GetTempFileName(), DatabaseType.SQLite);
             h.ExecuteSQLWithResult("drop table if exists Fdb_row_new; drop table if exists Fdb_row");
             Assert.False(h.IsTableExist("Fdb_row"));
             Ok(h.CreateTable("Fdb_row"));
@@ -90,7 +90,7 @@ namespace Tests
         [MysqlFact]
         public void MariaDb_IsReachable()
         {
-            Ok(DBHandlerFactory.GetHandler2<Fdb_row>(MysqlConn, DatabaseType.Mysql).TestConnnection());
+            Ok(DBHandlerFactory.GetHandlerByConnString<Fdb_row>(MysqlConn, DatabaseType.Mysql).TestConnnection());
         }
 
         [Theory, MemberData(nameof(Dbs))]

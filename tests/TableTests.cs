@@ -24,7 +24,7 @@ namespace Tests
             this.server = server;
         }
 
-        internal static readonly DBHandler<Model.Tbl_table> Db = DBHandlerFactory.GetHandler2<Model.Tbl_table>(
+        internal static readonly DBHandler<Model.Tbl_table> Db = DBHandlerFactory.GetHandlerByConnString<Model.Tbl_table>(
             "Data Source=/" + TestServer.AppCode + "_data/" + TestServer.AppCode + ".db", DatabaseType.SQLite);
 
         internal static string Scalar(string sql)

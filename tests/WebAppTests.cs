@@ -16,7 +16,7 @@ namespace Tests
         public void Sqlite_mode_answers_the_mysql_functions_that_the_jobs_call()
         {
             typeof(Business.IF).ToString(); // [SQLiteFunction] classes register from the loaded web app assembly
-            var h = DBHandlerFactory.GetHandler2<object>("Data Source=" + Path.GetTempFileName(), DatabaseType.SQLite);
+            var h = DBHandlerFactory.GetHandlerByConnString<object>("Data Source=" + Path.GetTempFileName(), DatabaseType.SQLite);
             Assert.Equal("b", h.GetDataObject("select IF(1 > 2, 'a', 'b')"));
             Assert.Equal("2024|5|6|20240506070809", h.GetDataObject("select year(d) || '|' || month(d) || '|' || day(d) || '|' ||"
                 + " DATE_FORMAT(d, '%Y%m%d%H%i%s') from (select '2024-05-06 07:08:09' as d)"));
@@ -27,7 +27,7 @@ namespace Tests
         public void Mysql_schema_loads_with_its_seeds_and_functions()
         {
             var conn = new MySqlConnectionStringBuilder(Environment.GetEnvironmentVariable("FDB_MYSQL_CONN"));
-            var h = DBHandlerFactory.GetHandler2<object>(conn.ConnectionString, DatabaseType.Mysql);
+            var h = DBHandlerFactory.GetHandlerByConnString<object>(conn.ConnectionString, DatabaseType.Mysql);
             h.ExecuteSQLWithResult("drop database if exists bpschema; create database bpschema character set utf8mb4");
             var load = Process.Start(new ProcessStartInfo("mariadb", $"-h{conn.Server} -P{conn.Port} -u{conn.UserID} -p{conn.Password} bpschema")
             {
@@ -38,7 +38,7 @@ namespace Tests
             load.WaitForExit();
             Assert.Equal(0, load.ExitCode);
             conn.Database = "bpschema";
-            h = DBHandlerFactory.GetHandler2<object>(conn.ConnectionString, DatabaseType.Mysql);
+            h = DBHandlerFactory.GetHandlerByConnString<object>(conn.ConnectionString, DatabaseType.Mysql);
             Assert.Equal("1", h.GetDataObject("select ISADMIN from Org_user where LOGINNAME = 'admin'").ToString());
             h.ExecuteSQLWithResult("insert into Org_depart (PID, NAME) values (1, 'child')");
             Assert.Equal("1,2", h.GetDataObject("select FETCH_CHILD_DEPIDS(1)"));

@@ -810,7 +810,7 @@ namespace Fdb
         /// <param name="connectionString">数据库连接字符串</param>
         /// <param name="databaseType">数据库类型枚举</param>
         /// <returns></returns>
-        public static DBHandler<T> GetHandler2<T>(string connectionString, DatabaseType databaseType)
+        public static DBHandler<T> GetHandlerByConnString<T>(string connectionString, DatabaseType databaseType)
         {
             switch (databaseType)
             {

@@ -204,7 +204,7 @@ namespace Fdb
         DBHandler<T> HandlerByConnString(string dbType)
         {
             DatabaseType type = dbType.ToLower() == "access" ? DatabaseType.OLEDB : (DatabaseType)Enum.Parse(typeof(DatabaseType), dbType, true);
-            return DBHandlerFactory.GetHandler2<T>(ConnectionString, type);
+            return DBHandlerFactory.GetHandlerByConnString<T>(ConnectionString, type);
         }
     }
 }
