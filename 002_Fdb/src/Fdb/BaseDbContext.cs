@@ -91,11 +91,11 @@ namespace Fdb
             this.ContextTbls = contextTbls;
             List<TableClass> tableListSrc = this.BaseDbContext.FetchBaseDbLogic().GetDbTableListByConnString(dbInfo.DatabaseName, dbInfo.DatabaseType);
             int i = 0;
-            foreach (TableClass mode in tableListSrc)
+            foreach (TableClass table in tableListSrc)
             {
-                if (String.IsNullOrEmpty(ContextTbls) ||("," + ContextTbls + ",").IndexOf("," + mode.TableName + ",") > -1)
+                if (String.IsNullOrEmpty(ContextTbls) ||("," + ContextTbls + ",").IndexOf("," + table.TableName + ",") > -1)
                 {
-                    this.TableList.Add(mode); 
+                    this.TableList.Add(table); 
                 }
                 i++;
             }

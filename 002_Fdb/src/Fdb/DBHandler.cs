@@ -345,8 +345,8 @@ namespace Fdb
         }
         public bool IsOnlyReadField(string properName)
         {
-            List<PropertyInfo> keyFields = ReflectHelper.getDbOnlyReadFields<T>();
-            foreach (PropertyInfo p in keyFields)
+            List<PropertyInfo> readOnlyFields = ReflectHelper.getDbOnlyReadFields<T>();
+            foreach (PropertyInfo p in readOnlyFields)
             {
                 if (p.Name.Equals(properName))
                 {
@@ -654,9 +654,9 @@ namespace Fdb
             PropertyInfo pi = ReflectHelper.getFirstDbKeyField<T>();
             T tResult = Activator.CreateInstance<T>();
 
-            string objType1 = pi.PropertyType.ToString().ToLower();
+            string keyTypeName = pi.PropertyType.ToString().ToLower();
             object keyValue = pi.GetValue(t, null);
-            if (objType1.IndexOf("int") > -1 || objType1.IndexOf("double") > -1 || objType1.IndexOf("decimal") > -1)
+            if (keyTypeName.IndexOf("int") > -1 || keyTypeName.IndexOf("double") > -1 || keyTypeName.IndexOf("decimal") > -1)
             {
                 //如果是整数类型数据，先赋值0，读取的时候根据0向上取
                 long keyValueLong = ConvertHelper.ConvertToLongWithOutNull(keyValue);
