@@ -90,14 +90,12 @@ namespace Fdb
             this.DbInfo = dbInfo;
             this.ContextTbls = contextTbls;
             List<TableClass> tableListSrc = this.BaseDbContext.FetchBaseDbLogic().GetDbTableListByConnString(dbInfo.DatabaseName, dbInfo.DatabaseType);
-            int i = 0;
             foreach (TableClass table in tableListSrc)
             {
                 if (String.IsNullOrEmpty(ContextTbls) ||("," + ContextTbls + ",").IndexOf("," + table.TableName + ",") > -1)
                 {
                     this.TableList.Add(table); 
                 }
-                i++;
             }
         }
         public string CreateConnString(DbInfo dbInfo)
@@ -164,7 +162,6 @@ namespace Fdb
             strTablesinfo += "using Model;\r\n";
             strTablesinfo += "public class " + StringHelper.FirstLetterUpper(this.DbInfo.DatabaseName) + "_DbContext : BaseDbContext\r\n";
             strTablesinfo += "{\r\n";
-            int i = 0;
             foreach (TableClass table in this.TableList)
             {
                 if(string.IsNullOrEmpty(ContextTbls)||(","+ContextTbls+",").IndexOf(","+table.TableName+",")>-1)
@@ -175,7 +172,6 @@ namespace Fdb
                 strTablesinfo += "    /// </summary>\r\n";
                 strTablesinfo += "    public readonly Logic<" + table.TableName + "> " + table.TableName + " = new Logic<" + table.TableName + ">();\r\n";
                 }
-                i++;
             }
             strTablesinfo += "    /// <summary>\r\n";
             strTablesinfo += "    /// 默认构造方法\r\n";
@@ -190,7 +186,6 @@ namespace Fdb
             strTablesinfo += "    /// <param name=\"connectionString\">数据库连接字符串</param>\r\n";
             strTablesinfo += "    public " + StringHelper.FirstLetterUpper(this.DbInfo.DatabaseName) + "_DbContext(string connectionString) : base(connectionString)\r\n";
             strTablesinfo += "    {\r\n";
-            i = 0;
             foreach (TableClass table in this.TableList)
             {
                 if(string.IsNullOrEmpty(ContextTbls)||(","+ContextTbls+",").ToLower().IndexOf(("," + table.TableName + ",").ToLower())>-1)
@@ -198,7 +193,6 @@ namespace Fdb
                 strTablesinfo += "        this." + table.TableName + ".ConnectionString = connectionString;\r\n";
                 strTablesinfo += "        this." + table.TableName + ".DatabaseType = DatabaseType." + dbtype + ";\r\n";
                 }
-                i++;
             }
             
             strTablesinfo += "    }\r\n";
@@ -209,7 +203,6 @@ namespace Fdb
             strTablesinfo += "    public ExecuteResult CreateTable()\r\n";
             strTablesinfo += "    {\r\n";
             strTablesinfo += "        ExecuteResult er = new ExecuteResult();\r\n";
-            i = 0;
             foreach (TableClass table in this.TableList)
             {
                 if(string.IsNullOrEmpty(ContextTbls)||(","+ContextTbls+",").ToLower().IndexOf(("," + table.TableName + ",").ToLower())>-1)
@@ -217,7 +210,6 @@ namespace Fdb
                 strTablesinfo += "        er = " + table.TableName + ".CreateTable();\r\n";
                 strTablesinfo += "        if (!er.Success) return er;\r\n";
                 }
-                i++;
             }
             strTablesinfo += "        return er;\r\n";
             strTablesinfo += "    }\r\n";

@@ -97,8 +97,7 @@ namespace Fdb
         /// <param name="databaseType">数据库类型枚举</param>
         public DBHandler(DatabaseType databaseType)
         {
-            Type s = typeof(T);
-            _TableName = s.Name;
+            _TableName = typeof(T).Name;
             _KeyProper = ReflectHelper.getFirstDbKeyField<T>();
             _DatabaseType = databaseType;
         }
@@ -109,8 +108,7 @@ namespace Fdb
        /// <param name="dbTransaction">事务处理对象</param>
         public DBHandler(DatabaseType databaseType, DbTransaction dbTransaction)
         {
-            Type s = typeof(T);
-            _TableName = s.Name;
+            _TableName = typeof(T).Name;
             _KeyProper = ReflectHelper.getFirstDbKeyField<T>();
             _DatabaseType = databaseType;
             _DbTransaction = dbTransaction;
@@ -788,7 +786,6 @@ namespace Fdb
                 {
                     object objDb = p.GetValue(tDb, null);
                     object objt = p.GetValue(t, null);
-                    string objType = p.PropertyType.ToString().ToLower();
                     p.SetValue(tDb, objt != null ? objt : objDb, null);
                 }
                 return Update(tDb);
