@@ -97,8 +97,7 @@ namespace Fdb
         /// <param name="databaseType">数据库类型枚举</param>
         public DBHandler(DatabaseType databaseType)
         {
-            Type s = typeof(T);
-            _TableName = s.Name;
+            _TableName = typeof(T).Name;
             _KeyProper = ReflectHelper.getFirstDbKeyField<T>();
             _DatabaseType = databaseType;
         }
@@ -109,8 +108,7 @@ namespace Fdb
        /// <param name="dbTransaction">事务处理对象</param>
         public DBHandler(DatabaseType databaseType, DbTransaction dbTransaction)
         {
-            Type s = typeof(T);
-            _TableName = s.Name;
+            _TableName = typeof(T).Name;
             _KeyProper = ReflectHelper.getFirstDbKeyField<T>();
             _DatabaseType = databaseType;
             _DbTransaction = dbTransaction;
@@ -345,8 +343,8 @@ namespace Fdb
         }
         public bool IsOnlyReadField(string properName)
         {
-            List<PropertyInfo> keyFields = ReflectHelper.getDbOnlyReadFields<T>();
-            foreach (PropertyInfo p in keyFields)
+            List<PropertyInfo> readOnlyFields = ReflectHelper.getDbOnlyReadFields<T>();
+            foreach (PropertyInfo p in readOnlyFields)
             {
                 if (p.Name.Equals(properName))
                 {
@@ -654,9 +652,9 @@ namespace Fdb
             PropertyInfo pi = ReflectHelper.getFirstDbKeyField<T>();
             T tResult = Activator.CreateInstance<T>();
 
-            string objType1 = pi.PropertyType.ToString().ToLower();
+            string keyTypeName = pi.PropertyType.ToString().ToLower();
             object keyValue = pi.GetValue(t, null);
-            if (objType1.IndexOf("int") > -1 || objType1.IndexOf("double") > -1 || objType1.IndexOf("decimal") > -1)
+            if (keyTypeName.IndexOf("int") > -1 || keyTypeName.IndexOf("double") > -1 || keyTypeName.IndexOf("decimal") > -1)
             {
                 //如果是整数类型数据，先赋值0，读取的时候根据0向上取
                 long keyValueLong = ConvertHelper.ConvertToLongWithOutNull(keyValue);
@@ -788,7 +786,6 @@ namespace Fdb
                 {
                     object objDb = p.GetValue(tDb, null);
                     object objt = p.GetValue(t, null);
-                    string objType = p.PropertyType.ToString().ToLower();
                     p.SetValue(tDb, objt != null ? objt : objDb, null);
                 }
                 return Update(tDb);
@@ -810,7 +807,7 @@ namespace Fdb
         /// <param name="connectionString">数据库连接字符串</param>
         /// <param name="databaseType">数据库类型枚举</param>
         /// <returns></returns>
-        public static DBHandler<T> GetHandler2<T>(string connectionString, DatabaseType databaseType)
+        public static DBHandler<T> GetHandlerByConnString<T>(string connectionString, DatabaseType databaseType)
         {
             switch (databaseType)
             {
