@@ -7,7 +7,7 @@ namespace sysavio.uc
 {
     public partial class APP_TOP : System.Web.UI.UserControl
     {
-        private int _MenuID = -2147483648;
+        private int _MenuID = int.MinValue;
 
         public int MenuId
         {
