@@ -52,9 +52,9 @@ namespace sysavio
             //带 path 时只下载附件目录内的文件，否则只下载版本目录内的文件
             if (fileInfo.Exists && fileInfo.DirectoryName == Server.MapPath(Request["path"] == null ? "~/version" : "~/Affix/file"))
             {
-                Result aresult = HttpHelper.DownLoadFile(Server.UrlEncode(filename), transferedPath);
-                if (!aresult.Success)
-                    Response.Write(aresult.ErrorString);
+                Result result = HttpHelper.DownLoadFile(Server.UrlEncode(filename), transferedPath);
+                if (!result.Success)
+                    Response.Write(result.ErrorString);
             }
             else
             {
