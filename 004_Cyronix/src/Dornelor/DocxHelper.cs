@@ -473,7 +473,7 @@ namespace Dornelor
                 IEnumerable<Picture> sourcePics = source.MainDocumentPart.Document.Descendants<DocumentFormat.OpenXml.Wordprocessing.Run>().Where(x => x.Descendants<Picture>().FirstOrDefault() != null).Select(x => x.Descendants<Picture>().FirstOrDefault());
                 foreach (var pic1 in pics)
                 {
-                    Picture outerPic = sourcePics.Where(x => x.Equals(pic1)).FirstOrDefault() as Picture;
+                    Picture outerPic = sourcePics.Where(x => x.Equals(pic1)).FirstOrDefault();
                     if (outerPic != null)
                     {
                         string newRelationshipId = "";
@@ -1458,13 +1458,13 @@ namespace Dornelor
 
 
 
-                                            string strWidth = ((TableWidthType)TCProperties.TableCellWidth).Width.Value;
+                                            string strWidth = TCProperties.TableCellWidth.Width.Value;
                                             int width = Convert.ToInt32(strWidth);
                                             width = width / 12;
                                             int col = 0;
                                             if (TCProperties.GridSpan != null)
                                             {
-                                                col = (int)((DecimalNumberType)TCProperties.GridSpan).Val;
+                                                col = (int)TCProperties.GridSpan.Val;
                                             }
                                             string cellBorder = string.Empty;
                                             Shading csd = TCProperties.Shading;
