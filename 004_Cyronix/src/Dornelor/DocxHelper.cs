@@ -70,7 +70,7 @@ namespace Dornelor
             {
                 foreach (var part in wordDoc.Parts)
                 {
-                    var dataPart = newCopy.AddPart(part.OpenXmlPart, part.RelationshipId);
+                    newCopy.AddPart(part.OpenXmlPart, part.RelationshipId);
                 }
 
                 newCopy.Package.Flush();
@@ -476,7 +476,6 @@ namespace Dornelor
                     Picture outerPic = sourcePics.Where(x => x.Equals(pic1)).FirstOrDefault();
                     if (outerPic != null)
                     {
-                        string newRelationshipId = "";
                         DocumentFormat.OpenXml.Vml.ImageData imgData = outerPic.Descendants<DocumentFormat.OpenXml.Vml.ImageData>().FirstOrDefault();
                         //Logic to get original ImagePart. Original image is never modified, so no need to get a Stream.
                         ImagePart orginalImagePart = source.MainDocumentPart.GetPartById(imgData.RelationshipId) as ImagePart;
@@ -485,7 +484,7 @@ namespace Dornelor
                         newImagePart.FeedData(orginalImagePart.GetStream());
                         //Assign new relationship id
                         imgData.RelId = target.MainDocumentPart.GetIdOfPart(newImagePart);
-                        string newRelID = target.MainDocumentPart.CreateRelationshipToPart(newImagePart);
+                        target.MainDocumentPart.CreateRelationshipToPart(newImagePart);
                     }
                 }
             }
@@ -1165,13 +1164,11 @@ namespace Dornelor
                         }
                         Italic italicItem = rp.Descendants<Italic>().FirstOrDefault();
                         //italic
-                        string italicStyle = string.Empty;
                         if (italicItem != null)
                         {
                             tmp2 = "<i>" + tmp2 + "</i>";
                         }
                         Underline underLineItem = rp.Descendants<Underline>().FirstOrDefault();
-                        string underlineStyle = string.Empty;
                         if (underLineItem != null)
                         {
                             if (!string.IsNullOrEmpty(tmp2.Trim()))
@@ -1271,14 +1268,12 @@ namespace Dornelor
                 {
                     if (ope.LocalName.ToLower().Equals("num"))
                     {
-                        NumberingInstance ni = new NumberingInstance();
-                        ni = (NumberingInstance)ope;
+                        NumberingInstance ni = (NumberingInstance)ope;
                         NumberingInstanceList.Add(ni);
                     }
                     else if (ope.LocalName.ToLower().Equals("abstractnum"))
                     {
-                        AbstractNum an = new AbstractNum();
-                        an = (AbstractNum)ope;
+                        AbstractNum an = (AbstractNum)ope;
                         AbstractNumList.Add(an);
                     }
                 }
@@ -1427,8 +1422,7 @@ namespace Dornelor
                                     for (int trIndex = 0; trIndex < listTr.Length; trIndex++)
                                     {
                                         TableRow row = listTr[trIndex];
-                                        TableRowProperties TRProperties = new TableRowProperties();
-                                        TRProperties = listTr[trIndex].TableRowProperties;
+                                        TableRowProperties TRProperties = listTr[trIndex].TableRowProperties;
                                         int rowHeight = 0;
                                         if (TRProperties != null)
                                         {
@@ -1452,8 +1446,7 @@ namespace Dornelor
                                         for (int i = 0; i < listTc.Length; i++)
                                         {
                                             TableCell cell = listTc[i];
-                                            TableCellProperties TCProperties = new TableCellProperties();
-                                            TCProperties = listTc[i].Elements<TableCellProperties>().First();
+                                            TableCellProperties TCProperties = listTc[i].Elements<TableCellProperties>().First();
 
 
 
