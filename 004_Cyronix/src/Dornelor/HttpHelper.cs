@@ -46,7 +46,7 @@ namespace Dornelor
         /// <param name="defaultUrl">默认页面</param>
         public static void PageRedirect(string defaultUrl)
         {
-            string redirectUrl = HttpContext.Current.Request["lastPageUrl"] == null ? defaultUrl : HttpContext.Current.Request["lastPageUrl"].ToString();
+            string redirectUrl = HttpContext.Current.Request["lastPageUrl"] == null ? defaultUrl : HttpContext.Current.Request["lastPageUrl"];
             //加上异常处理，当本地的redirectUrl
             try
             {
@@ -157,8 +157,7 @@ namespace Dornelor
                 url_query = url_query.Substring(index_of, url_query.Length - index_of);
             }
             NameValueCollection nv = GetQueryString(url_query);
-            var param_value = nv[param_name];
-            return param_value;
+            return nv[param_name];
         }
 
         /// <summary>
@@ -538,8 +537,7 @@ namespace Dornelor
             int length = Convert.ToInt32(s.Length);//捕获长度   
             byte[] buffer = new byte[length];//捕获文档流   
             s.Read(buffer, 0, length);//开始捕获数据   
-            string retString = System.Text.Encoding.UTF8.GetString(buffer);
-            return retString;
+            return System.Text.Encoding.UTF8.GetString(buffer);
         }
 
         /// <summary>
