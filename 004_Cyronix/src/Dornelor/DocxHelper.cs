@@ -478,10 +478,10 @@ namespace Dornelor
                     {
                         DocumentFormat.OpenXml.Vml.ImageData imgData = outerPic.Descendants<DocumentFormat.OpenXml.Vml.ImageData>().FirstOrDefault();
                         //Logic to get original ImagePart. Original image is never modified, so no need to get a Stream.
-                        ImagePart orginalImagePart = source.MainDocumentPart.GetPartById(imgData.RelationshipId) as ImagePart;
+                        ImagePart originalImagePart = source.MainDocumentPart.GetPartById(imgData.RelationshipId) as ImagePart;
                         //Add a new ImagePart and feed it data from another ImagePart
-                        ImagePart newImagePart = target.MainDocumentPart.AddPart(orginalImagePart);
-                        newImagePart.FeedData(orginalImagePart.GetStream());
+                        ImagePart newImagePart = target.MainDocumentPart.AddPart(originalImagePart);
+                        newImagePart.FeedData(originalImagePart.GetStream());
                         //Assign new relationship id
                         imgData.RelId = target.MainDocumentPart.GetIdOfPart(newImagePart);
                         target.MainDocumentPart.CreateRelationshipToPart(newImagePart);
@@ -528,7 +528,7 @@ namespace Dornelor
             /// <param name="message"></param>
             /// <param name="result"></param>
             /// <returns></returns>
-            protected bool IsNumberic(string message, out int result)
+            protected bool IsNumeric(string message, out int result)
             {
                 result = -1;
                 try
@@ -946,12 +946,12 @@ namespace Dornelor
                     }
                     else if (style == "lowerLetter")
                     {
-                        Number = NunberToChar(tDocNum.NumVal, "lower");
+                        Number = NumberToChar(tDocNum.NumVal, "lower");
 
                     }
                     else if (style == "upperLetter")
                     {
-                        Number = NunberToChar(tDocNum.NumVal, "up");
+                        Number = NumberToChar(tDocNum.NumVal, "up");
                     }
 
                     Regex regEx = new Regex("%");
@@ -1033,8 +1033,8 @@ namespace Dornelor
 
                     try
                     {
-                        string fristLineIndent = ind.FirstLine.Value;
-                        int firstIndentTmp = Convert.ToInt32(fristLineIndent) / 12;
+                        string firstLineIndent = ind.FirstLine.Value;
+                        int firstIndentTmp = Convert.ToInt32(firstLineIndent) / 12;
                         str_Value += "text-indent:" + firstIndentTmp + "pt;";
 
                     }
@@ -1262,7 +1262,7 @@ namespace Dornelor
             /// <summary>
             /// BuildNumber以及BuildNunberCss
             /// </summary>
-            public void NuberingInit()
+            public void NumberingInit()
             {
                 foreach (OpenXmlElement ope in NumberingSource)
                 {
@@ -1318,7 +1318,7 @@ namespace Dornelor
                         if (document.MainDocumentPart.NumberingDefinitionsPart != null)
                         {
                             NumberingSource = document.MainDocumentPart.NumberingDefinitionsPart.Numbering.Elements();
-                            NuberingInit();
+                            NumberingInit();
                         }
 
 
@@ -1332,8 +1332,8 @@ namespace Dornelor
                             RunPropertiesDefault rProDefault = docDefaults.Descendants<RunPropertiesDefault>().FirstOrDefault();
                             if (rProDefault != null)
                             {
-                                RunPropertiesBaseStyle baseStype = docDefaults.Descendants<RunPropertiesBaseStyle>().FirstOrDefault();
-                                if (baseStype != null)
+                                RunPropertiesBaseStyle baseStyle = docDefaults.Descendants<RunPropertiesBaseStyle>().FirstOrDefault();
+                                if (baseStyle != null)
                                 {
                                     DefaultFonts = docDefaults.Descendants<RunFonts>().FirstOrDefault();
 
@@ -1347,11 +1347,11 @@ namespace Dornelor
 
                         foreach (OpenXmlElement ope in mainPart1)
                         {
-                            bool orignal = false;
+                            bool justified = false;
                             Justification j = ope.Descendants<Justification>().FirstOrDefault();
                             if (j != null)
                             {
-                                orignal = true;
+                                justified = true;
                             }
 
 
@@ -1361,7 +1361,7 @@ namespace Dornelor
 
                             if (!string.IsNullOrEmpty(tmpImageHtml))
                             {
-                                if (orignal)
+                                if (justified)
                                 {
                                     tmpImageHtml = "<p style='margin:3;text-align:center'>" + tmpImageHtml + "</p>";
                                 }
@@ -1413,7 +1413,7 @@ namespace Dornelor
                                         }
 
                                     }
-                                    string sTable = "<table " + (orignal ? " align=\"center\"" : string.Empty) + " border=\"1\" style=\"" + tableStyle + "\" cellpadding=\"0\" cellspacing=\"0\">";
+                                    string sTable = "<table " + (justified ? " align=\"center\"" : string.Empty) + " border=\"1\" style=\"" + tableStyle + "\" cellpadding=\"0\" cellspacing=\"0\">";
 
 
                                     TableRow[] listTr = tbl.Elements<TableRow>().ToArray();
@@ -1459,11 +1459,11 @@ namespace Dornelor
                                             {
                                                 col = (int)TCProperties.GridSpan.Val;
                                             }
-                                            string cellBorder = string.Empty;
+                                            string cellBackground = string.Empty;
                                             Shading csd = TCProperties.Shading;
                                             if (csd != null)
                                             {
-                                                cellBorder += "#" + csd.Fill.Value;
+                                                cellBackground += "#" + csd.Fill.Value;
                                             }
 
 
@@ -1493,7 +1493,7 @@ namespace Dornelor
                                                                 break;
                                                             }
                                                         }
-                                                        sTable += "<td width=\"" + width + "\" rowspan=\"" + s + "\" colspan=\"" + col + "\" style=\" background-color:" + cellBorder + "\">";
+                                                        sTable += "<td width=\"" + width + "\" rowspan=\"" + s + "\" colspan=\"" + col + "\" style=\" background-color:" + cellBackground + "\">";
                                                         List<Paragraph> lstParagraph = cell.Elements<Paragraph>().ToList();
                                                         foreach (var p in lstParagraph)
                                                         {
@@ -1508,7 +1508,7 @@ namespace Dornelor
                                             else
                                             {
 
-                                                sTable += "<td width=\"" + width + "\" colspan=\"" + col + "\"  style=\" background-color:" + cellBorder + "\">";
+                                                sTable += "<td width=\"" + width + "\" colspan=\"" + col + "\"  style=\" background-color:" + cellBackground + "\">";
                                                 List<Paragraph> lstParagraph = cell.Elements<Paragraph>().ToList();
                                                 foreach (var p in lstParagraph)
                                                 {
@@ -1747,7 +1747,7 @@ namespace Dornelor
             /// <param name="number"></param>
             /// <param name="lowerorup"></param>
             /// <returns></returns>
-            private string NunberToChar(int number, string lowerorup)
+            private string NumberToChar(int number, string lowerorup)
             {
                 if (1 <= number && number <= 36)
                 {

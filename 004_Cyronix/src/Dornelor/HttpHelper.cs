@@ -755,10 +755,10 @@ namespace Dornelor
                 {
                     Stream webStream = response.GetResponseStream();
                     StreamReader sr = new StreamReader(webStream, Encoding.GetEncoding("GBK"));
-                    string reutrnValue = sr.ReadToEnd();
+                    string returnValue = sr.ReadToEnd();
                     response.Close();
                     sr.Close();
-                    result = Result.toObj(reutrnValue);
+                    result = Result.toObj(returnValue);
                     if (!string.IsNullOrEmpty(result.ErrorString))
                     {
                         result.Success = false;
