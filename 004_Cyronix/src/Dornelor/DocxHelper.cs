@@ -224,8 +224,6 @@ namespace Dornelor
         //创建表格
         private bool CreateTable(WordprocessingDocument WPD)
         {
-            bool IsCreated = false;
-
             //Create Table
             Table table = new Table();
 
@@ -290,8 +288,7 @@ namespace Dornelor
             WPD.MainDocumentPart.Document.Body.Append(table);
 
 
-            IsCreated = true;
-            return IsCreated;
+            return true;
 
         }
 
@@ -552,13 +549,11 @@ namespace Dornelor
         /// <returns></returns>
         public string BuildNumber(int index)
         {
-            string number = string.Empty;
             DocNum item = DocNumList[index];
             if (item.ParentIndex == -1)
                 return item.NumVal.ToString();
 
-            number = BuildNumber(item.ParentIndex) + "." + item.NumVal;
-            return number;
+            return BuildNumber(item.ParentIndex) + "." + item.NumVal;
 
         }
 
@@ -1652,16 +1647,13 @@ namespace Dornelor
             /// <returns></returns>
             private string Hex2Dec(string Hex)
             {
-                string _Result = null;
-
                 char[] Hchar = Hex.ToUpper().ToCharArray();
                 Int32 Dec = 0;
                 for (int i = 0; i < 2; i++)
                 {
                     Dec += ((i == 0) ? 16 * map[Hchar[i]] : map[Hchar[i]]);
                 }
-                _Result = Dec.ToString();
-                return _Result;
+                return Dec.ToString();
             }
 
             /// <summary>
