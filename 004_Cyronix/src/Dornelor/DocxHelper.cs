@@ -70,7 +70,7 @@ namespace Dornelor
             {
                 foreach (var part in wordDoc.Parts)
                 {
-                    var dataPart = newCopy.AddPart(part.OpenXmlPart, part.RelationshipId);
+                    newCopy.AddPart(part.OpenXmlPart, part.RelationshipId);
                 }
 
                 newCopy.Package.Flush();
@@ -224,8 +224,6 @@ namespace Dornelor
         //创建表格
         private bool CreateTable(WordprocessingDocument WPD)
         {
-            bool IsCreated = false;
-
             //Create Table
             Table table = new Table();
 
@@ -290,8 +288,7 @@ namespace Dornelor
             WPD.MainDocumentPart.Document.Body.Append(table);
 
 
-            IsCreated = true;
-            return IsCreated;
+            return true;
 
         }
 
@@ -473,19 +470,18 @@ namespace Dornelor
                 IEnumerable<Picture> sourcePics = source.MainDocumentPart.Document.Descendants<DocumentFormat.OpenXml.Wordprocessing.Run>().Where(x => x.Descendants<Picture>().FirstOrDefault() != null).Select(x => x.Descendants<Picture>().FirstOrDefault());
                 foreach (var pic1 in pics)
                 {
-                    Picture outerPic = sourcePics.Where(x => x.Equals(pic1)).FirstOrDefault() as Picture;
+                    Picture outerPic = sourcePics.Where(x => x.Equals(pic1)).FirstOrDefault();
                     if (outerPic != null)
                     {
-                        string newRelationshipId = "";
                         DocumentFormat.OpenXml.Vml.ImageData imgData = outerPic.Descendants<DocumentFormat.OpenXml.Vml.ImageData>().FirstOrDefault();
                         //Logic to get original ImagePart. Original image is never modified, so no need to get a Stream.
-                        ImagePart orginalImagePart = source.MainDocumentPart.GetPartById(imgData.RelationshipId) as ImagePart;
+                        ImagePart originalImagePart = source.MainDocumentPart.GetPartById(imgData.RelationshipId) as ImagePart;
                         //Add a new ImagePart and feed it data from another ImagePart
-                        ImagePart newImagePart = target.MainDocumentPart.AddPart(orginalImagePart);
-                        newImagePart.FeedData(orginalImagePart.GetStream());
+                        ImagePart newImagePart = target.MainDocumentPart.AddPart(originalImagePart);
+                        newImagePart.FeedData(originalImagePart.GetStream());
                         //Assign new relationship id
                         imgData.RelId = target.MainDocumentPart.GetIdOfPart(newImagePart);
-                        string newRelID = target.MainDocumentPart.CreateRelationshipToPart(newImagePart);
+                        target.MainDocumentPart.CreateRelationshipToPart(newImagePart);
                     }
                 }
             }
@@ -529,7 +525,7 @@ namespace Dornelor
             /// <param name="message"></param>
             /// <param name="result"></param>
             /// <returns></returns>
-            protected bool IsNumberic(string message, out int result)
+            protected bool IsNumeric(string message, out int result)
             {
                 result = -1;
                 try
@@ -553,13 +549,11 @@ namespace Dornelor
         /// <returns></returns>
         public string BuildNumber(int index)
         {
-            string number = string.Empty;
             DocNum item = DocNumList[index];
             if (item.ParentIndex == -1)
                 return item.NumVal.ToString();
 
-            number = BuildNumber(item.ParentIndex) + "." + item.NumVal;
-            return number;
+            return BuildNumber(item.ParentIndex) + "." + item.NumVal;
 
         }
 
@@ -947,12 +941,12 @@ namespace Dornelor
                     }
                     else if (style == "lowerLetter")
                     {
-                        Number = NunberToChar(tDocNum.NumVal, "lower");
+                        Number = NumberToChar(tDocNum.NumVal, "lower");
 
                     }
                     else if (style == "upperLetter")
                     {
-                        Number = NunberToChar(tDocNum.NumVal, "up");
+                        Number = NumberToChar(tDocNum.NumVal, "up");
                     }
 
                     Regex regEx = new Regex("%");
@@ -1034,8 +1028,8 @@ namespace Dornelor
 
                     try
                     {
-                        string fristLineIndent = ind.FirstLine.Value;
-                        int firstIndentTmp = Convert.ToInt32(fristLineIndent) / 12;
+                        string firstLineIndent = ind.FirstLine.Value;
+                        int firstIndentTmp = Convert.ToInt32(firstLineIndent) / 12;
                         str_Value += "text-indent:" + firstIndentTmp + "pt;";
 
                     }
@@ -1165,13 +1159,11 @@ namespace Dornelor
                         }
                         Italic italicItem = rp.Descendants<Italic>().FirstOrDefault();
                         //italic
-                        string italicStyle = string.Empty;
                         if (italicItem != null)
                         {
                             tmp2 = "<i>" + tmp2 + "</i>";
                         }
                         Underline underLineItem = rp.Descendants<Underline>().FirstOrDefault();
-                        string underlineStyle = string.Empty;
                         if (underLineItem != null)
                         {
                             if (!string.IsNullOrEmpty(tmp2.Trim()))
@@ -1265,20 +1257,18 @@ namespace Dornelor
             /// <summary>
             /// BuildNumber以及BuildNunberCss
             /// </summary>
-            public void NuberingInit()
+            public void NumberingInit()
             {
                 foreach (OpenXmlElement ope in NumberingSource)
                 {
                     if (ope.LocalName.ToLower().Equals("num"))
                     {
-                        NumberingInstance ni = new NumberingInstance();
-                        ni = (NumberingInstance)ope;
+                        NumberingInstance ni = (NumberingInstance)ope;
                         NumberingInstanceList.Add(ni);
                     }
                     else if (ope.LocalName.ToLower().Equals("abstractnum"))
                     {
-                        AbstractNum an = new AbstractNum();
-                        an = (AbstractNum)ope;
+                        AbstractNum an = (AbstractNum)ope;
                         AbstractNumList.Add(an);
                     }
                 }
@@ -1323,7 +1313,7 @@ namespace Dornelor
                         if (document.MainDocumentPart.NumberingDefinitionsPart != null)
                         {
                             NumberingSource = document.MainDocumentPart.NumberingDefinitionsPart.Numbering.Elements();
-                            NuberingInit();
+                            NumberingInit();
                         }
 
 
@@ -1337,8 +1327,8 @@ namespace Dornelor
                             RunPropertiesDefault rProDefault = docDefaults.Descendants<RunPropertiesDefault>().FirstOrDefault();
                             if (rProDefault != null)
                             {
-                                RunPropertiesBaseStyle baseStype = docDefaults.Descendants<RunPropertiesBaseStyle>().FirstOrDefault();
-                                if (baseStype != null)
+                                RunPropertiesBaseStyle baseStyle = docDefaults.Descendants<RunPropertiesBaseStyle>().FirstOrDefault();
+                                if (baseStyle != null)
                                 {
                                     DefaultFonts = docDefaults.Descendants<RunFonts>().FirstOrDefault();
 
@@ -1352,11 +1342,11 @@ namespace Dornelor
 
                         foreach (OpenXmlElement ope in mainPart1)
                         {
-                            bool orignal = false;
+                            bool justified = false;
                             Justification j = ope.Descendants<Justification>().FirstOrDefault();
                             if (j != null)
                             {
-                                orignal = true;
+                                justified = true;
                             }
 
 
@@ -1366,7 +1356,7 @@ namespace Dornelor
 
                             if (!string.IsNullOrEmpty(tmpImageHtml))
                             {
-                                if (orignal)
+                                if (justified)
                                 {
                                     tmpImageHtml = "<p style='margin:3;text-align:center'>" + tmpImageHtml + "</p>";
                                 }
@@ -1418,7 +1408,7 @@ namespace Dornelor
                                         }
 
                                     }
-                                    string sTable = "<table " + (orignal ? " align=\"center\"" : string.Empty) + " border=\"1\" style=\"" + tableStyle + "\" cellpadding=\"0\" cellspacing=\"0\">";
+                                    string sTable = "<table " + (justified ? " align=\"center\"" : string.Empty) + " border=\"1\" style=\"" + tableStyle + "\" cellpadding=\"0\" cellspacing=\"0\">";
 
 
                                     TableRow[] listTr = tbl.Elements<TableRow>().ToArray();
@@ -1427,8 +1417,7 @@ namespace Dornelor
                                     for (int trIndex = 0; trIndex < listTr.Length; trIndex++)
                                     {
                                         TableRow row = listTr[trIndex];
-                                        TableRowProperties TRProperties = new TableRowProperties();
-                                        TRProperties = listTr[trIndex].TableRowProperties;
+                                        TableRowProperties TRProperties = listTr[trIndex].TableRowProperties;
                                         int rowHeight = 0;
                                         if (TRProperties != null)
                                         {
@@ -1452,25 +1441,24 @@ namespace Dornelor
                                         for (int i = 0; i < listTc.Length; i++)
                                         {
                                             TableCell cell = listTc[i];
-                                            TableCellProperties TCProperties = new TableCellProperties();
-                                            TCProperties = listTc[i].Elements<TableCellProperties>().First();
+                                            TableCellProperties TCProperties = listTc[i].Elements<TableCellProperties>().First();
 
 
 
 
-                                            string strWidth = ((TableWidthType)TCProperties.TableCellWidth).Width.Value;
+                                            string strWidth = TCProperties.TableCellWidth.Width.Value;
                                             int width = Convert.ToInt32(strWidth);
                                             width = width / 12;
                                             int col = 0;
                                             if (TCProperties.GridSpan != null)
                                             {
-                                                col = (int)((DecimalNumberType)TCProperties.GridSpan).Val;
+                                                col = (int)TCProperties.GridSpan.Val;
                                             }
-                                            string cellBorder = string.Empty;
+                                            string cellBackground = string.Empty;
                                             Shading csd = TCProperties.Shading;
                                             if (csd != null)
                                             {
-                                                cellBorder += "#" + csd.Fill.Value;
+                                                cellBackground += "#" + csd.Fill.Value;
                                             }
 
 
@@ -1500,7 +1488,7 @@ namespace Dornelor
                                                                 break;
                                                             }
                                                         }
-                                                        sTable += "<td width=\"" + width + "\" rowspan=\"" + s + "\" colspan=\"" + col + "\" style=\" background-color:" + cellBorder + "\">";
+                                                        sTable += "<td width=\"" + width + "\" rowspan=\"" + s + "\" colspan=\"" + col + "\" style=\" background-color:" + cellBackground + "\">";
                                                         List<Paragraph> lstParagraph = cell.Elements<Paragraph>().ToList();
                                                         foreach (var p in lstParagraph)
                                                         {
@@ -1515,7 +1503,7 @@ namespace Dornelor
                                             else
                                             {
 
-                                                sTable += "<td width=\"" + width + "\" colspan=\"" + col + "\"  style=\" background-color:" + cellBorder + "\">";
+                                                sTable += "<td width=\"" + width + "\" colspan=\"" + col + "\"  style=\" background-color:" + cellBackground + "\">";
                                                 List<Paragraph> lstParagraph = cell.Elements<Paragraph>().ToList();
                                                 foreach (var p in lstParagraph)
                                                 {
@@ -1659,16 +1647,13 @@ namespace Dornelor
             /// <returns></returns>
             private string Hex2Dec(string Hex)
             {
-                string _Result = null;
-
                 char[] Hchar = Hex.ToUpper().ToCharArray();
                 Int32 Dec = 0;
                 for (int i = 0; i < 2; i++)
                 {
                     Dec += ((i == 0) ? 16 * map[Hchar[i]] : map[Hchar[i]]);
                 }
-                _Result = Dec.ToString();
-                return _Result;
+                return Dec.ToString();
             }
 
             /// <summary>
@@ -1754,7 +1739,7 @@ namespace Dornelor
             /// <param name="number"></param>
             /// <param name="lowerorup"></param>
             /// <returns></returns>
-            private string NunberToChar(int number, string lowerorup)
+            private string NumberToChar(int number, string lowerorup)
             {
                 if (1 <= number && number <= 36)
                 {
