@@ -26,8 +26,7 @@ namespace webhosting
             {
                 if (_logPath == string.Empty)
                 {
-                    string s = AppDomain.CurrentDomain.BaseDirectory;
-                    _logPath = Path.Combine(s, "logs"); ;
+                    _logPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "logs");
                 }
                 return _logPath;
             }
@@ -145,14 +144,12 @@ namespace webhosting
         }
         public string GetResponseBody()
         {
-            var result = _responseBytes.ToArray();
-            return Encoding.UTF8.GetString(result);
+            return Encoding.UTF8.GetString(_responseBytes.ToArray());
         }
 
         public byte[] GetResponseBytes()
         {
-            var result = _responseBytes.ToArray();
-            return result;
+            return _responseBytes.ToArray();
         }
 
         public override bool IsEntireEntityBodyIsPreloaded()
@@ -162,8 +159,6 @@ namespace webhosting
 
         public override byte[] GetPreloadedEntityBody()
         {
-
-            var str = Encoding.UTF8.GetString(_requestData);
             return _requestData;
         }
 
