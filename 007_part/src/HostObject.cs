@@ -112,7 +112,7 @@ namespace webhosting
         public override void SendKnownResponseHeader(int index, string value)
         {
             string knownResponseHeaderName = HttpWorkerRequest.GetKnownResponseHeaderName(index);
-            if ((index == 27) && (value != null) && (value.Contains("ContentDisposition")))
+            if ((index == HttpWorkerRequest.HeaderSetCookie) && (value != null) && (value.Contains("ContentDisposition")))
             {
                 knownResponseHeaderName = "Content-Disposition";
                 string [] splitstr= value.Split('=');
