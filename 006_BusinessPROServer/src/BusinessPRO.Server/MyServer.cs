@@ -12,7 +12,7 @@ using System.Net;
 using System.Threading;
 using webhosting;
 
-namespace cyrenex
+namespace BusinessPRO.Server
 {
     public class MyServer
     {

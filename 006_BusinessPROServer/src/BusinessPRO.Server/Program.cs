@@ -3,7 +3,7 @@ using System.Configuration;
 using System.Diagnostics;
 using System.Threading;
 
-namespace cyrenex
+namespace BusinessPRO.Server
 {
     class Program
     {
