@@ -325,8 +325,8 @@ namespace BusinessPRO.Server
                 }
 
                 var tmp = requestHeader.Split(new[] { "\r\n" }, StringSplitOptions.None);
-                var requestUrl = tmp[0];
-                var urlArr = requestUrl.Split(' ');
+                var requestLine = tmp[0];
+                var urlArr = requestLine.Split(' ');
                 var reqestcontype = tmp.FirstOrDefault(s => s.StartsWith("Content-Type")) ?? string.Empty;
                 if (!string.IsNullOrEmpty(reqestcontype))
                 {
@@ -377,9 +377,9 @@ namespace BusinessPRO.Server
                 postBytes = ms.ToArray();
 
                 //请求路径
-                var requestMethod = urlArr[urlArr.Length - 1];
-                var requestProtocol = urlArr[1];
-                var requestVirtPath = requestProtocol.Split('?')[0];
+                var httpVersion = urlArr[urlArr.Length - 1];
+                var rawUrl = urlArr[1];
+                var requestVirtPath = rawUrl.Split('?')[0];
 
                 //解码为支持中文,开发者工具中文是URLEncode过的
                 var url = requestVirtPath.TrimStart('/').Replace('/', Path.DirectorySeparatorChar);
@@ -388,7 +388,7 @@ namespace BusinessPRO.Server
                 if (!Path.GetFullPath(realPath).StartsWith(Path.GetFullPath(_physicalDir).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar)) realPath = string.Empty; //解码后的 ../ 不得走出站点目录
 
                 //查询字符串
-                var queryString = requestProtocol.Contains('?') ? requestProtocol.Split('?')[1] : string.Empty;
+                var queryString = rawUrl.Contains('?') ? rawUrl.Split('?')[1] : string.Empty;
 
                 //文件后缀名
                 var extName = url.LastIndexOf(".") > -1 ? url.Substring(url.LastIndexOf(".") + 1, url.Length - url.LastIndexOf(".") - 1) : string.Empty;
@@ -541,7 +541,7 @@ namespace BusinessPRO.Server
 
                 try
                 {
-                    Send(stream, responseHeaderList, requestMethod, responseMime, responseContent.Length, returncode, responseContent, ischange);
+                    Send(stream, responseHeaderList, httpVersion, responseMime, responseContent.Length, returncode, responseContent, ischange);
                     tcpClient.Close();
                 }
                 catch (Exception ex)
@@ -598,13 +598,13 @@ namespace BusinessPRO.Server
         /// <param name="ver"></param>
         /// <param name="mime"></param>
         /// <param name="len"></param>
-        /// <param name="statucode"></param>
+        /// <param name="statusCode"></param>
         /// <param name="contentBytes"></param>
         /// <param name="ischange"></param>
-        public void Send(NetworkStream stream, List<KeyValue> responseHeaderList, string ver, string mime, int len, string statucode, byte[] contentBytes, bool ischange)
+        public void Send(NetworkStream stream, List<KeyValue> responseHeaderList, string ver, string mime, int len, string statusCode, byte[] contentBytes, bool ischange)
         {
             var resStr = string.Empty;
-            if (statucode.Contains("302"))
+            if (statusCode.Contains("302"))
             {
                 //返回登录页
                 resStr = "HTTP/1.1 302 Found\r\nLocation: /login.html\r\nConnection: close\r\nContent-Type: text/plain\r\nContent-Length: " + contentBytes.Length + "\r\n";
@@ -612,7 +612,7 @@ namespace BusinessPRO.Server
             }
             else
             {
-                resStr = resStr + ver + " " + statucode + "\r\n";
+                resStr = resStr + ver + " " + statusCode + "\r\n";
                 resStr += "Server:MyServer\r\nConnection:close\r\n";
 
                 resStr = resStr + "Content-Type:" + mime + "\r\n";
