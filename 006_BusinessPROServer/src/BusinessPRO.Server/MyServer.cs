@@ -29,7 +29,7 @@ namespace BusinessPRO.Server
         Object _cacheLock = new Object();
 
         bool _isInitComplete = false;
-        public string _LocalUrl = string.Empty;
+        public string LocalUrl = string.Empty;
 
         #region 常用信息
         /// <summary>
@@ -195,8 +195,8 @@ namespace BusinessPRO.Server
 
                 Console.WriteLine("初始化完成");
 
-                _LocalUrl = "http://" + "localhost" + ":" + port + "/login.html";
-                Console.WriteLine("本机访问地址 " + _LocalUrl);
+                LocalUrl = "http://" + "localhost" + ":" + port + "/login.html";
+                Console.WriteLine("本机访问地址 " + LocalUrl);
 
                 string strHostName = Dns.GetHostName();
                 IPHostEntry ipEntry;
@@ -243,7 +243,7 @@ namespace BusinessPRO.Server
                 ClearCurrentLine();
                 try
                 {
-                    Process.Start(_LocalUrl);
+                    Process.Start(LocalUrl);
                 }
                 catch
                 {

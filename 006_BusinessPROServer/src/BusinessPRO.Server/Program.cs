@@ -15,7 +15,7 @@ namespace BusinessPRO.Server
         static void Main(string[] args)
         {
             var appCode = ConfigurationManager.AppSettings["appcode"];
-            var sitePath = ConfigurationManager.AppSettings["siteurl"];
+            var siteUrl = ConfigurationManager.AppSettings["siteurl"];
 
             if (string.IsNullOrEmpty(appCode))
             {
@@ -26,9 +26,9 @@ namespace BusinessPRO.Server
             {
                 appCode = appCode.ToLower();
 
-                if (string.IsNullOrEmpty(sitePath))
+                if (string.IsNullOrEmpty(siteUrl))
                 {
-                    sitePath = "https://vendor.example";
+                    siteUrl = "https://vendor.example";
                 }
 
                 if (mutex.WaitOne(TimeSpan.Zero, true))
@@ -44,14 +44,14 @@ namespace BusinessPRO.Server
                             switch (Console.ReadLine())
                             {
                                 case "login":
-                                    localUrl = myServer._LocalUrl;
+                                    localUrl = myServer.LocalUrl;
                                     try { Process.Start(localUrl); } catch { Console.WriteLine("自动打开系统失败！请复制链接到浏览器手动打开~~ " + localUrl); }
                                     break;
                                 case "clear":
                                     Console.Clear();
                                     break;
                                 case "about":
-                                    Console.WriteLine("此软件是" + appCode.ToUpper() + "的PRO版。开发者：李明   官网："+sitePath + "  联系邮箱：contact@vendor.example");
+                                    Console.WriteLine("此软件是" + appCode.ToUpper() + "的PRO版。开发者：李明   官网："+siteUrl + "  联系邮箱：contact@vendor.example");
                                     break;
                                 default: break;
                             }
