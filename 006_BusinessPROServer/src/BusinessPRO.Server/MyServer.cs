@@ -560,8 +560,7 @@ namespace BusinessPRO.Server
         {
             var splitByte = new byte[] { 0x0D, 0x0A, 0x0D, 0x0A };
             var index = IndexOfBytes(requestData, splitByte) + 4;
-            var bytes = requestData.Skip(index).Take(requestData.Length - index).ToArray();
-            return bytes;
+            return requestData.Skip(index).Take(requestData.Length - index).ToArray();
         }
 
         /// <summary>
@@ -581,12 +580,12 @@ namespace BusinessPRO.Server
                 BinaryReader br = new BinaryReader(fileStream);
                 int i = 0;
 
-                byte[] _fileContent = new byte[fileStream.Length];
-                while ((i = br.Read(_fileContent, 0, _fileContent.Length)) != 0) ;
+                byte[] fileBytes = new byte[fileStream.Length];
+                while ((i = br.Read(fileBytes, 0, fileBytes.Length)) != 0) ;
 
                 br.Close(); fileStream.Close();
 
-                return _fileContent;
+                return fileBytes;
             }
         }
 
