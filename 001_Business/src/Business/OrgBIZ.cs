@@ -761,21 +761,21 @@ namespace Business
                     pageinfo.SortClause = "ID desc";
                 }
 
-                Org_depart departid = new Org_depart();
+                Org_depart query = new Org_depart();
                 if (String.IsNullOrEmpty(keyword))
                 {
-                    departid.NAME = "%" + name + "%";
-                    departid.CODE = "%" + code + "%";
+                    query.NAME = "%" + name + "%";
+                    query.CODE = "%" + code + "%";
                 }
                 else
                 {
-                    departid.NAME = "%" + keyword + "%";
-                    departid.CODE = "%" + keyword + "%";
+                    query.NAME = "%" + keyword + "%";
+                    query.CODE = "%" + keyword + "%";
                 }
 
                 pageinfo.PageSize = !String.IsNullOrEmpty(showinbox) ? 5 : _PageSize;
 
-                result.Data = _Qy_Dbcontext.Org_depart.FetchPageList(departid, pageinfo);
+                result.Data = _Qy_Dbcontext.Org_depart.FetchPageList(query, pageinfo);
 
                 result.Success = true;
                 result.Total = _Qy_Dbcontext.Org_depart.FetchCount(pageinfo);
@@ -1312,16 +1312,16 @@ namespace Business
                     pageinfo.SortClause = "ID desc";
                 }
 
-                Org_user userid = new Org_user();
+                Org_user query = new Org_user();
                 if (!String.IsNullOrEmpty(keyword))
                 {
-                    userid.CNNAME = "%" + keyword + "%";
-                    userid.LOGINNAME = "%" + keyword + "%";
+                    query.CNNAME = "%" + keyword + "%";
+                    query.LOGINNAME = "%" + keyword + "%";
                 }
 
                 pageinfo.PageSize = _PageSize;
 
-                result.Data = _Qy_Dbcontext.Org_user.FetchPageList(userid, pageinfo);
+                result.Data = _Qy_Dbcontext.Org_user.FetchPageList(query, pageinfo);
 
                 result.Success = true;
                 result.Total = _Qy_Dbcontext.Org_user.FetchCount(pageinfo);
@@ -2110,23 +2110,23 @@ namespace Business
                     pageinfo.SortClause = "ID desc";
                 }
 
-                Org_role roleid = new Org_role();
+                Org_role query = new Org_role();
                 if (!String.IsNullOrEmpty(showinbox))
                 {
-                    roleid.NAME = "%" + name + "%";
-                    roleid.NOTE = "%" + note + "%";
+                    query.NAME = "%" + name + "%";
+                    query.NOTE = "%" + note + "%";
 
                     _PageSize = 5;
                 }
                 else
                 {
-                    roleid.NAME = "%" + keyword + "%";
-                    roleid.NOTE = "%" + keyword + "%";
+                    query.NAME = "%" + keyword + "%";
+                    query.NOTE = "%" + keyword + "%";
                 }
 
                 pageinfo.PageSize = _PageSize;
 
-                result.Data = _Qy_Dbcontext.Org_role.FetchPageList(roleid, pageinfo);
+                result.Data = _Qy_Dbcontext.Org_role.FetchPageList(query, pageinfo);
 
                 result.Success = true;
                 result.Total = _Qy_Dbcontext.Org_role.FetchCount(pageinfo);
@@ -2617,7 +2617,7 @@ namespace Business
             string rptid = context.Request["rptid"];
             string appid = context.Request["appid"];
             string three_navid = context.Request["three_navid"];
-            string frpetid = context.Request["frptid"];
+            string frptid = context.Request["frptid"];
             Result<Org_resource> result = new Result<Org_resource>();
             try
             {
@@ -2631,7 +2631,7 @@ namespace Business
                         result.ErrorString = "rptid为空";
                         return result;
                     }
-                    if (!string.IsNullOrEmpty(frpetid))
+                    if (!string.IsNullOrEmpty(frptid))
                     {
                         Org_resource three_org_navres = orgres.FirstOrDefault(p => p.REPORTID.ToInt().ToString() == rptid && p.RESOURCETYPE == 3);
                         if (three_org_navres != null)
