@@ -536,7 +536,6 @@ namespace Business
             user.PASSWORD = context.Request["PWD"];
 
             user.EMAILTESTCODE = context.Request["CHECKCODE"];//修改链接唯一标识
-            user.EMAILTESTCODE = user.EMAILTESTCODE;
 
             string pwd2 = context.Request["PWD2"];
 
@@ -690,8 +689,6 @@ namespace Business
             try
             {
                 result.Data = new List<fTreeNode>();
-
-                Org_depart querydepart = new Org_depart();
 
                 string sqlcmd = "select * from org_depart " + (!string.IsNullOrEmpty(name) ? " where name like @name" : "") + " order by SORT asc";
 
@@ -1855,7 +1852,6 @@ namespace Business
                     return result;
                 }
 
-                int _pid = -1;
                 if (!string.IsNullOrEmpty(id))
                 {
                     resource.ID = Convert.ToInt32(id);
@@ -1872,7 +1868,6 @@ namespace Business
                         result.ErrorString = "未找到！";
                         return result;
                     }
-                    _pid = resource.ID.ToInt();
                 }
                 else
                 {
@@ -2685,7 +2680,6 @@ namespace Business
 
                 }
 
-                List<NAV> nav_appList = new List<NAV>();
                 List<Org_resource> res = new List<Org_resource>();
                 
                 List<Org_resource> tworesources = orgres.Where(p => System.Math.Abs(p.PID.ToInt()).ToString() == appid && p.RESOURCETYPE == 2).ToList();
