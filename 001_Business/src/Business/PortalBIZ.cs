@@ -201,99 +201,77 @@ namespace Business
         {
             string sql = "select * from Org_depart where edittime>='" + DateTime.Now.AddDays(-10) + "' and userid=" + SessionBIZ.FetchCurrUser().ID + " order by edittime desc";
             
-            List<Org_depart> app_List = this._Qy_Dbcontext.Org_depart.FetchList(sql);
-
-            return app_List;
+            return this._Qy_Dbcontext.Org_depart.FetchList(sql);
         }
 
         public List<Org_user> FetchLastestUser()
         {
             string sql = "select * from Org_user where edittime>='" + DateTime.Now.AddDays(-10) + "' and userid=" + SessionBIZ.FetchCurrUser().ID + " order by edittime desc";
 
-            List<Org_user> app_List = this._Qy_Dbcontext.Org_user.FetchList(sql);
-
-            return app_List;
+            return this._Qy_Dbcontext.Org_user.FetchList(sql);
         }
 
         public List<Org_role> FetchLastestRole()
         {
             string sql = "select * from Org_role where edittime>='" + DateTime.Now.AddDays(-10) + "' and userid=" + SessionBIZ.FetchCurrUser().ID + " order by edittime desc";
 
-            List<Org_role> app_List = this._Qy_Dbcontext.Org_role.FetchList(sql);
-
-            return app_List;
+            return this._Qy_Dbcontext.Org_role.FetchList(sql);
         }
 
         public List<Org_resource> FetchLastestResource()
         {
             string sql = "select * from Org_resource where edittime>='" + DateTime.Now.AddDays(-10) + "' and userid=" + SessionBIZ.FetchCurrUser().ID + " order by edittime desc";
 
-            List<Org_resource> app_List = this._Qy_Dbcontext.Org_resource.FetchList(sql);
-
-            return app_List;
+            return this._Qy_Dbcontext.Org_resource.FetchList(sql);
         }
 
         public List<Tbl_table> FetchLastestTbl()
         {
             string sql = "select * from Tbl_table where edittime>='" + DateTime.Now.AddDays(-10) + "' and userid=" + SessionBIZ.FetchCurrUser().ID + " order by edittime desc";
 
-            List<Tbl_table> app_List = this._Qy_Dbcontext.Tbl_table.FetchList(sql);
-
-            return app_List;
+            return this._Qy_Dbcontext.Tbl_table.FetchList(sql);
         }
 
         public List<Tbl_field> FetchLastestField()
         {
             string sql = "select * from Tbl_field where edittime>='" + DateTime.Now.AddDays(-10) + "' and userid=" + SessionBIZ.FetchCurrUser().ID + " order by edittime desc";
 
-            List<Tbl_field> app_List = this._Qy_Dbcontext.Tbl_field.FetchList(sql);
-
-            return app_List;
+            return this._Qy_Dbcontext.Tbl_field.FetchList(sql);
         }
 
         public List<Fw_flow> FetchLastestFlow()
         {
             string sql = "select * from Fw_flow where edittime>='" + DateTime.Now.AddDays(-10) + "' and userid=" + SessionBIZ.FetchCurrUser().ID + " order by edittime desc";
 
-            List<Fw_flow> app_List = this._Qy_Dbcontext.Fw_flow.FetchList(sql);
-
-            return app_List;
+            return this._Qy_Dbcontext.Fw_flow.FetchList(sql);
         }
 
         public List<Fw_flownode> FetchLastestFlownode()
         {
             string sql = "select * from Fw_flownode where edittime>='" + DateTime.Now.AddDays(-10) + "' and userid=" + SessionBIZ.FetchCurrUser().ID + " order by edittime desc";
 
-            List<Fw_flownode> app_List = this._Qy_Dbcontext.Fw_flownode.FetchList(sql);
-
-            return app_List;
+            return this._Qy_Dbcontext.Fw_flownode.FetchList(sql);
         }
 
         public List<Rpt_report> FetchLastestReport()
         {
             string sql = "select * from Rpt_report where edittime>='" + DateTime.Now.AddDays(-10) + "' and userid=" + SessionBIZ.FetchCurrUser().ID + " order by edittime desc";
 
-            List<Rpt_report> app_List = this._Qy_Dbcontext.Rpt_report.FetchList(sql);
-
-            return app_List;
+            return this._Qy_Dbcontext.Rpt_report.FetchList(sql);
         }
 
         public List<Sz_dictype> FetchLastestDictype()
         {
             string sql = "select * from Sz_dictype where edittime>='" + DateTime.Now.AddDays(-10) + "' and userid=" + SessionBIZ.FetchCurrUser().ID + " order by edittime desc";
 
-            List<Sz_dictype> app_List = this._Qy_Dbcontext.Sz_dictype.FetchList(sql);
-
-            return app_List;
+            return this._Qy_Dbcontext.Sz_dictype.FetchList(sql);
         }
 
         public List<Sz_dic> FetchLastestDic()
         {
             string sql = "select * from Sz_dic where edittime>='" + DateTime.Now.AddDays(-10) + "' and userid=" + SessionBIZ.FetchCurrUser().ID + " order by edittime desc";
 
-            List<Sz_dic> app_List = this._Qy_Dbcontext.Sz_dic.FetchList(sql);
-
-            return app_List;
+            return this._Qy_Dbcontext.Sz_dic.FetchList(sql);
         }
 
 
@@ -395,7 +373,7 @@ namespace Business
                 int count = 0;
                 foreach (string tblname in valueList)
                 {
-                    object countobj = ((Logic<object>)this._Qy_Dbcontext.FetchBaseDbLogic()).FetchDataObject("select count(1) from " + tblname);
+                    object countobj = this._Qy_Dbcontext.FetchBaseDbLogic().FetchDataObject("select count(1) from " + tblname);
 
                     if (countobj != null && !string.IsNullOrEmpty(countobj.ToString()))
                     {
@@ -744,7 +722,7 @@ namespace Business
 
                                                 string sql = "select " + listfields + " from " + tbl.CODE + " where " + tmpwhere;
 
-                                                DataTable resultTable = ((Logic<object>)this._Qy_Dbcontext.FetchBaseDbLogic()).FetchDataTable(sql, hashtable);
+                                                DataTable resultTable = this._Qy_Dbcontext.FetchBaseDbLogic().FetchDataTable(sql, hashtable);
 
                                                 foreach (DataRow row in resultTable.Rows)
                                                 {
@@ -923,7 +901,7 @@ namespace Business
 
                                     string sql = "select " + listfields + " from " + tbl.CODE + " where " + tmpwhere + " order by edittime desc";
 
-                                    DataTable resultTable = ((Logic<object>)this._Qy_Dbcontext.FetchBaseDbLogic()).FetchDataTable(sql);
+                                    DataTable resultTable = this._Qy_Dbcontext.FetchBaseDbLogic().FetchDataTable(sql);
 
                                     foreach (DataRow row in resultTable.Rows)
                                     {
