@@ -286,13 +286,13 @@ namespace Business
 
                 string three_navids=string.Empty;
 
-                List<Org_resource> tmplist1 = this._Qy_Dbcontext.Org_resource.FetchList(new Org_resource(){ PID=app.ID.ToInt()});
+                List<Org_resource> tworesources = this._Qy_Dbcontext.Org_resource.FetchList(new Org_resource(){ PID=app.ID.ToInt()});
 
-                foreach (Org_resource two_res in tmplist1)
+                foreach (Org_resource two_res in tworesources)
                 {
-                    List<Org_resource> tmplist2 = this._Qy_Dbcontext.Org_resource.FetchList(new Org_resource() { PID = two_res.ID.ToInt() });
+                    List<Org_resource> threeresources = this._Qy_Dbcontext.Org_resource.FetchList(new Org_resource() { PID = two_res.ID.ToInt() });
 
-                    foreach (Org_resource three_res in tmplist2)
+                    foreach (Org_resource three_res in threeresources)
                     {
                         if (!string.IsNullOrEmpty(three_navids))
                         {
@@ -341,13 +341,13 @@ namespace Business
 
                 List<string> valueList = new List<string>();
 
-                List<Org_resource> tmplist1 = this._Qy_Dbcontext.Org_resource.FetchList(new Org_resource() { PID = app.ID.ToInt() });
+                List<Org_resource> tworesources = this._Qy_Dbcontext.Org_resource.FetchList(new Org_resource() { PID = app.ID.ToInt() });
 
-                foreach (Org_resource two_res in tmplist1)
+                foreach (Org_resource two_res in tworesources)
                 {
-                    List<Org_resource> tmplist2 = this._Qy_Dbcontext.Org_resource.FetchList(new Org_resource() { PID = two_res.ID.ToInt() });
+                    List<Org_resource> threeresources = this._Qy_Dbcontext.Org_resource.FetchList(new Org_resource() { PID = two_res.ID.ToInt() });
 
-                    foreach (Org_resource three_res in tmplist2)
+                    foreach (Org_resource three_res in threeresources)
                     {
 
                         Rpt_report rpt = this._Qy_Dbcontext.Rpt_report.Fetch(three_res.REPORTID.ToInt());
@@ -607,7 +607,7 @@ namespace Business
 
             int psize = 20;
 
-            int appid1 = -1;
+            int intappid = -1;
 
             int pindex = 1;
 
@@ -625,19 +625,19 @@ namespace Business
                         pindex = Convert.ToInt32(pageindex);
                     }
 
-                    appid1 = Convert.ToInt32(appid);
+                    intappid = Convert.ToInt32(appid);
 
                     List<string> valueList = new List<string>();
 
                     List<Org_resource> resList = this._OrgBIZ.FetchAllResource();
 
-                    List<Org_resource> tmplist1 = resList.Where(p => p.PID.ToInt() == -appid1).ToList();
+                    List<Org_resource> tworesources = resList.Where(p => p.PID.ToInt() == -intappid).ToList();
 
-                    foreach (Org_resource two_res in tmplist1)
+                    foreach (Org_resource two_res in tworesources)
                     {
-                        List<Org_resource> tmplist2 = resList.Where(p => p.PID == two_res.ID).ToList();
+                        List<Org_resource> threeresources = resList.Where(p => p.PID == two_res.ID).ToList();
 
-                        foreach (Org_resource three_res in tmplist2)
+                        foreach (Org_resource three_res in threeresources)
                         {
                             Rpt_report rpt = this._Qy_Dbcontext.Rpt_report.Fetch(three_res.REPORTID.ToInt());
 
@@ -802,7 +802,7 @@ namespace Business
             {
                 string appid = context.Request["APPID"];
 
-                int appid1 = -1;
+                int intappid = -1;
 
                 if (string.IsNullOrEmpty(appid))
                 {
@@ -810,10 +810,10 @@ namespace Business
                 }
                 else
                 {
-                    appid1 = Convert.ToInt32(appid);
+                    intappid = Convert.ToInt32(appid);
                 }
 
-                result.Data = FetchLastestApp(appid1);
+                result.Data = FetchLastestApp(intappid);
 
                 result.Success = true;
             }
@@ -837,14 +837,14 @@ namespace Business
 
             List<Org_resource> resList = this._OrgBIZ.FetchAllResource();
 
-            List<Org_resource> tmplist1 = resList.Where(p => p.PID.ToInt() == -appid).ToList();
+            List<Org_resource> tworesources = resList.Where(p => p.PID.ToInt() == -appid).ToList();
 
 
-            foreach (Org_resource two_res in tmplist1)
+            foreach (Org_resource two_res in tworesources)
             {
-                List<Org_resource> tmplist2 = resList.Where(p => p.PID == two_res.ID).ToList();
+                List<Org_resource> threeresources = resList.Where(p => p.PID == two_res.ID).ToList();
 
-                foreach (Org_resource three_res in tmplist2)
+                foreach (Org_resource three_res in threeresources)
                 {
                     Rpt_report rpt = this._Qy_Dbcontext.Rpt_report.Fetch(three_res.REPORTID.ToInt());
 
