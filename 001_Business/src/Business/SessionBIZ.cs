@@ -137,7 +137,7 @@ namespace Business
             //获取http的url 并且部分匹配 url中含有部分路径说明是含有模块，否则就匹配ashx结尾的 获取地址栏的路径
             model.URL = HttpContext.Current.Request.Url.Authority + HttpContext.Current.Request.RawUrl;
             //默认为9
-            model.MODULE = Dornelor.ConvertExt.ToInt(9);
+            model.MODULE = 9;
             //获取3级导航栏的id值
             string three_navid = context.Request["three_navid"];
 
@@ -154,85 +154,85 @@ namespace Business
                 switch (optype)
                 {
                     case "add_depart":
-                        model.MODULE = Dornelor.ConvertExt.ToInt(1);
+                        model.MODULE = 1;
                         break;
                     case "del_depart":
-                        model.MODULE = Dornelor.ConvertExt.ToInt(1);
+                        model.MODULE = 1;
                         break;
                     case "add_user":
-                        model.MODULE = Dornelor.ConvertExt.ToInt(2);
+                        model.MODULE = 2;
                         break;
                     case "del_user":
-                        model.MODULE = Dornelor.ConvertExt.ToInt(2);
+                        model.MODULE = 2;
                         break;
                     case "add_resource":
-                        model.MODULE = Dornelor.ConvertExt.ToInt(3);
+                        model.MODULE = 3;
                         break;
                     case "del_resource":
-                        model.MODULE = Dornelor.ConvertExt.ToInt(3);
+                        model.MODULE = 3;
                         break;
                     case "add_role":
-                        model.MODULE = Dornelor.ConvertExt.ToInt(4);
+                        model.MODULE = 4;
                         break;
                     case "del_role":
-                        model.MODULE = Dornelor.ConvertExt.ToInt(4);
+                        model.MODULE = 4;
                         break;
                     case "add_table":
-                        model.MODULE = Dornelor.ConvertExt.ToInt(5);
+                        model.MODULE = 5;
                         break;
                     case "del_table":
-                        model.MODULE = Dornelor.ConvertExt.ToInt(5);
+                        model.MODULE = 5;
                         break;
                     case "add_field":
-                        model.MODULE = Dornelor.ConvertExt.ToInt(5);
+                        model.MODULE = 5;
                         break;
                     case "del_field":
-                        model.MODULE = Dornelor.ConvertExt.ToInt(5);
+                        model.MODULE = 5;
                         break;
                     case "add_flow":
-                        model.MODULE = Dornelor.ConvertExt.ToInt(6);
+                        model.MODULE = 6;
                         break;
                     case "del_flow":
-                        model.MODULE = Dornelor.ConvertExt.ToInt(6);
+                        model.MODULE = 6;
                         break;
                     case "add_flownode":
-                        model.MODULE = Dornelor.ConvertExt.ToInt(6);
+                        model.MODULE = 6;
                         break;
                     case "del_flownode":
-                        model.MODULE = Dornelor.ConvertExt.ToInt(6);
+                        model.MODULE = 6;
                         break;
                     case "add_report":
-                        model.MODULE = Dornelor.ConvertExt.ToInt(7);
+                        model.MODULE = 7;
                         break;
                     case "del_report":
-                        model.MODULE = Dornelor.ConvertExt.ToInt(7);
+                        model.MODULE = 7;
                         break;
                     case "add_report_elem":
-                        model.MODULE = Dornelor.ConvertExt.ToInt(7);
+                        model.MODULE = 7;
                         break;
                     case "del_report_elem":
-                        model.MODULE = Dornelor.ConvertExt.ToInt(7);
+                        model.MODULE = 7;
                         break;
                     case "batch_add_report_elem":
-                        model.MODULE = Dornelor.ConvertExt.ToInt(7);
+                        model.MODULE = 7;
                         break;
                     case "add_dictype":
-                        model.MODULE = Dornelor.ConvertExt.ToInt(8);
+                        model.MODULE = 8;
                         break;
                     case "del_dictype":
-                        model.MODULE = Dornelor.ConvertExt.ToInt(8);
+                        model.MODULE = 8;
                         break;
                     case "add_dic":
-                        model.MODULE = Dornelor.ConvertExt.ToInt(8);
+                        model.MODULE = 8;
                         break;
                     case "del_dic":
-                        model.MODULE = Dornelor.ConvertExt.ToInt(8);
+                        model.MODULE = 8;
                         break;
                     case "update_curruser":
-                        model.MODULE = Dornelor.ConvertExt.ToInt(9);
+                        model.MODULE = 9;
                         break;
                     case "update_curruserpwd":
-                        model.MODULE = Dornelor.ConvertExt.ToInt(10);
+                        model.MODULE = 10;
                         break;
                     default:
                         return;
@@ -253,47 +253,47 @@ namespace Business
                 string logStr = HttpContext.Current.Request.Url.Authority + "/biz/setting/log";
                 if (model.URL.Length >= departStr.Length && model.URL.Substring(0, departStr.Length) == departStr)
                 {
-                    model.MODULE = Dornelor.ConvertExt.ToInt(1);
+                    model.MODULE = 1;
                 }
                 else if (model.URL.Length >= userStr.Length && model.URL.Substring(0, userStr.Length) == userStr)
                 {
-                    model.MODULE = Dornelor.ConvertExt.ToInt(2);
+                    model.MODULE = 2;
                 }
                 else if (model.URL.Length >= roleStr.Length && model.URL.Substring(0, roleStr.Length) == roleStr)
                 {
-                    model.MODULE = Dornelor.ConvertExt.ToInt(3);
+                    model.MODULE = 3;
                 }
                 else if (model.URL.Length >= privilegeStr.Length && model.URL.Substring(0, privilegeStr.Length) == privilegeStr)
                 {
-                    model.MODULE = Dornelor.ConvertExt.ToInt(4);
+                    model.MODULE = 4;
                 }
                 else if (model.URL.Length >= tableStr.Length && model.URL.Substring(0, tableStr.Length) == tableStr)
                 {
-                    model.MODULE = Dornelor.ConvertExt.ToInt(5);
+                    model.MODULE = 5;
                 }
                 else if (model.URL.Length >= flowStr.Length && model.URL.Substring(0, flowStr.Length) == flowStr)
                 {
-                    model.MODULE = Dornelor.ConvertExt.ToInt(6);
+                    model.MODULE = 6;
                 }
                 else if (model.URL.Length >= reportStr.Length && model.URL.Substring(0, reportStr.Length) == reportStr)
                 {
-                    model.MODULE = Dornelor.ConvertExt.ToInt(7);
+                    model.MODULE = 7;
                 }
                 else if (model.URL.Length >= dicStr.Length && model.URL.Substring(0, dicStr.Length) == dicStr)
                 {
-                    model.MODULE = Dornelor.ConvertExt.ToInt(8);
+                    model.MODULE = 8;
                 }
                 else if (model.URL.Length >= currUserStr.Length && model.URL.Substring(0, currUserStr.Length) == currUserStr)
                 {
-                    model.MODULE = Dornelor.ConvertExt.ToInt(9);
+                    model.MODULE = 9;
                 }
                 else if (model.URL.Length >= pwdStr.Length && model.URL.Substring(0, pwdStr.Length) == pwdStr)
                 {
-                    model.MODULE = Dornelor.ConvertExt.ToInt(10);
+                    model.MODULE = 10;
                 }
                 else if (model.URL.Length >= logStr.Length && model.URL.Substring(0, logStr.Length) == logStr)
                 {
-                    model.MODULE = Dornelor.ConvertExt.ToInt(11);
+                    model.MODULE = 11;
                 }
             }
 
