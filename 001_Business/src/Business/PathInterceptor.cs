@@ -54,9 +54,9 @@ namespace Business
                         }
                         string className = ctx.Request.Url.Segments[ctx.Request.Url.Segments.Length - 1];
                         string dllPath = System.Web.HttpContext.Current.Server.MapPath("~/plugins/" + assemblyName + ".dll");
-                        string p = ctx.Request["STRIN"];
+                        string input = ctx.Request["STRIN"];
                         var obj = (IPlugin.IExtendPlugin)ReflectHelper.GetObjectFromDll(dllPath, assemblyName + "." + className);
-                        output = obj.Execute( p);
+                        output = obj.Execute( input);
                     }
                     catch (Exception ex)
                     {
@@ -67,11 +67,11 @@ namespace Business
             }
             else
             {
-                string c = ctx.Request.QueryString["appcode"] ?? ctx.Request.Url.Segments[ctx.Request.Url.Segments.Length - 1];
-                Org_resource o = _ApiBIZ._Qy_Dbcontext.Org_resource.Fetch(new Org_resource() { RESOURCETYPE = 1, CODE = c });
-                if (o != null)
+                string appcode = ctx.Request.QueryString["appcode"] ?? ctx.Request.Url.Segments[ctx.Request.Url.Segments.Length - 1];
+                Org_resource appResource = _ApiBIZ._Qy_Dbcontext.Org_resource.Fetch(new Org_resource() { RESOURCETYPE = 1, CODE = appcode });
+                if (appResource != null)
                 {
-                    HttpContext.Current.RewritePath("~/biz/app/manageforapp.aspx?appid=" + o.ID);
+                    HttpContext.Current.RewritePath("~/biz/app/manageforapp.aspx?appid=" + appResource.ID);
                 }
             }
         }
