@@ -536,7 +536,6 @@ namespace Business
             user.PASSWORD = context.Request["PWD"];
 
             user.EMAILTESTCODE = context.Request["CHECKCODE"];//修改链接唯一标识
-            user.EMAILTESTCODE = user.EMAILTESTCODE;
 
             string pwd2 = context.Request["PWD2"];
 
@@ -691,8 +690,6 @@ namespace Business
             {
                 result.Data = new List<fTreeNode>();
 
-                Org_depart querydepart = new Org_depart();
-
                 string sqlcmd = "select * from org_depart " + (!string.IsNullOrEmpty(name) ? " where name like @name" : "") + " order by SORT asc";
 
                 List<Org_depart> departList = _Qy_Dbcontext.Org_depart.FetchList(sqlcmd, nht);
@@ -761,21 +758,21 @@ namespace Business
                     pageinfo.SortClause = "ID desc";
                 }
 
-                Org_depart departid = new Org_depart();
+                Org_depart query = new Org_depart();
                 if (String.IsNullOrEmpty(keyword))
                 {
-                    departid.NAME = "%" + name + "%";
-                    departid.CODE = "%" + code + "%";
+                    query.NAME = "%" + name + "%";
+                    query.CODE = "%" + code + "%";
                 }
                 else
                 {
-                    departid.NAME = "%" + keyword + "%";
-                    departid.CODE = "%" + keyword + "%";
+                    query.NAME = "%" + keyword + "%";
+                    query.CODE = "%" + keyword + "%";
                 }
 
                 pageinfo.PageSize = !String.IsNullOrEmpty(showinbox) ? 5 : _PageSize;
 
-                result.Data = _Qy_Dbcontext.Org_depart.FetchPageList(departid, pageinfo);
+                result.Data = _Qy_Dbcontext.Org_depart.FetchPageList(query, pageinfo);
 
                 result.Success = true;
                 result.Total = _Qy_Dbcontext.Org_depart.FetchCount(pageinfo);
@@ -1312,16 +1309,16 @@ namespace Business
                     pageinfo.SortClause = "ID desc";
                 }
 
-                Org_user userid = new Org_user();
+                Org_user query = new Org_user();
                 if (!String.IsNullOrEmpty(keyword))
                 {
-                    userid.CNNAME = "%" + keyword + "%";
-                    userid.LOGINNAME = "%" + keyword + "%";
+                    query.CNNAME = "%" + keyword + "%";
+                    query.LOGINNAME = "%" + keyword + "%";
                 }
 
                 pageinfo.PageSize = _PageSize;
 
-                result.Data = _Qy_Dbcontext.Org_user.FetchPageList(userid, pageinfo);
+                result.Data = _Qy_Dbcontext.Org_user.FetchPageList(query, pageinfo);
 
                 result.Success = true;
                 result.Total = _Qy_Dbcontext.Org_user.FetchCount(pageinfo);
@@ -1855,7 +1852,6 @@ namespace Business
                     return result;
                 }
 
-                int _pid = -1;
                 if (!string.IsNullOrEmpty(id))
                 {
                     resource.ID = Convert.ToInt32(id);
@@ -1872,7 +1868,6 @@ namespace Business
                         result.ErrorString = "未找到！";
                         return result;
                     }
-                    _pid = resource.ID.ToInt();
                 }
                 else
                 {
@@ -2110,23 +2105,23 @@ namespace Business
                     pageinfo.SortClause = "ID desc";
                 }
 
-                Org_role roleid = new Org_role();
+                Org_role query = new Org_role();
                 if (!String.IsNullOrEmpty(showinbox))
                 {
-                    roleid.NAME = "%" + name + "%";
-                    roleid.NOTE = "%" + note + "%";
+                    query.NAME = "%" + name + "%";
+                    query.NOTE = "%" + note + "%";
 
                     _PageSize = 5;
                 }
                 else
                 {
-                    roleid.NAME = "%" + keyword + "%";
-                    roleid.NOTE = "%" + keyword + "%";
+                    query.NAME = "%" + keyword + "%";
+                    query.NOTE = "%" + keyword + "%";
                 }
 
                 pageinfo.PageSize = _PageSize;
 
-                result.Data = _Qy_Dbcontext.Org_role.FetchPageList(roleid, pageinfo);
+                result.Data = _Qy_Dbcontext.Org_role.FetchPageList(query, pageinfo);
 
                 result.Success = true;
                 result.Total = _Qy_Dbcontext.Org_role.FetchCount(pageinfo);
@@ -2617,7 +2612,7 @@ namespace Business
             string rptid = context.Request["rptid"];
             string appid = context.Request["appid"];
             string three_navid = context.Request["three_navid"];
-            string frpetid = context.Request["frptid"];
+            string frptid = context.Request["frptid"];
             Result<Org_resource> result = new Result<Org_resource>();
             try
             {
@@ -2631,7 +2626,7 @@ namespace Business
                         result.ErrorString = "rptid为空";
                         return result;
                     }
-                    if (!string.IsNullOrEmpty(frpetid))
+                    if (!string.IsNullOrEmpty(frptid))
                     {
                         Org_resource three_org_navres = orgres.FirstOrDefault(p => p.REPORTID.ToInt().ToString() == rptid && p.RESOURCETYPE == 3);
                         if (three_org_navres != null)
@@ -2685,7 +2680,6 @@ namespace Business
 
                 }
 
-                List<NAV> nav_appList = new List<NAV>();
                 List<Org_resource> res = new List<Org_resource>();
                 
                 List<Org_resource> tworesources = orgres.Where(p => System.Math.Abs(p.PID.ToInt()).ToString() == appid && p.RESOURCETYPE == 2).ToList();
