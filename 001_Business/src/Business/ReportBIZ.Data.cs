@@ -499,7 +499,7 @@ namespace Business
                         result.Obj2 = cFieldRs.Data;
                     }
                     result.Obj3 = isFlow;
-                    result.PageSize = (int)pager.PageSize;
+                    result.PageSize = pager.PageSize;
                     result.Total = _Qy_Dbcontext.FetchBaseDbLogic().FetchCount(pager);
                 }
                 else//导出

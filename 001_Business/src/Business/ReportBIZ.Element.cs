@@ -600,7 +600,7 @@ namespace Business
                             string procName = "`" + (PKZGCMC ?? "").Replace("`", "``") + "`";
 
                             #region // 拼接处理过程
-                            r = ((BaseDbContext)_Qy_Dbcontext).FetchBaseDbLogic().ExecuteSQLWithResult("drop procedure if exists " + procName);
+                            r = _Qy_Dbcontext.FetchBaseDbLogic().ExecuteSQLWithResult("drop procedure if exists " + procName);
                             if (!r.Success)
                             {
                                 result.Success = false;
@@ -678,7 +678,7 @@ namespace Business
                             sql += PKZGCT + "\n";
                             sql += "end\n";
 
-                            r = ((BaseDbContext)_Qy_Dbcontext).FetchBaseDbLogic().ExecuteSQLWithResult(sql);
+                            r = _Qy_Dbcontext.FetchBaseDbLogic().ExecuteSQLWithResult(sql);
 
                             if (!r.Success)
                             {

@@ -88,7 +88,7 @@ namespace Business
                     string alldepName = "";
                     foreach (string id in vsArray)
                     {
-                        Org_depart orgdepartment = _Qy_Dbcontext.Org_depart.Fetch((long)Convert.ToInt32(id));
+                        Org_depart orgdepartment = _Qy_Dbcontext.Org_depart.Fetch(Convert.ToInt32(id));
 
                         if (orgdepartment != null)
                         {
@@ -117,7 +117,7 @@ namespace Business
             {
                 if (!string.IsNullOrEmpty(rpt_reportelement.ELEMENTVALUE))
                 {
-                    Tbl_table tab = _Qy_Dbcontext.Tbl_table.Fetch((long)Convert.ToInt32(rpt_reportelement.ELEMENTVALUE));
+                    Tbl_table tab = _Qy_Dbcontext.Tbl_table.Fetch(Convert.ToInt32(rpt_reportelement.ELEMENTVALUE));
 
                     if (tab != null)
                     {
@@ -150,7 +150,7 @@ namespace Business
             {
                 if (!string.IsNullOrEmpty(rpt_reportelement.ELEMENTVALUE))
                 {
-                    Tbl_field field = _Qy_Dbcontext.Tbl_field.Fetch((long)Convert.ToInt32(rpt_reportelement.ELEMENTVALUE));
+                    Tbl_field field = _Qy_Dbcontext.Tbl_field.Fetch(Convert.ToInt32(rpt_reportelement.ELEMENTVALUE));
                     if (field != null)
                     {
                         rpt_reportelement.ELEMENTVALUE = rpt_reportelement.ELEMENTVALUE + "#" + field.NAME;
@@ -195,7 +195,7 @@ namespace Business
             {
                 if (!string.IsNullOrEmpty(rpt_reportelement.ELEMENTVALUE))
                 {
-                    Rpt_report rptreport = _Qy_Dbcontext.Rpt_report.Fetch((long)Convert.ToInt32(rpt_reportelement.ELEMENTVALUE));
+                    Rpt_report rptreport = _Qy_Dbcontext.Rpt_report.Fetch(Convert.ToInt32(rpt_reportelement.ELEMENTVALUE));
 
                     if (rptreport != null)
                     {

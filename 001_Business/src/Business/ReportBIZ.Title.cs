@@ -346,7 +346,7 @@ namespace Business
                             Model.Tbl_field pfield = fields.FirstOrDefault(p => p.FTABLEID == ptable.ID);
                             if (pfield == null)
                             {
-                                rel_table = _Qy_Dbcontext.Tbl_table.Fetch((long)fh_temp.RELATION_TABLEID);
+                                rel_table = _Qy_Dbcontext.Tbl_table.Fetch(fh_temp.RELATION_TABLEID);
                                 if (rel_table == null)
                                 {
                                     throw new Exception("复合标题与父级复合标题未建立任何关联关系");
