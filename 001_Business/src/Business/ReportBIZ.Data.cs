@@ -53,7 +53,6 @@ namespace Business
                 PagedQuery pager = new PagedQuery();
                 Result<Org_resource> powerRs = new Result<Org_resource>();
                 bool isFlow = false;
-                string memo = string.Empty;
                 if (string.IsNullOrEmpty(rptid))
                 {
                     if (showinbox == "true")
@@ -69,8 +68,7 @@ namespace Business
                             NoSuccess("无 tblid无对应rptid！");
                             return;
                         }
-                        int rrid = rpt.ID.ToInt();
-                        rptid = rrid.ToString();
+                        rptid = rpt.ID.ToInt().ToString();
                     }
                 }
                 else
@@ -647,8 +645,7 @@ namespace Business
         public void ImportDataHND(HttpContext context)
         {
 
-            Result result = new Result();
-            result = ImportData(context, null);
+            Result result = ImportData(context, null);
             string rjson = JsonHelper.SerializeObject(result);
             HttpHelper.ResponseJsonWrite(rjson);
         }

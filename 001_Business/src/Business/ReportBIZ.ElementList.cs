@@ -240,17 +240,13 @@ namespace Business
 
         public Result<int> BatchAddReportElem(HttpContext context)
         {
-            Result<int> result = new Result<int>();
-
             string RPTID = context.Request["RPTID"];
 
             string TYPE = context.Request["TYPE"];
 
             string FIELDIDS = context.Request["FIELDIDS"];
 
-            result = BatchAddReportElem(RPTID, TYPE, FIELDIDS);
-
-            return result;
+            return BatchAddReportElem(RPTID, TYPE, FIELDIDS);
         }
 
         public Result<int> BatchAddReportElem(string rptid, string type, string fieldids)

@@ -644,10 +644,8 @@ namespace Business
         /// <returns></returns>
         public List<Rpt_reportelement> FetchElements(int rptid,int structtype)
         {
-            List<Rpt_reportelement> list = new List<Rpt_reportelement>();
             String sql = "select * from Rpt_reportelement where STRUCTUREID in (select id from Rpt_reportstructure where reportid=" + rptid + " and type=" + structtype + ")";
-            list = _Qy_Dbcontext.Rpt_reportelement.FetchList(sql);
-            return list;
+            return _Qy_Dbcontext.Rpt_reportelement.FetchList(sql);
 
         }
         #endregion

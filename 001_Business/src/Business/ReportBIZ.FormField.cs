@@ -155,7 +155,7 @@ namespace Business
                         continue;
                     }
                     FromList fromlist = new FromList();
-                    fromlist.RPTID = Convert.ToInt32(element.ELEMENTVALUE); ;
+                    fromlist.RPTID = Convert.ToInt32(element.ELEMENTVALUE);
                     element = elementlist.FirstOrDefault(p => p.ELEMENTNAME == "JSZBQY");
                     if (element != null && !string.IsNullOrEmpty(element.ELEMENTVALUE))
                     {
@@ -192,7 +192,7 @@ namespace Business
                     ff.FIELDNAME = field.NAME;
                     ff.CONTROLTYPE = Convert.ToInt32(el_controltype.ELEMENTVALUE);
                     ff.FTABLEID = field.FTABLEID.ToInt();
-                    ff.REQUIRED = field.REQUIRED == 1; ;
+                    ff.REQUIRED = field.REQUIRED == 1;
                     ff.SORT = field.SORT.ToInt();
 
                     #region 取得值
@@ -369,11 +369,10 @@ namespace Business
                 Rpt_reportelement element = elementlist.FirstOrDefault(p => p.ELEMENTNAME == elementname);
                 if (element != null && !string.IsNullOrEmpty(element.ELEMENTVALUE))
                 {
-                    Tbl_field tbl = new Tbl_field();
-                    tbl = _Qy_Dbcontext.Tbl_field.Fetch(Convert.ToInt32(element.ELEMENTVALUE));
-                    if (tbl != null)
+                    Tbl_field field = _Qy_Dbcontext.Tbl_field.Fetch(Convert.ToInt32(element.ELEMENTVALUE));
+                    if (field != null)
                     {
-                        list.Add(tbl);
+                        list.Add(field);
                     }
                 }
             }
@@ -394,8 +393,7 @@ namespace Business
             {
                 return null;
             }
-            Tbl_table table = _Qy_Dbcontext.Tbl_table.Fetch(rpt.TABLEID.ToInt());
-            return table;
+            return _Qy_Dbcontext.Tbl_table.Fetch(rpt.TABLEID.ToInt());
         }
 
 

@@ -69,8 +69,7 @@ namespace Business
 
         private Rpt_report FetchReport(int tblID, int rptType)
         {
-            Rpt_report model = _Qy_Dbcontext.Rpt_report.Fetch("select * from Rpt_report where TABLEID=" + tblID + " and TYPE=" + rptType);
-            return model;
+            return _Qy_Dbcontext.Rpt_report.Fetch("select * from Rpt_report where TABLEID=" + tblID + " and TYPE=" + rptType);
         }
 
         private Rpt_reportelement FetchReportElement(int tblID, int rptType, int fieldID, string elementName)
@@ -106,11 +105,8 @@ namespace Business
 
         private List<Rpt_reportelement> FetchReportElementList(int reportID, int structureType)
         {
-            List<Rpt_reportelement> resList = new List<Rpt_reportelement>();
-
             string sql = "select * from rpt_reportelement where STRUCTUREID in (select id from  rpt_reportstructure where REPORTID = " + reportID + " and TYPE = " + structureType + ")";
-            resList = _Qy_Dbcontext.Rpt_reportelement.FetchList(sql);
-            return resList;
+            return _Qy_Dbcontext.Rpt_reportelement.FetchList(sql);
         }
     }
 }

@@ -379,8 +379,7 @@ namespace Business
                     sql += "select t.* from " + from_table.CODE + " t ";
                     sql += "left join org_user u on t.adduserid=u.id ";
                     //拼接where
-                    var sql_where = "";
-                    sql_where = _OrgBIZ.GetDataScopeWhere();
+                    var sql_where = _OrgBIZ.GetDataScopeWhere();
                     if (!string.IsNullOrEmpty(cross_report.WhereClause))
                     {
                         if (!string.IsNullOrEmpty(sql_where))
@@ -527,9 +526,7 @@ namespace Business
             {
                 deptidlist.Add(fvalue);
             }
-            var rows = ds.AsEnumerable().Where(r => deptidlist.Exists(p => p.Equals(r[fname].ToString()))).ToArray();
-
-            return rows;
+            return ds.AsEnumerable().Where(r => deptidlist.Exists(p => p.Equals(r[fname].ToString()))).ToArray();
         }
         /// <summary>
         /// 合并每个数据集，物理合并，只处理合并cols列一致的情况

@@ -203,7 +203,6 @@ namespace Business
 
         public Result<int> AddReport(HttpContext context)
         {
-            Result<int> rs = new Result<int>();
             string id = context.Request["ID"];
             string name = context.Request["NAME"];
             string code = context.Request["CODE"];
@@ -212,8 +211,7 @@ namespace Business
             string sort = context.Request["SORT"];
             string note = context.Request["NOTE"];
 
-            rs = AddReport(id, name, code, bblx, bg, sort, note);
-            return rs;
+            return AddReport(id, name, code, bblx, bg, sort, note);
         }
 
         public Result<int> AddReport(string id, string name, string code, string bblx, string bg, string sort, string note)

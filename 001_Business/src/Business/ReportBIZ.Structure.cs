@@ -504,8 +504,7 @@ namespace Business
             List<Rpt_reportstructure> structureList = _Qy_Dbcontext.Rpt_reportstructure.FetchList(new Rpt_reportstructure() { REPORTID = rptid, TYPE = 11 });
             foreach (var structureObj in structureList)
             {
-                FH_TITLE obj = new FH_TITLE();
-                obj = Fetch_FH_TITLE(Dornelor.ConvertExt.ToInt(structureObj.ID));
+                FH_TITLE obj = Fetch_FH_TITLE(Dornelor.ConvertExt.ToInt(structureObj.ID));
                 objList.Add(obj);
             }
             return objList;
@@ -614,8 +613,7 @@ namespace Business
             List<Rpt_reportstructure> structureList = _Qy_Dbcontext.Rpt_reportstructure.FetchList(new Rpt_reportstructure() { REPORTID = rptid, TYPE = 13 });
             foreach (var structureObj in structureList)
             {
-                SUM_ELEM obj = new SUM_ELEM();
-                obj = Fetch_SUM_ELEM(Dornelor.ConvertExt.ToInt(structureObj.ID), Dornelor.ConvertExt.ToInt(structureObj.PID));
+                SUM_ELEM obj = Fetch_SUM_ELEM(Dornelor.ConvertExt.ToInt(structureObj.ID), Dornelor.ConvertExt.ToInt(structureObj.PID));
                 objList.Add(obj);
             }
             return objList;
@@ -669,8 +667,7 @@ namespace Business
             List<Rpt_reportstructure> structureList = _Qy_Dbcontext.Rpt_reportstructure.FetchList(new Rpt_reportstructure() { REPORTID = rptid, TYPE = 3 });
             foreach (var structureObj in structureList)
             {
-                CALCU_TITLE obj = new CALCU_TITLE();
-                obj = Fetch_CALCU_TITLE(Dornelor.ConvertExt.ToInt(structureObj.ID));
+                CALCU_TITLE obj = Fetch_CALCU_TITLE(Dornelor.ConvertExt.ToInt(structureObj.ID));
                 objList.Add(obj);
             }
             return objList;
