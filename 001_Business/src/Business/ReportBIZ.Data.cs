@@ -21,12 +21,12 @@ namespace Business
             {
                 return "";
             }
-            var dkjbxxs = elements.FirstOrDefault(p => p.STRUCTUREID == field_element.STRUCTUREID && p.ELEMENTNAME == elementname);
-            if (dkjbxxs == null)
+            var element = elements.FirstOrDefault(p => p.STRUCTUREID == field_element.STRUCTUREID && p.ELEMENTNAME == elementname);
+            if (element == null)
             {
                 return "";
             }
-            return dkjbxxs.ELEMENTVALUE;
+            return element.ELEMENTVALUE;
         }
         /// <summary>
         /// 管理数据列表
@@ -212,19 +212,19 @@ namespace Business
                             pager.FieldIDS += ",";
                         }
 
-                        Tbl_table tbl2 = new Tbl_table();
-                        Tbl_field f2 = new Tbl_field();
+                        Tbl_table ftbl = new Tbl_table();
+                        Tbl_field fnamefield = new Tbl_field();
                         //外键且展示字段不为空
                         if (field.FTABLEID > 0)
                         {
-                            tbl2 = _Qy_Dbcontext.Tbl_table.Fetch(field.FTABLEID.ToInt());
-                            if (tbl2 != null)
+                            ftbl = _Qy_Dbcontext.Tbl_table.Fetch(field.FTABLEID.ToInt());
+                            if (ftbl != null)
                             {
-                                List<Tbl_field> f3 = _Qy_Dbcontext.Tbl_field.FetchList(new Tbl_field { TABLEID = tbl2.ID.ToInt() });
-                                f2 = f3.OrderBy(p => p.SORT.ToInt()).OrderBy(p => p.ID).FirstOrDefault(p => p.TYPE == 3);
-                                if (f2 != null)
+                                List<Tbl_field> ffields = _Qy_Dbcontext.Tbl_field.FetchList(new Tbl_field { TABLEID = ftbl.ID.ToInt() });
+                                fnamefield = ffields.OrderBy(p => p.SORT.ToInt()).OrderBy(p => p.ID).FirstOrDefault(p => p.TYPE == 3);
+                                if (fnamefield != null)
                                 {
-                                    pager.FieldIDS += "(select " + f2.CODE + " from " + tbl2.CODE + " " + tbl2.CODE + "2 where " + tbl2.CODE + "2.id = " + field.CODE + ") as " + kcode;
+                                    pager.FieldIDS += "(select " + fnamefield.CODE + " from " + ftbl.CODE + " " + ftbl.CODE + "2 where " + ftbl.CODE + "2.id = " + field.CODE + ") as " + kcode;
                                 }
                                 else
                                 {
@@ -253,8 +253,8 @@ namespace Business
 
                                     if (field.TYPE == 1 && field.FTABLEID > 0)
                                     {
-                                        pager.WhereClause += field.CODE + " in (select id from " + tbl2.CODE + " where " + f2.CODE + " like @" + f2.CODE + ")";
-                                        pager.ParamList.Add(f2.CODE, "%" + val + "%");
+                                        pager.WhereClause += field.CODE + " in (select id from " + ftbl.CODE + " where " + fnamefield.CODE + " like @" + fnamefield.CODE + ")";
+                                        pager.ParamList.Add(fnamefield.CODE, "%" + val + "%");
                                     }
                                     else
                                     {
@@ -315,29 +315,29 @@ namespace Business
                             }
                             else if (field.TYPE == 4)
                             {
-                                string val2 = context.Request["year_" + kcode];
-                                string val3 = context.Request["month_" + kcode];
-                                if (!string.IsNullOrEmpty(val2) || !string.IsNullOrEmpty(val3))
+                                string yearval = context.Request["year_" + kcode];
+                                string monthval = context.Request["month_" + kcode];
+                                if (!string.IsNullOrEmpty(yearval) || !string.IsNullOrEmpty(monthval))
                                 {
-                                    if (string.IsNullOrEmpty(val2))
+                                    if (string.IsNullOrEmpty(yearval))
                                     {
-                                        val2 = DateTime.Now.Year.ToString();
+                                        yearval = DateTime.Now.Year.ToString();
                                     }
-                                    if (!"0".Equals(val2))
+                                    if (!"0".Equals(yearval))
                                     {
                                         if (!string.IsNullOrEmpty(pager.WhereClause))
                                         {
                                             pager.WhereClause += " and ";
                                         }
-                                        pager.WhereClause += "year(" + kcode + ")=" + val2.ToInt();
+                                        pager.WhereClause += "year(" + kcode + ")=" + yearval.ToInt();
                                     }
-                                    if (!string.IsNullOrEmpty(val3) && !"0".Equals(val3))
+                                    if (!string.IsNullOrEmpty(monthval) && !"0".Equals(monthval))
                                     {
                                         if (!string.IsNullOrEmpty(pager.WhereClause))
                                         {
                                             pager.WhereClause += " and ";
                                         }
-                                        pager.WhereClause += "month(" + kcode + ")=" + val3.ToInt();
+                                        pager.WhereClause += "month(" + kcode + ")=" + monthval.ToInt();
                                     }
                                 }
                                 else
@@ -438,18 +438,18 @@ namespace Business
                     if (pager.FieldIDS != "*")
                     {
                         //列表是否包括流程对应的实时状态
-                        List<Tbl_field> f1s = _Qy_Dbcontext.Tbl_field.FetchList(new Tbl_field { TABLEID = tbl.ID.ToInt() });
-                        Tbl_field f1p = f1s.FirstOrDefault(p => p.FTABLEID > 0);
-                        if (f1p != null)
+                        List<Tbl_field> tblfields = _Qy_Dbcontext.Tbl_field.FetchList(new Tbl_field { TABLEID = tbl.ID.ToInt() });
+                        Tbl_field fkfield = tblfields.FirstOrDefault(p => p.FTABLEID > 0);
+                        if (fkfield != null)
                         {
                             Fw_flow flow = new Fw_flow();
-                            Rpt_report report = _Qy_Dbcontext.Rpt_report.Fetch(new Rpt_report { TABLEID = f1p.FTABLEID.ToInt(), TYPE = 2 });
+                            Rpt_report report = _Qy_Dbcontext.Rpt_report.Fetch(new Rpt_report { TABLEID = fkfield.FTABLEID.ToInt(), TYPE = 2 });
                             if (report != null)
                             {
                                 flow = _Qy_Dbcontext.Fw_flow.Fetch(new Fw_flow { REPORTID = report.ID.ToInt() });
                                 if (flow != null)
                                 {
-                                    pager.FieldIDS += ",(select bizstatus from v_" + flow.CODE + " v_" + flow.CODE + "2 where v_" + flow.CODE + "2.bizid = t." + f1p.CODE + ") as flow_bizstatus";
+                                    pager.FieldIDS += ",(select bizstatus from v_" + flow.CODE + " v_" + flow.CODE + "2 where v_" + flow.CODE + "2.bizid = t." + fkfield.CODE + ") as flow_bizstatus";
                                 }
                             }
                         }

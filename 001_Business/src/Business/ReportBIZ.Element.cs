@@ -642,14 +642,14 @@ namespace Business
                                         break;
                                     }
                                 }
-                                int index1 = lowerct.IndexOf(" ", start);
-                                if (index1 == -1)
+                                int end = lowerct.IndexOf(" ", start);
+                                if (end == -1)
                                 {
                                     result.Success = false;
                                     result.ErrorString = "扩展过程体语法错误！";
                                     return result;
                                 }
-                                string tablecode = PKZGCT.ToLower().Substring(start, index1 - start);
+                                string tablecode = PKZGCT.ToLower().Substring(start, end - start);
                                 Tbl_table table = _Qy_Dbcontext.Tbl_table.Fetch(new Tbl_table() { CODE = tablecode });
                                 if (table == null)
                                 {

@@ -283,10 +283,10 @@ namespace Business
                             return result;
                         }
                         RPT_reportstructure.TYPE = 6;
-                        String[] fords = fieldids.Split(',');
-                        foreach (string f in fords)
+                        String[] formfieldids = fieldids.Split(',');
+                        foreach (string fieldid in formfieldids)
                         {
-                            rpt_reportelementlst.Add(new Rpt_reportelement() { ELEMENTNAME = "HBDZD", ELEMENTVALUE = f });
+                            rpt_reportelementlst.Add(new Rpt_reportelement() { ELEMENTNAME = "HBDZD", ELEMENTVALUE = fieldid });
                         }
                         break;
                     case "form_col_title":
@@ -297,10 +297,10 @@ namespace Business
                              return result;
                          }
                         RPT_reportstructure.TYPE = 8;
-                        String[] labelwords = fieldids.Split(',');
-                        foreach (string l in labelwords)
+                        String[] colfieldids = fieldids.Split(',');
+                        foreach (string fieldid in colfieldids)
                         {
-                            rpt_reportelementlst.Add(new Rpt_reportelement() { ELEMENTNAME = "KBDZD", ELEMENTVALUE = l });
+                            rpt_reportelementlst.Add(new Rpt_reportelement() { ELEMENTNAME = "KBDZD", ELEMENTVALUE = fieldid });
                         } 
                         break;
                      case "query_where":
@@ -311,10 +311,10 @@ namespace Business
                             return result;
                         }
                         RPT_reportstructure.TYPE = 4;
-                        String[] texts = fieldids.Split(',');
-                        foreach (string t in texts)
+                        String[] wherefieldids = fieldids.Split(',');
+                        foreach (string fieldid in wherefieldids)
                         {
-                            rpt_reportelementlst.Add(new Rpt_reportelement() { ELEMENTNAME = "DBDZD", ELEMENTVALUE = t });
+                            rpt_reportelementlst.Add(new Rpt_reportelement() { ELEMENTNAME = "DBDZD", ELEMENTVALUE = fieldid });
                         }
                         break;
                      default:
@@ -322,7 +322,7 @@ namespace Business
                 }
 
 
-                List<Rpt_reportelement> rortelemlist = FetchReportElementList(RPT_reportstructure.REPORTID.ToInt(), RPT_reportstructure.TYPE.ToInt());
+                List<Rpt_reportelement> reportelemlist = FetchReportElementList(RPT_reportstructure.REPORTID.ToInt(), RPT_reportstructure.TYPE.ToInt());
 
                 foreach (Rpt_reportelement rpt_reportelement in rpt_reportelementlst)
                 {
@@ -331,7 +331,7 @@ namespace Business
                     {
                         if (rpt_reportelement.ELEMENTNAME.Contains("BDZD"))
                         {
-                            Rpt_reportelement exist = rortelemlist.FirstOrDefault(p => p.ELEMENTNAME.Equals(rpt_reportelement.ELEMENTNAME) && !string.IsNullOrEmpty(p.ELEMENTVALUE) && p.ELEMENTVALUE.Equals(rpt_reportelement.ELEMENTVALUE));
+                            Rpt_reportelement exist = reportelemlist.FirstOrDefault(p => p.ELEMENTNAME.Equals(rpt_reportelement.ELEMENTNAME) && !string.IsNullOrEmpty(p.ELEMENTVALUE) && p.ELEMENTVALUE.Equals(rpt_reportelement.ELEMENTVALUE));
                             if (exist != null)
                             {
                                 RPT_reportstructure.ID = exist.STRUCTUREID.ToInt();
