@@ -388,12 +388,12 @@ namespace Business
                 foreach (Rpt_reportstructure st in list)
                 {
                     List<Rpt_reportelement> elelist = _Qy_Dbcontext.Rpt_reportelement.FetchList(new Rpt_reportelement() { STRUCTUREID = st.ID.ToInt() });
-                    Rpt_reportelement elefieid = elelist.FirstOrDefault(p => p.ELEMENTNAME == "DBDZD");
-                    if (elefieid == null || string.IsNullOrEmpty(elefieid.ELEMENTVALUE))
+                    Rpt_reportelement elefield = elelist.FirstOrDefault(p => p.ELEMENTNAME == "DBDZD");
+                    if (elefield == null || string.IsNullOrEmpty(elefield.ELEMENTVALUE))
                     {
                         continue;
                     }
-                    Tbl_field field = _Qy_Dbcontext.Tbl_field.Fetch(Convert.ToInt32(elefieid.ELEMENTVALUE));
+                    Tbl_field field = _Qy_Dbcontext.Tbl_field.Fetch(Convert.ToInt32(elefield.ELEMENTVALUE));
                     if (field == null)
                     {
                         continue;
@@ -520,12 +520,12 @@ namespace Business
                 foreach (Rpt_reportstructure st in list)
                 {
                     List<Rpt_reportelement> elelist = _Qy_Dbcontext.Rpt_reportelement.FetchList(new Rpt_reportelement() { STRUCTUREID = st.ID.ToInt() });
-                    Rpt_reportelement elefieid = elelist.FirstOrDefault(p => p.ELEMENTNAME == "KBDZD");
-                    if (elefieid == null || string.IsNullOrEmpty(elefieid.ELEMENTVALUE))
+                    Rpt_reportelement elefield = elelist.FirstOrDefault(p => p.ELEMENTNAME == "KBDZD");
+                    if (elefield == null || string.IsNullOrEmpty(elefield.ELEMENTVALUE))
                     {
                         continue;
                     }
-                    Tbl_field field = _Qy_Dbcontext.Tbl_field.Fetch(Convert.ToInt32(elefieid.ELEMENTVALUE));
+                    Tbl_field field = _Qy_Dbcontext.Tbl_field.Fetch(Convert.ToInt32(elefield.ELEMENTVALUE));
                     if (field == null)
                     {
                         continue;

@@ -86,14 +86,14 @@ namespace Business
                             Fw_flow flow = _Qy_Dbcontext.Fw_flow.Fetch(new Model.Fw_flow() { REPORTID = nav_reportid });
                             if (flow != null)
                             {
-                                Fw_flowcurrent flowcuttent = _Qy_Dbcontext.Fw_flowcurrent.Fetch(new Model.Fw_flowcurrent() { FLOWID = flow.ID.ToInt(), BIZID = Convert.ToInt32(id) });
-                                if (flowcuttent != null)
+                                Fw_flowcurrent flowcurrent = _Qy_Dbcontext.Fw_flowcurrent.Fetch(new Model.Fw_flowcurrent() { FLOWID = flow.ID.ToInt(), BIZID = Convert.ToInt32(id) });
+                                if (flowcurrent != null)
                                 {
-                                    object obj = _Qy_Dbcontext.FetchBaseDbLogic().FetchDataObject("select IS_VIEWABLE(" + SessionBIZ.FetchCurrUser().ID.ToInt() + ",'" + SessionBIZ.FetchCurrUser().ROLEIDS + "'," + adduserid + "," + flow.ID.ToInt() + "," + flowcuttent.NEXTSN + "," + (flowcuttent.BIZSTATUS ?? 1) + ")");
+                                    object obj = _Qy_Dbcontext.FetchBaseDbLogic().FetchDataObject("select IS_VIEWABLE(" + SessionBIZ.FetchCurrUser().ID.ToInt() + ",'" + SessionBIZ.FetchCurrUser().ROLEIDS + "'," + adduserid + "," + flow.ID.ToInt() + "," + flowcurrent.NEXTSN + "," + (flowcurrent.BIZSTATUS ?? 1) + ")");
                                     if (obj != null && !string.IsNullOrEmpty(obj.ToString()))
                                     {
-                                        int is_vieable = Convert.ToInt32(obj);
-                                        if (is_vieable == -1)
+                                        int is_viewable = Convert.ToInt32(obj);
+                                        if (is_viewable == -1)
                                         {
                                             //当前用户对此资源不具备访问权限
                                             o.Success = false;
@@ -120,8 +120,8 @@ namespace Business
 
                 #region 获取表单分组列表
                 List<Tabpage> tablist = new List<Tabpage>();
-                List<Rpt_reportstructure> structurelist1 = _Qy_Dbcontext.Rpt_reportstructure.FetchList(new Rpt_reportstructure() { REPORTID = rptid_int, TYPE = 7 });
-                foreach (var item in structurelist1)
+                List<Rpt_reportstructure> tabstructurelist = _Qy_Dbcontext.Rpt_reportstructure.FetchList(new Rpt_reportstructure() { REPORTID = rptid_int, TYPE = 7 });
+                foreach (var item in tabstructurelist)
                 {
                     List<Rpt_reportelement> elementlist = _Qy_Dbcontext.Rpt_reportelement.FetchList(new Rpt_reportelement() { STRUCTUREID = item.ID.ToInt() });
                     Rpt_reportelement element = elementlist.FirstOrDefault(p => p.ELEMENTNAME == "IBQYMC" );
@@ -362,8 +362,8 @@ namespace Business
         public List<Tbl_field> FetchFieldListByRPTID(int rptid, string elementname)
         {
             List<Tbl_field> list = new List<Tbl_field>();
-            List<Rpt_reportstructure> structurelist1 = _Qy_Dbcontext.Rpt_reportstructure.FetchList(new Rpt_reportstructure() { REPORTID = rptid });
-            foreach (var item in structurelist1)
+            List<Rpt_reportstructure> structurelist = _Qy_Dbcontext.Rpt_reportstructure.FetchList(new Rpt_reportstructure() { REPORTID = rptid });
+            foreach (var item in structurelist)
             {
                 List<Rpt_reportelement> elementlist = _Qy_Dbcontext.Rpt_reportelement.FetchList(new Rpt_reportelement() { STRUCTUREID = item.ID.ToInt() });
                 Rpt_reportelement element = elementlist.FirstOrDefault(p => p.ELEMENTNAME == elementname);
