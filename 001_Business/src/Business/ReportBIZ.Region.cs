@@ -248,10 +248,10 @@ namespace Business
 
                     //构建sql
                     string org_fieldname = "";
-                    Tbl_field org_filed = Fetch_GroupField(x_title, cross_report);
-                    if (org_filed != null)
+                    Tbl_field org_field = Fetch_GroupField(x_title, cross_report);
+                    if (org_field != null)
                     {
-                        org_fieldname = org_filed.CODE;
+                        org_fieldname = org_field.CODE;
                     }
                     if (region_ds.Y_GROUP_FIELDS.Count == 0)
                     {
@@ -320,7 +320,7 @@ namespace Business
                                 {
                                     where += " or ";
                                 }
-                                where += "s." + org_filed.CODE + "=" + tmp;
+                                where += "s." + org_field.CODE + "=" + tmp;
                             }
                             sql += where;
                             sql += " then sc_val else " + zero + " end) as f_" + title_jh.ID.ToInt();
@@ -336,7 +336,7 @@ namespace Business
                         var cols_tmp = string.IsNullOrEmpty(title_fh.GROUP_VALS) ? cross_report.X_Title_List.Where(p => p.Reserve1 == title_fh.ID).Select(p => p.Code.Substring(p.Code.LastIndexOf('_') + 1)).Distinct().ToArray() : title_fh.GROUP_VALS.Split(',');
                         foreach (var tmp in cols_tmp)
                         {
-                            sql += ",Sum(case when " + (title_fh.GROUP_TYPE == 0 ? "s." + org_filed.CODE : (title_fh.GROUP_TYPE == 1 ? "month" : "year") + "(s." + org_filed.CODE + ")") + "=" + tmp + " then sc_val else " + zero + " end) as f_" + title_fh.ID.ToInt() + "_" + tmp.Replace("'", "");
+                            sql += ",Sum(case when " + (title_fh.GROUP_TYPE == 0 ? "s." + org_field.CODE : (title_fh.GROUP_TYPE == 1 ? "month" : "year") + "(s." + org_field.CODE + ")") + "=" + tmp + " then sc_val else " + zero + " end) as f_" + title_fh.ID.ToInt() + "_" + tmp.Replace("'", "");
                         }
                     }
 
@@ -427,7 +427,7 @@ namespace Business
 
             var ds = region_ds.DS.Clone();
 
-            var sql_method = "";
+            var date_colname = "";
             foreach (var field in region_ds.Y_GROUP_FIELDS)
             {
                 var fh_title = cross_report.Fh_Title_List.FirstOrDefault(p => p.ID == region_ds.Y_ID);
@@ -435,13 +435,13 @@ namespace Business
                 {
                     if (fh_title.GROUP_TYPE == 1)
                     {
-                        sql_method = "month_" + field.CODE;
+                        date_colname = "month_" + field.CODE;
                     }
                     else
                     {
-                        sql_method = "year_" + field.CODE;
+                        date_colname = "year_" + field.CODE;
                     }
-                    ds.Columns.Remove(sql_method);
+                    ds.Columns.Remove(date_colname);
                 }
                 else
                 {
@@ -488,7 +488,7 @@ namespace Business
                     foreach (DataColumn _col in region_ds.DS.Columns)
                     {
                         if (region_ds.Y_GROUP_FIELDS.Count(p => p.CODE.Equals(_col.ColumnName)) == 0
-                            && !sql_method.Equals(_col.ColumnName) && !(row[_col.ColumnName] is DBNull))
+                            && !date_colname.Equals(_col.ColumnName) && !(row[_col.ColumnName] is DBNull))
                         {
                             var coltype = row[_col.ColumnName].GetType().ToString();
                             if (coltype.Equals("System.Int32"))

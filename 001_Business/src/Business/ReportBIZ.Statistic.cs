@@ -27,15 +27,15 @@ namespace Business
                 if (string.IsNullOrEmpty(xleaf_key.Reserve2))//只处理合计的数据
                 {
                     //先找到父节点下 排除自身及其他计算标题以外叶子节点 为统计数据合集
-                    List<Key> contial_node = cross_report.X_Title_List.Where(p => p.PCode == xleaf_key.PCode && !p.Code.Equals(xleaf_key.Code) && !p.Type.StartsWith("calcu")).ToList<Key>();
-                    if (contial_node.Count > 0)
+                    List<Key> sibling_nodes = cross_report.X_Title_List.Where(p => p.PCode == xleaf_key.PCode && !p.Code.Equals(xleaf_key.Code) && !p.Type.StartsWith("calcu")).ToList<Key>();
+                    if (sibling_nodes.Count > 0)
                     {
-                        report_ds.Columns.Add("f_" + xleaf_key.Code, report_ds.Columns["f_" + contial_node[0].Code].DataType);//代类型
+                        report_ds.Columns.Add("f_" + xleaf_key.Code, report_ds.Columns["f_" + sibling_nodes[0].Code].DataType);//代类型
                         //对I_Data数据进行加减
                         foreach (DataRow dr in report_ds.Rows)
                         {
                             dr["f_" + xleaf_key.Code] = 0;
-                            foreach (Key k in contial_node)
+                            foreach (Key k in sibling_nodes)
                             {
                                 if (dr["f_" + k.Code].GetType().ToString().Equals("System.Int32"))
                                 {
@@ -74,7 +74,7 @@ namespace Business
                         {
                             try
                             {
-                                string cacu_expression=expression;
+                                string calcu_expression=expression;
                                 for (int i = 0; i < matchs.Count; i++)
                                 {
                                     int index = matchs[i].Value.ToInt();
@@ -82,9 +82,9 @@ namespace Business
                                         throw new Exception(@"计算标题表达式中引用序号{" + index + "}不存在~~");
                                     string colName =leaf_node_for_calcu_X[index-1].Code ;
                                     string data = dr["f_" + colName].ToString();
-                                    cacu_expression = cacu_expression.Replace("{" + index + "}", data);
+                                    calcu_expression = calcu_expression.Replace("{" + index + "}", data);
                                 }
-                                dr["f_" + xleaf_key.Code] = CalcByDataTable(cacu_expression);
+                                dr["f_" + xleaf_key.Code] = CalcByDataTable(calcu_expression);
                             }
                             catch (DivideByZeroException)
                             {
@@ -127,9 +127,9 @@ namespace Business
                 }
                 else
                 {
-                    List<Key> list_NOde = new List<Key>();
-                    GET_Detail_NODES(cross_report.Y_Title_List, temp_key.Code, list_NOde);
-                    foreach (Key child_key in list_NOde)
+                    List<Key> detail_nodes = new List<Key>();
+                    GET_Detail_NODES(cross_report.Y_Title_List, temp_key.Code, detail_nodes);
+                    foreach (Key child_key in detail_nodes)
                     {
                         DataRow[] temp_arr = report_ds.Select("keycode='" + child_key.Code + "'");
                         if (temp_arr.Length > 0)
@@ -224,7 +224,7 @@ namespace Business
             foreach (Tbl_field f in fieldlist)
             {
                 string condition = FetchElementValue(elements, "DBDZD", f.ID.ToString(), "DKJBXXS");
-                string formart = FetchElementValue(elements, "DBDZD", f.ID.ToString(), "DGSEXP");
+                string format = FetchElementValue(elements, "DBDZD", f.ID.ToString(), "DGSEXP");
                 string val = context.Request[f.CODE];
                 if (string.IsNullOrEmpty(val) && f.TYPE == 4 && condition == "3")//如果是年份,如果参数传进来为空，则取系统默认年份
                 {
@@ -278,15 +278,15 @@ namespace Business
                 }
                 else if (f.TYPE == 4)//datetime
                 {
-                    if (!string.IsNullOrEmpty(formart))
+                    if (!string.IsNullOrEmpty(format))
                     {
-                        formart = formart.Replace("YYYY", "yyyy").Replace("-mm", "-MM").Replace(":MM", ":mm");
-                        formart = formart.Replace("-", "");
-                        formart = formart.Replace(":", "");
+                        format = format.Replace("YYYY", "yyyy").Replace("-mm", "-MM").Replace(":MM", ":mm");
+                        format = format.Replace("-", "");
+                        format = format.Replace(":", "");
                     }
                     else
                     {
-                        formart = "yyyyMMdd";
+                        format = "yyyyMMdd";
                     }
                     if (condition == "3")//年份下拉  默认扩展
                     {
@@ -304,13 +304,13 @@ namespace Business
                         cross_report.WhereClause += "DATE_FORMAT(" + f.CODE + ",'%Y%m%d%H%i%s') like @" + f.CODE;
 
                         string val2 = "";
-                        if ("yyyy".Equals(formart))
+                        if ("yyyy".Equals(format))
                         {
                             val2 = val;
                         }
                         else
                         {
-                            val2 = (Convert.ToDateTime(val)).ToString(formart);
+                            val2 = (Convert.ToDateTime(val)).ToString(format);
                         }
 
                         cross_report.WhereHashtable.Add(f.CODE, "%" + val2 + "%");
@@ -325,7 +325,7 @@ namespace Business
                                 cross_report.WhereClause += " and ";
 
                             cross_report.WhereClause += f.CODE + ">= @min_" + f.CODE;
-                            cross_report.WhereHashtable.Add("min_" + f.CODE, Convert.ToDateTime(min).ToString(formart));
+                            cross_report.WhereHashtable.Add("min_" + f.CODE, Convert.ToDateTime(min).ToString(format));
                         }
                         
                         if (!string.IsNullOrEmpty(max))
@@ -334,7 +334,7 @@ namespace Business
                                 cross_report.WhereClause += " and ";
 
                             cross_report.WhereClause += f.CODE + "<= @max_" + f.CODE;
-                            cross_report.WhereHashtable.Add("max_" + f.CODE, Convert.ToDateTime(max).ToString(formart));
+                            cross_report.WhereHashtable.Add("max_" + f.CODE, Convert.ToDateTime(max).ToString(format));
                             
                         }
                     }

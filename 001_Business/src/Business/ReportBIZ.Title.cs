@@ -64,42 +64,42 @@ namespace Business
 
         public void BuildCalcuTitle(Model.Cross_Report cross_report, int x_or_y)
         {
-            List<Key> tit = x_or_y == 1 ? cross_report.X_Title_List : cross_report.Y_Title_List;
+            List<Key> title_list = x_or_y == 1 ? cross_report.X_Title_List : cross_report.Y_Title_List;
             foreach (Model.CALCU_TITLE calcu_title in cross_report.Calcu_Title_List)
             {
-                Model.Rpt_reportstructure tit2 = cross_report.All_Structure_List.FirstOrDefault(p => p.ID == calcu_title.ID);
+                Model.Rpt_reportstructure calcu_structure = cross_report.All_Structure_List.FirstOrDefault(p => p.ID == calcu_title.ID);
                 if (x_or_y == 1)
                 {
-                    List<Key> keys = tit.Where(p => p.PCode == tit2.PID.ToInt().ToString()).ToList();
+                    List<Key> keys = title_list.Where(p => p.PCode == calcu_structure.PID.ToInt().ToString()).ToList();
                     if (keys.Count > 0)
                     {
-                        Key key1 = keys[0];
-                        Key key2 = keys[keys.Count - 1];
-                        Key main_key1 = new Key();
-                        main_key1.Name = calcu_title.NAME;
-                        main_key1.Code = calcu_title.ID.ToInt().ToString();
-                        main_key1.PCode = tit2.PID.ToInt().ToString();
-                        int type =Convert.ToInt32( key1.Type);
-                        main_key1.Type = "calcu#"+type+"#0";
-                        main_key1.Reserve1 = calcu_title.ID.ToInt();
-                        main_key1.Reserve2 = calcu_title.EXP;
+                        Key first_key = keys[0];
+                        Key last_key = keys[keys.Count - 1];
+                        Key calcu_key = new Key();
+                        calcu_key.Name = calcu_title.NAME;
+                        calcu_key.Code = calcu_title.ID.ToInt().ToString();
+                        calcu_key.PCode = calcu_structure.PID.ToInt().ToString();
+                        int type =Convert.ToInt32( first_key.Type);
+                        calcu_key.Type = "calcu#"+type+"#0";
+                        calcu_key.Reserve1 = calcu_title.ID.ToInt();
+                        calcu_key.Reserve2 = calcu_title.EXP;
                         if (!string.IsNullOrEmpty(calcu_title.EXP))
                         {
-                            tit.Insert(0, main_key1);
+                            title_list.Insert(0, calcu_key);
                         }
                         else
                         {
-                            for (int i = 0; i < tit.Count; i++)
+                            for (int i = 0; i < title_list.Count; i++)
                             {
-                                if (tit[i].Code == key2.Code)
+                                if (title_list[i].Code == last_key.Code)
                                 {
-                                    if (i == tit.Count - 1)
+                                    if (i == title_list.Count - 1)
                                     {
-                                        tit.Add(main_key1);
+                                        title_list.Add(calcu_key);
                                     }
                                     else
                                     {
-                                        tit.Insert(i + 1, main_key1);
+                                        title_list.Insert(i + 1, calcu_key);
                                     }
                                     break;
                                 }
@@ -110,17 +110,17 @@ namespace Business
                 }
                 else
                 {
-                    List<Key> keys = tit.Where(p => p.Reserve1 == tit2.PID).ToList();
+                    List<Key> keys = title_list.Where(p => p.Reserve1 == calcu_structure.PID).ToList();
                     foreach (Key pkey in keys)
                     {
-                        Key main_key1 = new Key();
-                        main_key1.Name = calcu_title.NAME;
-                        main_key1.Code = pkey.Code + "_" + calcu_title.ID.ToInt().ToString();
-                        main_key1.PCode = pkey.Code;
+                        Key calcu_key = new Key();
+                        calcu_key.Name = calcu_title.NAME;
+                        calcu_key.Code = pkey.Code + "_" + calcu_title.ID.ToInt().ToString();
+                        calcu_key.PCode = pkey.Code;
                         int type = Convert.ToInt32(pkey.Type) + 1;
-                        main_key1.Type = "calcu#" + type.ToString() +"#0";
-                        main_key1.Reserve1 = calcu_title.ID.ToInt();
-                        Key tk = tit.FirstOrDefault(p => !string.IsNullOrEmpty(p.PCode) && p.PCode.Equals(pkey.Code));
+                        calcu_key.Type = "calcu#" + type.ToString() +"#0";
+                        calcu_key.Reserve1 = calcu_title.ID.ToInt();
+                        Key tk = title_list.FirstOrDefault(p => !string.IsNullOrEmpty(p.PCode) && p.PCode.Equals(pkey.Code));
                         if (tk != null)
                         {
                             if (!string.IsNullOrEmpty(tk.Reserve2))
@@ -128,12 +128,12 @@ namespace Business
                                 string[] reserve2 = tk.Reserve2.Split('=');
                                 if (reserve2.Length == 2)
                                 {
-                                    main_key1.Reserve2 = tk.Reserve2.Replace("=" + reserve2[1], "=0");
+                                    calcu_key.Reserve2 = tk.Reserve2.Replace("=" + reserve2[1], "=0");
                                 }
                             }
 
                         }
-                        tit.Add(main_key1);
+                        title_list.Add(calcu_key);
                     }
                 }
 
@@ -247,7 +247,7 @@ namespace Business
                             else if (group_field.ORGKEY == 1)
                             {
                                 List<Model.Org_depart> departs = _Qy_Dbcontext.Org_depart.FetchList("select * from Org_depart where pid>=-1" + (string.IsNullOrEmpty(fh_temp.GROUP_VALS) ? "" : " and id in (" + JoinGroupIds(fh_temp.GROUP_VALS) + ")") + " order by code asc");
-                                List<Key> olds = new List<Key>();
+                                List<Key> keys = new List<Key>();
                                 if (departs.Count > 0)
                                 {
                                     int min_pid = departs.Min(p => p.PID.ToInt());
@@ -261,14 +261,14 @@ namespace Business
                                         main_key.Type = level.ToString();
                                         main_key.Reserve1 = child_structure.ID.ToInt();
                                         main_key.Reserve2 = group_field.CODE + "=" + depart_record.ID;
-                                        olds.Add(main_key);
+                                        keys.Add(main_key);
                                     }
-                                    temp_title_list.AddRange(olds);
+                                    temp_title_list.AddRange(keys);
                                 }
                             }
                             else if (group_field.TYPE == 4)
                             {
-                                List<Key> olds = new List<Key>();
+                                List<Key> keys = new List<Key>();
                                 if (fh_temp.GROUP_TYPE == 1)
                                 {
                                     for (int i = 1; i < 13; i++)
@@ -280,7 +280,7 @@ namespace Business
                                         main_key.Type = level.ToString();
                                         main_key.Reserve1 = child_structure.ID.ToInt();
                                         main_key.Reserve2 = "month_" + group_field.CODE + "=" + i;
-                                        olds.Add(main_key);
+                                        keys.Add(main_key);
                                     }
                                 }
                                 else
@@ -301,12 +301,12 @@ namespace Business
                                             main_key.Type = level.ToString();
                                             main_key.Reserve1 = child_structure.ID.ToInt();
                                             main_key.Reserve2 = "year_" + group_field.CODE + "=" + i;
-                                            olds.Add(main_key);
+                                            keys.Add(main_key);
                                         }
                                     }
                                    
                                 }
-                                temp_title_list.AddRange(olds);
+                                temp_title_list.AddRange(keys);
                             }
                         }
                     }
@@ -331,8 +331,8 @@ namespace Business
                             main_name = fields.FirstOrDefault().CODE;
                         }
                         ///找到父标题的表名
-                        Model.Rpt_reportstructure pstrucutre = cross_report.All_Structure_List.FirstOrDefault(p => p.ID == root_structure_id);
-                        if (pstrucutre == null)
+                        Model.Rpt_reportstructure pstructure = cross_report.All_Structure_List.FirstOrDefault(p => p.ID == root_structure_id);
+                        if (pstructure == null)
                         {
                             throw new Exception("复合标题对应的父标题");
                         }
@@ -340,7 +340,7 @@ namespace Business
                         string child_field_name = "";
                         int rel_mode = 0;
                         Model.Tbl_table rel_table = new Model.Tbl_table();
-                        Model.Tbl_table ptable = Fetch_FromTable(pstrucutre, cross_report);
+                        Model.Tbl_table ptable = Fetch_FromTable(pstructure, cross_report);
                         if (ptable != null)
                         {
                             Model.Tbl_field pfield = fields.FirstOrDefault(p => p.FTABLEID == ptable.ID);
@@ -436,11 +436,11 @@ namespace Business
 
         public void BuildTitleDependency(Cross_Report cross_report,string rootcode, int x_or_y)
         {
-            List<Key> tit = x_or_y == 1 ? cross_report.X_Title_List : cross_report.Y_Title_List;
-            List<Key> child_keys = tit.Where(p => p.PCode == rootcode).ToList();
+            List<Key> title_list = x_or_y == 1 ? cross_report.X_Title_List : cross_report.Y_Title_List;
+            List<Key> child_keys = title_list.Where(p => p.PCode == rootcode).ToList();
             foreach (Key key in child_keys)
             {
-                Key pkey = tit.FirstOrDefault(p => p.Code == key.PCode);
+                Key pkey = title_list.FirstOrDefault(p => p.Code == key.PCode);
                 if (pkey != null)
                 {
                     if (!string.IsNullOrEmpty(pkey.Reserve2))
@@ -458,8 +458,8 @@ namespace Business
 
         public void BuildTitleChildCount(Model.Cross_Report cross_report, string rootcode, int x_or_y)
         {
-            List<Key> tit = x_or_y == 1 ? cross_report.X_Title_List : cross_report.Y_Title_List;
-            List<Key> child_keys = tit.Where(p => p.PCode == rootcode).ToList();
+            List<Key> title_list = x_or_y == 1 ? cross_report.X_Title_List : cross_report.Y_Title_List;
+            List<Key> child_keys = title_list.Where(p => p.PCode == rootcode).ToList();
             foreach (Key key in child_keys)
             {
                 if (key.Type.IndexOf("calcu") == -1)
