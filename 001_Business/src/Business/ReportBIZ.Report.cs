@@ -24,7 +24,7 @@ namespace Business
                 string orderBy = context.Request["ORDERBY"];//排序字段0编号1名称
                 string orderType = context.Request["ORDERTYPE"];//排序方式  0升序1降序
                 string pageIndex = context.Request["PAGEINDEX"];//页码
-                string ifFiltersite = context.Request["SHOWINBOX"];
+                string showinbox = context.Request["SHOWINBOX"];
                 string kw = context.Request["KEYWORD"];//查询关键字
                 string reportID = context.Request["RPTID"];//应用拷贝时，用报表ID去查源应用ID
                 string appID = context.Request["APPID"];
@@ -53,7 +53,7 @@ namespace Business
                 }
                 Rpt_report whereModel = new Rpt_report();
 
-                if (!string.IsNullOrEmpty(ifFiltersite))
+                if (!string.IsNullOrEmpty(showinbox))
                 {
                     if (!string.IsNullOrEmpty(reportID))
                     {
@@ -78,7 +78,7 @@ namespace Business
                     qry.WhereClause += "TABLEID in (select id from tbl_table where pid=" + "" + ConvertExt.ToInt(appID) + ")";
                 }
 
-                _PageSize = ifFiltersite == "true" ? 5 : _PageSize;
+                _PageSize = showinbox == "true" ? 5 : _PageSize;
                 if (!string.IsNullOrEmpty(kw))
                 {
                     whereModel.NAME = "%" + kw + "%";
@@ -132,7 +132,7 @@ namespace Business
             Result<fTreeNode> rs = new Result<fTreeNode>();
             try
             {
-                rs.Data = FetchApRptTree(context);
+                rs.Data = FetchAppRptTree(context);
                 rs.Success = true;
             }
             catch (System.Exception ex)
@@ -144,7 +144,7 @@ namespace Business
             HttpHelper.ResponseJsonWrite(resJson);
         }
 
-        public List<fTreeNode> FetchApRptTree(HttpContext context)
+        public List<fTreeNode> FetchAppRptTree(HttpContext context)
         {
             List<fTreeNode> treeNodes = new List<fTreeNode>();
             fTreeNode fRootNode = new fTreeNode();
@@ -157,9 +157,9 @@ namespace Business
             fRootNode.Icon = "/images/tree_node_yy.png";
             fRootNode.IsOpen = "true";
             treeNodes.Add(fRootNode);
-            var dynMeta = _Qy_Dbcontext.Org_resource.FetchList(new Org_resource() { RESOURCETYPE = 1, USERID = ConvertExt.ToInt( SessionBIZ.FetchCurrUser().ID)});
-            int __maxID = dynMeta.Count > 0 ? dynMeta.Max(p => ConvertExt.ToInt(p.ID)) : 0;
-            foreach (var node in dynMeta)
+            var apps = _Qy_Dbcontext.Org_resource.FetchList(new Org_resource() { RESOURCETYPE = 1, USERID = ConvertExt.ToInt( SessionBIZ.FetchCurrUser().ID)});
+            int maxAppID = apps.Count > 0 ? apps.Max(p => ConvertExt.ToInt(p.ID)) : 0;
+            foreach (var node in apps)
             {
                 fTreeNode fNode = new fTreeNode();
                 fNode.Id = ConvertExt.ToInt(node.ID);
@@ -176,7 +176,7 @@ namespace Business
                 foreach (var rpt in rpts)
                 {
                     fTreeNode fRptNode = new fTreeNode();
-                    fRptNode.Id = __maxID + ConvertExt.ToInt(rpt.ID);
+                    fRptNode.Id = maxAppID + ConvertExt.ToInt(rpt.ID);
                     fRptNode.BizID = ConvertExt.ToInt(rpt.ID);
                     fRptNode.Type = 2;
                     fRptNode.Name = rpt.NAME;
@@ -244,11 +244,11 @@ namespace Business
                 if (!string.IsNullOrEmpty(bg))
                 {
                     rpt_report.TABLEID = Convert.ToInt32(bg);
-                    var tg2 =_Qy_Dbcontext.Tbl_table.Fetch(ConvertExt.ToInt(rpt_report.TABLEID));
+                    var table =_Qy_Dbcontext.Tbl_table.Fetch(ConvertExt.ToInt(rpt_report.TABLEID));
                     var count = _Qy_Dbcontext.Rpt_report.FetchCount(new Rpt_report() { TABLEID = rpt_report.TABLEID });
-                    if(tg2!=null)
+                    if(table!=null)
                     {
-                        rpt_report.CODE =tg2.CODE+"_"+ ( count + 1);//报表编码默认取表名
+                        rpt_report.CODE =table.CODE+"_"+ ( count + 1);//报表编码默认取表名
                     }
                 }
                 else
@@ -479,8 +479,8 @@ namespace Business
 
                     rs.MSG += "#";
                     string fields_str = "";
-                    string sdf = "";
-                    string fsdf = "";
+                    string groupwhere_str = "";
+                    string fgroupwhere_str = "";
                     var fieldslist = _Qy_Dbcontext.Tbl_field.FetchList(new Model.Tbl_field() { TABLEID = ConvertExt.ToInt(rpt_report.TABLEID) });
                     if (fieldslist.Count > 0)
                     {
@@ -495,15 +495,15 @@ namespace Business
                                 fields_str += item.NAME;
                             }
                         }
-                        Tbl_field v1 = fieldslist.FirstOrDefault(p => p.ID == ConvertExt.ToInt(rpt_report.GROUPWHEREFIELDID));
-                        if (v1 != null)
-                            sdf = v1.NAME;
-                        Tbl_field v2 = fieldslist.FirstOrDefault(p => p.ID == ConvertExt.ToInt(rpt_report.FGROUPWHEREFIELDID));
-                        if (v2 != null)
-                            fsdf = v2.NAME;
+                        Tbl_field groupwhere_field = fieldslist.FirstOrDefault(p => p.ID == ConvertExt.ToInt(rpt_report.GROUPWHEREFIELDID));
+                        if (groupwhere_field != null)
+                            groupwhere_str = groupwhere_field.NAME;
+                        Tbl_field fgroupwhere_field = fieldslist.FirstOrDefault(p => p.ID == ConvertExt.ToInt(rpt_report.FGROUPWHEREFIELDID));
+                        if (fgroupwhere_field != null)
+                            fgroupwhere_str = fgroupwhere_field.NAME;
 
                     }
-                    rs.MSG += fields_str + "#" + sdf + "#" + fsdf;
+                    rs.MSG += fields_str + "#" + groupwhere_str + "#" + fgroupwhere_str;
                 }
                 else
                 {
