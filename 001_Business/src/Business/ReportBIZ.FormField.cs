@@ -86,14 +86,14 @@ namespace Business
                             Fw_flow flow = _Qy_Dbcontext.Fw_flow.Fetch(new Model.Fw_flow() { REPORTID = nav_reportid });
                             if (flow != null)
                             {
-                                Fw_flowcurrent flowcuttent = _Qy_Dbcontext.Fw_flowcurrent.Fetch(new Model.Fw_flowcurrent() { FLOWID = flow.ID.ToInt(), BIZID = Convert.ToInt32(id) });
-                                if (flowcuttent != null)
+                                Fw_flowcurrent flowcurrent = _Qy_Dbcontext.Fw_flowcurrent.Fetch(new Model.Fw_flowcurrent() { FLOWID = flow.ID.ToInt(), BIZID = Convert.ToInt32(id) });
+                                if (flowcurrent != null)
                                 {
-                                    object obj = _Qy_Dbcontext.FetchBaseDbLogic().FetchDataObject("select IS_VIEWABLE(" + SessionBIZ.FetchCurrUser().ID.ToInt() + ",'" + SessionBIZ.FetchCurrUser().ROLEIDS + "'," + adduserid + "," + flow.ID.ToInt() + "," + flowcuttent.NEXTSN + "," + (flowcuttent.BIZSTATUS ?? 1) + ")");
+                                    object obj = _Qy_Dbcontext.FetchBaseDbLogic().FetchDataObject("select IS_VIEWABLE(" + SessionBIZ.FetchCurrUser().ID.ToInt() + ",'" + SessionBIZ.FetchCurrUser().ROLEIDS + "'," + adduserid + "," + flow.ID.ToInt() + "," + flowcurrent.NEXTSN + "," + (flowcurrent.BIZSTATUS ?? 1) + ")");
                                     if (obj != null && !string.IsNullOrEmpty(obj.ToString()))
                                     {
-                                        int is_vieable = Convert.ToInt32(obj);
-                                        if (is_vieable == -1)
+                                        int is_viewable = Convert.ToInt32(obj);
+                                        if (is_viewable == -1)
                                         {
                                             //当前用户对此资源不具备访问权限
                                             o.Success = false;
@@ -120,8 +120,8 @@ namespace Business
 
                 #region 获取表单分组列表
                 List<Tabpage> tablist = new List<Tabpage>();
-                List<Rpt_reportstructure> structurelist1 = _Qy_Dbcontext.Rpt_reportstructure.FetchList(new Rpt_reportstructure() { REPORTID = rptid_int, TYPE = 7 });
-                foreach (var item in structurelist1)
+                List<Rpt_reportstructure> tabstructurelist = _Qy_Dbcontext.Rpt_reportstructure.FetchList(new Rpt_reportstructure() { REPORTID = rptid_int, TYPE = 7 });
+                foreach (var item in tabstructurelist)
                 {
                     List<Rpt_reportelement> elementlist = _Qy_Dbcontext.Rpt_reportelement.FetchList(new Rpt_reportelement() { STRUCTUREID = item.ID.ToInt() });
                     Rpt_reportelement element = elementlist.FirstOrDefault(p => p.ELEMENTNAME == "IBQYMC" );
@@ -155,7 +155,7 @@ namespace Business
                         continue;
                     }
                     FromList fromlist = new FromList();
-                    fromlist.RPTID = Convert.ToInt32(element.ELEMENTVALUE); ;
+                    fromlist.RPTID = Convert.ToInt32(element.ELEMENTVALUE);
                     element = elementlist.FirstOrDefault(p => p.ELEMENTNAME == "JSZBQY");
                     if (element != null && !string.IsNullOrEmpty(element.ELEMENTVALUE))
                     {
@@ -192,7 +192,7 @@ namespace Business
                     ff.FIELDNAME = field.NAME;
                     ff.CONTROLTYPE = Convert.ToInt32(el_controltype.ELEMENTVALUE);
                     ff.FTABLEID = field.FTABLEID.ToInt();
-                    ff.REQUIRED = field.REQUIRED == 1; ;
+                    ff.REQUIRED = field.REQUIRED == 1;
                     ff.SORT = field.SORT.ToInt();
 
                     #region 取得值
@@ -362,18 +362,17 @@ namespace Business
         public List<Tbl_field> FetchFieldListByRPTID(int rptid, string elementname)
         {
             List<Tbl_field> list = new List<Tbl_field>();
-            List<Rpt_reportstructure> structurelist1 = _Qy_Dbcontext.Rpt_reportstructure.FetchList(new Rpt_reportstructure() { REPORTID = rptid });
-            foreach (var item in structurelist1)
+            List<Rpt_reportstructure> structurelist = _Qy_Dbcontext.Rpt_reportstructure.FetchList(new Rpt_reportstructure() { REPORTID = rptid });
+            foreach (var item in structurelist)
             {
                 List<Rpt_reportelement> elementlist = _Qy_Dbcontext.Rpt_reportelement.FetchList(new Rpt_reportelement() { STRUCTUREID = item.ID.ToInt() });
                 Rpt_reportelement element = elementlist.FirstOrDefault(p => p.ELEMENTNAME == elementname);
                 if (element != null && !string.IsNullOrEmpty(element.ELEMENTVALUE))
                 {
-                    Tbl_field tbl = new Tbl_field();
-                    tbl = _Qy_Dbcontext.Tbl_field.Fetch(Convert.ToInt32(element.ELEMENTVALUE));
-                    if (tbl != null)
+                    Tbl_field field = _Qy_Dbcontext.Tbl_field.Fetch(Convert.ToInt32(element.ELEMENTVALUE));
+                    if (field != null)
                     {
-                        list.Add(tbl);
+                        list.Add(field);
                     }
                 }
             }
@@ -394,8 +393,7 @@ namespace Business
             {
                 return null;
             }
-            Tbl_table table = _Qy_Dbcontext.Tbl_table.Fetch(rpt.TABLEID.ToInt());
-            return table;
+            return _Qy_Dbcontext.Tbl_table.Fetch(rpt.TABLEID.ToInt());
         }
 
 
