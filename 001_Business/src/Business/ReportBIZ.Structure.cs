@@ -530,6 +530,7 @@ namespace Business
                 if (!string.IsNullOrEmpty(reportElementObj.ELEMENTVALUE))
                 {
                     obj.GROUP_FIELDID = Convert.ToInt32(reportElementObj.ELEMENTVALUE);
+                    fieldObj = _Qy_Dbcontext.Tbl_field.Fetch(obj.GROUP_FIELDID);
                 }
             }
 
@@ -543,7 +544,6 @@ namespace Business
             {
                 if (obj.GROUP_FIELDID > 0)
                 { 
-                    fieldObj = _Qy_Dbcontext.Tbl_field.Fetch(obj.GROUP_FIELDID);
                     if (fieldObj != null)
                     {
                         if (fieldObj.DICTYPEID > 0)
