@@ -491,6 +491,7 @@ namespace Business
                     {
                         result.Success = false;
                         result.ErrorString = qresult.ErrorString;
+                        return result;
                     }
                     Rpt_report rpt_down = FetchReport(cross_report.Tbl_Table.ID.ToInt(), 2);
                     result.Obj4 = rpt_down == null ? 0 : rpt_down.ID.ToInt();
