@@ -459,6 +459,9 @@ namespace Business
                 string pid = context.Request["PID"];
                 if(string.IsNullOrEmpty(pid))
                 {
+                     result.Success = false;
+                     result.ErrorString = "缺少参数 pid！";
+                     HttpHelper.ResponseJsonWrite(JsonHelper.SerializeObject(result, "yyyy-MM-dd HH:mm:ss"));
                      return;
                 }
 
