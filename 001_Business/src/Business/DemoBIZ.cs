@@ -290,7 +290,7 @@ namespace Business
                             'TYPE': 1,
                             'SORT': 0,
                             'BAK2': 0,
-                            'T':{'UPDATETIME':'2022-12-12 17:16','TITLE':'流程-操作说明'}
+                            'T':{'UPDATETIME':'2022-12-12 17:16','TITLE':'报表-操作说明'}
                         },
                         {
                             'ID': 2,
