@@ -199,77 +199,77 @@ namespace Business
        
         public List<Org_depart> FetchLastestDepart()
         {
-            string sql = "select * from Org_depart where edittime>='" + DateTime.Now.AddDays(-10) + "' and userid=" + SessionBIZ.FetchCurrUser().ID + " order by edittime desc";
+            string sql = "select * from Org_depart where edittime>='" + DateTime.Now.AddDays(-10).ToString("yyyy-MM-dd HH:mm:ss") + "' and userid=" + SessionBIZ.FetchCurrUser().ID + " order by edittime desc";
             
             return this._Qy_Dbcontext.Org_depart.FetchList(sql);
         }
 
         public List<Org_user> FetchLastestUser()
         {
-            string sql = "select * from Org_user where edittime>='" + DateTime.Now.AddDays(-10) + "' and userid=" + SessionBIZ.FetchCurrUser().ID + " order by edittime desc";
+            string sql = "select * from Org_user where edittime>='" + DateTime.Now.AddDays(-10).ToString("yyyy-MM-dd HH:mm:ss") + "' and userid=" + SessionBIZ.FetchCurrUser().ID + " order by edittime desc";
 
             return this._Qy_Dbcontext.Org_user.FetchList(sql);
         }
 
         public List<Org_role> FetchLastestRole()
         {
-            string sql = "select * from Org_role where edittime>='" + DateTime.Now.AddDays(-10) + "' and userid=" + SessionBIZ.FetchCurrUser().ID + " order by edittime desc";
+            string sql = "select * from Org_role where edittime>='" + DateTime.Now.AddDays(-10).ToString("yyyy-MM-dd HH:mm:ss") + "' and userid=" + SessionBIZ.FetchCurrUser().ID + " order by edittime desc";
 
             return this._Qy_Dbcontext.Org_role.FetchList(sql);
         }
 
         public List<Org_resource> FetchLastestResource()
         {
-            string sql = "select * from Org_resource where edittime>='" + DateTime.Now.AddDays(-10) + "' and userid=" + SessionBIZ.FetchCurrUser().ID + " order by edittime desc";
+            string sql = "select * from Org_resource where edittime>='" + DateTime.Now.AddDays(-10).ToString("yyyy-MM-dd HH:mm:ss") + "' and userid=" + SessionBIZ.FetchCurrUser().ID + " order by edittime desc";
 
             return this._Qy_Dbcontext.Org_resource.FetchList(sql);
         }
 
         public List<Tbl_table> FetchLastestTbl()
         {
-            string sql = "select * from Tbl_table where edittime>='" + DateTime.Now.AddDays(-10) + "' and userid=" + SessionBIZ.FetchCurrUser().ID + " order by edittime desc";
+            string sql = "select * from Tbl_table where edittime>='" + DateTime.Now.AddDays(-10).ToString("yyyy-MM-dd HH:mm:ss") + "' and userid=" + SessionBIZ.FetchCurrUser().ID + " order by edittime desc";
 
             return this._Qy_Dbcontext.Tbl_table.FetchList(sql);
         }
 
         public List<Tbl_field> FetchLastestField()
         {
-            string sql = "select * from Tbl_field where edittime>='" + DateTime.Now.AddDays(-10) + "' and userid=" + SessionBIZ.FetchCurrUser().ID + " order by edittime desc";
+            string sql = "select * from Tbl_field where edittime>='" + DateTime.Now.AddDays(-10).ToString("yyyy-MM-dd HH:mm:ss") + "' and userid=" + SessionBIZ.FetchCurrUser().ID + " order by edittime desc";
 
             return this._Qy_Dbcontext.Tbl_field.FetchList(sql);
         }
 
         public List<Fw_flow> FetchLastestFlow()
         {
-            string sql = "select * from Fw_flow where edittime>='" + DateTime.Now.AddDays(-10) + "' and userid=" + SessionBIZ.FetchCurrUser().ID + " order by edittime desc";
+            string sql = "select * from Fw_flow where edittime>='" + DateTime.Now.AddDays(-10).ToString("yyyy-MM-dd HH:mm:ss") + "' and userid=" + SessionBIZ.FetchCurrUser().ID + " order by edittime desc";
 
             return this._Qy_Dbcontext.Fw_flow.FetchList(sql);
         }
 
         public List<Fw_flownode> FetchLastestFlownode()
         {
-            string sql = "select * from Fw_flownode where edittime>='" + DateTime.Now.AddDays(-10) + "' and userid=" + SessionBIZ.FetchCurrUser().ID + " order by edittime desc";
+            string sql = "select * from Fw_flownode where edittime>='" + DateTime.Now.AddDays(-10).ToString("yyyy-MM-dd HH:mm:ss") + "' and userid=" + SessionBIZ.FetchCurrUser().ID + " order by edittime desc";
 
             return this._Qy_Dbcontext.Fw_flownode.FetchList(sql);
         }
 
         public List<Rpt_report> FetchLastestReport()
         {
-            string sql = "select * from Rpt_report where edittime>='" + DateTime.Now.AddDays(-10) + "' and userid=" + SessionBIZ.FetchCurrUser().ID + " order by edittime desc";
+            string sql = "select * from Rpt_report where edittime>='" + DateTime.Now.AddDays(-10).ToString("yyyy-MM-dd HH:mm:ss") + "' and userid=" + SessionBIZ.FetchCurrUser().ID + " order by edittime desc";
 
             return this._Qy_Dbcontext.Rpt_report.FetchList(sql);
         }
 
         public List<Sz_dictype> FetchLastestDictype()
         {
-            string sql = "select * from Sz_dictype where edittime>='" + DateTime.Now.AddDays(-10) + "' and userid=" + SessionBIZ.FetchCurrUser().ID + " order by edittime desc";
+            string sql = "select * from Sz_dictype where edittime>='" + DateTime.Now.AddDays(-10).ToString("yyyy-MM-dd HH:mm:ss") + "' and userid=" + SessionBIZ.FetchCurrUser().ID + " order by edittime desc";
 
             return this._Qy_Dbcontext.Sz_dictype.FetchList(sql);
         }
 
         public List<Sz_dic> FetchLastestDic()
         {
-            string sql = "select * from Sz_dic where edittime>='" + DateTime.Now.AddDays(-10) + "' and userid=" + SessionBIZ.FetchCurrUser().ID + " order by edittime desc";
+            string sql = "select * from Sz_dic where edittime>='" + DateTime.Now.AddDays(-10).ToString("yyyy-MM-dd HH:mm:ss") + "' and userid=" + SessionBIZ.FetchCurrUser().ID + " order by edittime desc";
 
             return this._Qy_Dbcontext.Sz_dic.FetchList(sql);
         }
