@@ -299,12 +299,13 @@ namespace Business
                 for (int i = 0; i < files.Count; i++)
                 {
                     string spath = path + files[i].FileName;
-                    fs = new FileStream(spath, FileMode.Open);
-                    while ((readLength = fs.Read(buffer, 0, buffer.Length)) > 0)
+                    using (fs = new FileStream(spath, FileMode.Open))
                     {
-                        full.Write(buffer, 0, readLength);
+                        while ((readLength = fs.Read(buffer, 0, buffer.Length)) > 0)
+                        {
+                            full.Write(buffer, 0, readLength);
+                        }
                     }
-                    fs.Close();
                     File.Delete(spath);
                 }
             }
