@@ -221,7 +221,7 @@ namespace Business
                             if (ftbl != null)
                             {
                                 List<Tbl_field> ffields = _Qy_Dbcontext.Tbl_field.FetchList(new Tbl_field { TABLEID = ftbl.ID.ToInt() });
-                                fnamefield = ffields.OrderBy(p => p.SORT.ToInt()).OrderBy(p => p.ID).FirstOrDefault(p => p.TYPE == 3);
+                                fnamefield = ffields.OrderBy(p => p.SORT.ToInt()).ThenBy(p => p.ID).FirstOrDefault(p => p.TYPE == 3);
                                 if (fnamefield != null)
                                 {
                                     pager.FieldIDS += "(select " + fnamefield.CODE + " from " + ftbl.CODE + " " + ftbl.CODE + "2 where " + ftbl.CODE + "2.id = " + field.CODE + ") as " + kcode;
@@ -418,7 +418,7 @@ namespace Business
                 {
                     pager.WhereClause += (string.IsNullOrEmpty(pager.WhereClause) ? "" : " and ") + "(" + kwhere + ")";
                 }
-                Tbl_field tmpField = fieldlist.OrderBy(p => p.SORT.ToInt()).OrderBy(p => p.ID).FirstOrDefault(p => p.TYPE == 3);
+                Tbl_field tmpField = fieldlist.OrderBy(p => p.SORT.ToInt()).ThenBy(p => p.ID).FirstOrDefault(p => p.TYPE == 3);
                 if (tmpField != null)
                 {
                     ncolcode = tmpField.CODE;

@@ -232,7 +232,7 @@ namespace Business
                             if (ftable != null)
                             {
                                 List<Tbl_field> flist_ = _Qy_Dbcontext.Tbl_field.FetchList(new Tbl_field() { TABLEID = ff.FTABLEID });
-                                Tbl_field namefield = flist_.OrderBy(p => p.SORT.ToInt()).OrderBy(p => p.ID).FirstOrDefault(p => p.TYPE == 3);
+                                Tbl_field namefield = flist_.OrderBy(p => p.SORT.ToInt()).ThenBy(p => p.ID).FirstOrDefault(p => p.TYPE == 3);
                                 if (namefield != null)
                                 {
                                     object ob = _Qy_Dbcontext.FetchBaseDbLogic().FetchDataObject("select " + namefield.CODE + " from " + ftable.CODE + " where id=" + ff.FIELDVALUE);

@@ -321,7 +321,7 @@ namespace Business
                         {
                             throw new Exception("复合标题对应的来源数据表未定义字段");
                         }
-                        Model.Tbl_field main_field = fields.OrderBy(p => p.SORT.ToInt()).OrderBy(p => p.ID).Where(p => p.TYPE == 3).FirstOrDefault();
+                        Model.Tbl_field main_field = fields.OrderBy(p => p.SORT.ToInt()).ThenBy(p => p.ID).Where(p => p.TYPE == 3).FirstOrDefault();
                         if (main_field != null)
                         {
                             main_name = main_field.CODE;
