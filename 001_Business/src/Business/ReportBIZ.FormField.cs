@@ -282,7 +282,7 @@ namespace Business
                                             if (flist_.Count > 0)
                                             {
                                                 object ob = _Qy_Dbcontext.FetchBaseDbLogic().FetchDataObject("select " + flist_[0].CODE + " from " + ftable.CODE + " where id=" + Convert.ToInt32(ff.FIELDVALUE));
-                                                ff.FIELDVALUE = ob.ToString() + "#" + ff.FIELDVALUE;
+                                                ff.FIELDVALUE = ob != null ? ob.ToString() + "#" + ff.FIELDVALUE : "#";
                                             }
                                         }
                                     }
