@@ -231,6 +231,10 @@ namespace Business
                                     pager.FieldIDS += field.CODE;
                                 }
                             }
+                            else
+                            {
+                                pager.FieldIDS += field.CODE;
+                            }
                         }
                         else
                         {
@@ -251,7 +255,7 @@ namespace Business
                                         pager.WhereClause += " and ";
                                     }
 
-                                    if (field.TYPE == 1 && field.FTABLEID > 0)
+                                    if (field.TYPE == 1 && field.FTABLEID > 0 && ftbl != null && fnamefield != null)
                                     {
                                         pager.WhereClause += field.CODE + " in (select id from " + ftbl.CODE + " where " + fnamefield.CODE + " like @" + fnamefield.CODE + ")";
                                         pager.ParamList.Add(fnamefield.CODE, "%" + val + "%");
