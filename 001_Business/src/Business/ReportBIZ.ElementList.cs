@@ -371,8 +371,8 @@ namespace Business
                     }
                     else
                     {
-                        RPT_reportstructure.EDITTIME = DateTime.Now;
-                        er = _Qy_Dbcontext.Rpt_reportstructure.Update(RPT_reportstructure);
+                        //只写修改时间：共用对象上的PID、用户、新增时间是上一条新增的
+                        er = _Qy_Dbcontext.Rpt_reportstructure.Update(new Rpt_reportstructure() { ID = RPT_reportstructure.ID, EDITTIME = DateTime.Now });
                         if (!er.Success)
                         {
                             result.Success = er.Success;
