@@ -600,13 +600,6 @@ namespace Business
                             string procName = "`" + (PKZGCMC ?? "").Replace("`", "``") + "`";
 
                             #region // 拼接处理过程
-                            r = _Qy_Dbcontext.FetchBaseDbLogic().ExecuteSQLWithResult("drop procedure if exists " + procName);
-                            if (!r.Success)
-                            {
-                                result.Success = false;
-                                result.ErrorString = "删除存储过程失败！";
-                                return result;
-                            }
 
                             
 
@@ -671,6 +664,14 @@ namespace Business
                                 {
                                     break;
                                 }
+                            }
+                            //校验通过后再删旧过程
+                            r = _Qy_Dbcontext.FetchBaseDbLogic().ExecuteSQLWithResult("drop procedure if exists " + procName);
+                            if (!r.Success)
+                            {
+                                result.Success = false;
+                                result.ErrorString = "删除存储过程失败！";
+                                return result;
                             }
                             string sql = "";
                             sql += "create procedure " + procName + "(in strin text,out result text)\n";
