@@ -488,7 +488,7 @@ namespace Business
                     foreach (DataColumn _col in region_ds.DS.Columns)
                     {
                         if (region_ds.Y_GROUP_FIELDS.Count(p => p.CODE.Equals(_col.ColumnName)) == 0
-                            && !date_colname.Equals(_col.ColumnName) && !(row[_col.ColumnName] is DBNull))
+                            && ds.Columns.Contains(_col.ColumnName) && !(row[_col.ColumnName] is DBNull))
                         {
                             var coltype = row[_col.ColumnName].GetType().ToString();
                             if (coltype.Equals("System.Int32"))
