@@ -11,6 +11,7 @@ namespace Model
             this.IP = sz_accesslog.IP;
             this.ADDTIME = sz_accesslog.ADDTIME;
             this.REFER_URL = sz_accesslog.REFER_URL;
+            this.THREE_NAVID = sz_accesslog.THREE_NAVID;
             this.FROMSS = sz_accesslog.FROMSS;
         }
 
