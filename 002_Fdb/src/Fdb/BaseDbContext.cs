@@ -164,7 +164,7 @@ namespace Fdb
             strTablesinfo += "{\r\n";
             foreach (TableClass table in this.TableList)
             {
-                if(string.IsNullOrEmpty(ContextTbls)||(","+ContextTbls+",").IndexOf(","+table.TableName+",")>-1)
+                if(string.IsNullOrEmpty(ContextTbls)||(","+ContextTbls+",").ToLower().IndexOf(("," + table.TableName + ",").ToLower())>-1)
                 {
                  table.TableName = StringHelper.FirstLetterUpper(table.TableName);
                 strTablesinfo += "    /// <summary>\r\n";
