@@ -707,9 +707,9 @@ namespace Fdb
                         p.SetValue(tResult, Convert.ToInt64(drVal.ToString()), null);
                     }
                     else{
-                        if (drVal.GetType().ToString().Equals("system.boolean"))
+                        if (drVal.GetType().ToString().ToLower().Equals("system.boolean"))
                         {
-                            drVal = drVal.ToString().Equals("true") ? 1 : 0;
+                            drVal = drVal.ToString().ToLower().Equals("true") ? 1 : 0;
                             p.SetValue(tResult, drVal, null);
                         }
                         else if (drVal.GetType().ToString().ToLower().Equals("system.byte[]"))//image类型
@@ -879,15 +879,15 @@ namespace Fdb
             switch (databaseType)
             {
                 case DatabaseType.Mysql://mysql数据库
-                    return new Mysql.Manager<T>(connectionString, databaseType);
+                    return new Mysql.Manager<T>(connectionString, databaseType) { _DbTransaction = dbTransaction };
                 case DatabaseType.SQLite://SQLite数据库
-                    return new Sqlite.Manager<T>(connectionString, databaseType);
+                    return new Sqlite.Manager<T>(connectionString, databaseType) { _DbTransaction = dbTransaction };
                 case DatabaseType.SqlServer://SQLServer数据库
                     return new SqlServer.Manager<T>(connectionString, databaseType,dbTransaction);
                 case DatabaseType.ODBC://ODBC数据库
                     return null;
                 case DatabaseType.OLEDB://OLEDB数据库only read
-                    return new Access.Manager<T>(connectionString, databaseType);
+                    return new Access.Manager<T>(connectionString, databaseType) { _DbTransaction = dbTransaction };
                 default:
                     return null;
             }
