@@ -1216,6 +1216,10 @@ namespace Dornelor
                 Justification justif = P.Descendants<Justification>().FirstOrDefault();
                 if (justif != null)
                 {
+                    if (!str_Value.EndsWith(";"))
+                    {
+                        str_Value += ";";
+                    }
                     if (justif.Val == JustificationValues.Left)
                     {
                         str_Value += "text-align:left";
@@ -1429,7 +1433,7 @@ namespace Dornelor
                                             }
                                         }
 
-                                        sTable += "<tr " + (rowHeight > 0 ? "height=\"" + rowHeight : string.Empty) + "\">";
+                                        sTable += "<tr " + (rowHeight > 0 ? "height=\"" + rowHeight + "\"" : string.Empty) + ">";
 
 
 
