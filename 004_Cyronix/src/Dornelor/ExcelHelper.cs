@@ -81,7 +81,7 @@ namespace Dornelor
             }
             for (int j = 0; j < first.LastCellNum; j++)
             {
-                dt.Columns.Add(isFirstRowColumn ? text(first, j) : null, typeof(string));
+                dt.Columns.Add(isFirstRowColumn && !dt.Columns.Contains(text(first, j)) ? text(first, j) : null, typeof(string)); //重名的列取默认列名
             }
             for (int i = sheet.FirstRowNum + (isFirstRowColumn ? 1 : 0); i <= sheet.LastRowNum; i++)
             {
