@@ -53,6 +53,9 @@ namespace BusinessPRO.Server
                                 case "about":
                                     Console.WriteLine("此软件是" + appCode.ToUpper() + "的PRO版。开发者：李明   官网："+siteUrl + "  联系邮箱：contact@vendor.example");
                                     break;
+                                case null: //标准输入已关闭，不再读取命令，服务继续运行
+                                    Thread.Sleep(Timeout.Infinite);
+                                    break;
                                 default: break;
                             }
 
