@@ -117,9 +117,9 @@ namespace BusinessPRO.Server
             {
                 try
                 {
-                    port = i;
                     _tcpListener = new TcpListener(IPAddress.Any, i);
                     _tcpListener.Start();
+                    port = i;
                     break;
                 }
                 catch
@@ -130,6 +130,7 @@ namespace BusinessPRO.Server
 
             if (port == 0)
             {
+                _isInitComplete = true;
                 WriteLine("未找到可用端口", true, false);
                 return;
             }
